@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace JalviVo.Views
+{
+    public partial class DailyBloodGlucosePage : ContentPage
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using Android.Runtime;
+using Java.Interop;
+
+namespace Java.Interop {
+	/// <summary>
+	/// Both arrays are empty, so this assembly registers no Java-to-managed package mappings.
+	/// </summary>
+	class __TypeRegistrations {
+
+		public static void RegisterPackages ()
+		{
+			TypeManager.RegisterPackages (
+					new string[]{
+					},
+					new Converter<string, Type> [] {
+					}
+			);
+		}
+
+		static Type Lookup (string[] mappings, string javaType)
+		{
+			var type = TypeManager.LookupTypeMapping (mappings, javaType);
+			if (type == null) {
+				return null;
+			}
+			return Type.GetType (type);
+		}
+	}
+}
