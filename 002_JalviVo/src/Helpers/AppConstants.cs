@@ -10,9 +10,10 @@ namespace JalviVo.Helpers
     {
         /// <summary>
         /// If a path is ever added to this base, end it with a slash, or every relative path below
-        /// replaces its last segment.
+        /// replaces its last segment. The JALVIVO_SERVER_URL setting, when set, points it at
+        /// another server.
         /// </summary>
-        public static Uri ServerBaseUri => new Uri("https://health-tracker.example");
+        public static Uri ServerBaseUri => new Uri(Environment.GetEnvironmentVariable("JALVIVO_SERVER_URL") ?? "https://health-tracker.example");
 
         public static Uri OdataServiceUri => new Uri(ServerBaseUri, "odata");
         public static Uri AuthenticationUri => new Uri(ServerBaseUri, "oauth/token");

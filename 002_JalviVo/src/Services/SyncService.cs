@@ -181,14 +181,14 @@ namespace JalviVo.Services
                     var userCredentials = Settings.LoginCredentials;
                     var retryCount = 0;
                     // retryCount is bumped before the check, so the loop makes at most four login
-                    // attempts. Only a status that is neither Success nor AuthenticationFailed
+                    // attempts. Only a status that is neither Ok nor UserOrPassIsIncorrect
                     // leads to another attempt.
                     do
                     {
                         retryCount++;
                         var loginResult = await _authenticationService.LoginAsync(
                             AppConstants.AuthenticationUri, userCredentials.Username, userCredentials.Password);
-                        if (loginResult.Status == AuthenticationStatus.Success)
+                        if (loginResult.Status == AuthenticationStatus.Ok)
                         {
                             Settings.CurrentUserToken = loginResult.Token;
                             // The retried query is outside any try, so a failure here escapes this
@@ -199,7 +199,7 @@ namespace JalviVo.Services
                                     .PostJsonAsync(entityInfos).ReceiveJson<List<GetVolumeResponse>>();
                             break;
                         }
-                        if (loginResult.Status == AuthenticationStatus.AuthenticationFailed)
+                        if (loginResult.Status == AuthenticationStatus.UserOrPassIsIncorrect)
                         {
                             // Rejected credentials end the session; unsyncedTypes stays null, so
                             // the phase returns false below.

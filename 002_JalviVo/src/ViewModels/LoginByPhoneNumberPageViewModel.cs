@@ -98,7 +98,7 @@ namespace JalviVo.ViewModels
                                                 })
                                                 .ReceiveJson<VerifyPhoneNumberResponse>();
 
-                if (result.Status == VerifyPhoneNumberResult.Ok)
+                if (result.Status == VerifyPhoneNumberResult.Successful)
                 {
                     var token = result.Token;
                     await _navigationService.NavigateAsync($"VerificationCodePage?Token={token}&KeepMeLoggedIn={KeepMeLoggedIn}&PhoneNumber={PhoneNumber}");
@@ -184,7 +184,7 @@ namespace JalviVo.ViewModels
             }
 
 
-            var result = new AspNetIdentityAuthenticationService.Models.AuthenticationResult();
+            AspNetIdentityAuthenticationService.Models.AuthenticationResult result = null;
 
             await Task.Run(async () =>
             {
@@ -274,15 +274,15 @@ namespace JalviVo.ViewModels
                     };
                     await _navigationService.NavigateAsync("SyncPage", syncNavigationParameters, useModalNavigation: true, animated: true);
                     break;
-                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.Error:
+                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.CannotAccessServer:
                     IsBusy = false;
                     await _pageDialogService.DisplayAlertAsync(null, Resources.CannotAccessServer, Resources.Ok);
                     break;
-                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.WrongUserAndPass:
+                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UserOrPassIsIncorrect:
                     IsBusy = false;
                     await _pageDialogService.DisplayAlertAsync(null, Resources.UserOrPassIsIncorrect, Resources.Ok);
                     break;
-                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UnknownError:
+                case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UnkownIssue:
                     IsBusy = false;
                     await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                     break;

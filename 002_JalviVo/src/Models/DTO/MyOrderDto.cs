@@ -1,4 +1,3 @@
-using JalviVo.Models.Orders;
 using System;
 
 namespace JalviVo.Models.DTO

@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+using Realms;
+using System;
+
+namespace JalviVo.Models
+{
+    /// <summary>
+    /// A blood type a profile may name.
+    /// </summary>
+    public class BloodType : RealmObject
+    {
+        public BloodType()
+        {
+            this.Id = Guid.NewGuid().ToString();
+            ISV = false;
+        }
+
+        [PrimaryKey]
+        public string Id { get; set; }
+        public int Version { get; set; }
+        public bool IsDeleted { get; set; }
+        public bool ISV { get; set; }
+
+        public string Name { get; set; }
+        public int SortOrder { get; set; }
+        public bool IsDefault { get; set; }
+
+        /// <summary>
+        /// Pickers that set no display binding show this.
+        /// </summary>
+        public override string ToString() => Name;
+    }
+}

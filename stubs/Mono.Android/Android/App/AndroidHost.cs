@@ -1,0 +1,274 @@
+// Stands in for the Android system around the app: the activity stack, intent resolution, broadcasts, system services and the main looper.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.Content.PM;
+using Android.Gms.Auth.Api.Phone;
+using Android.Gms.Common.Apis;
+
+namespace Android.App
+{
+    public static class AndroidHost
+    {
+        static readonly List<Activity> s_stack = new List<Activity>();
+        static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> s_receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        static readonly Queue<Action> s_queue = new Queue<Action>();
+        static readonly ConcurrentDictionary<Assembly, bool> s_isPackage = new ConcurrentDictionary<Assembly, bool>();
+        static bool s_draining;
+        static bool s_smsListening;
+
+        public static string PackageName { get; set; } = "com.FendaZa.JalviVo";
+
+        // The stand-in device's data folder (JALVIVO_DATA_DIR, else a folder under the temp folder).
+        public static string DataDirectory =>
+            System.Environment.GetEnvironmentVariable("JALVIVO_DATA_DIR") ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "jalvivo-device");
+
+        public static Func<long> Clock { get; set; } = DefaultClock;
+        static long DefaultClock() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
+        public static AlarmManager AlarmManager { get; } = new AlarmManager();
+        public static Job.JobScheduler JobScheduler { get; } = new Job.JobScheduler();
+        public static NotificationManager NotificationManager { get; } = new NotificationManager();
+
+        // What happened, in order.
+        public static readonly List<Intent> StartedActivities = new List<Intent>();
+        public static readonly List<Activity> Finished = new List<Activity>();
+        public static readonly List<Intent> Broadcasts = new List<Intent>();
+        public static readonly List<Intent> StartedServices = new List<Intent>();
+        public static readonly List<(string Priority, string Tag, string Message)> LogEntries = new List<(string, string, string)>();
+        public static readonly List<string> Toasts = new List<string>();
+        public static readonly List<int> KilledProcesses = new List<int>();
+        public static int SmsRetrieverStarts { get; private set; }
+        public static bool SmsRetrieverListening => s_smsListening;
+
+        public static event Action<Activity> ActivityResumed;
+        public static event Action<int> ProcessKilled;
+        internal static void RaiseProcessKilled(int pid) => ProcessKilled?.Invoke(pid);
+
+        public static Activity CurrentActivity { get { lock (s_stack) return s_stack.LastOrDefault(); } }
+        public static IReadOnlyList<Activity> Activities { get { lock (s_stack) return s_stack.ToList(); } }
+
+        // Runs the action on the "main looper": at once, or after the callback that is running now returns.
+        public static void Post(Action action)
+        {
+            lock (s_queue)
+            {
+                s_queue.Enqueue(action);
+                if (s_draining) return;
+                s_draining = true;
+            }
+            while (true)
+            {
+                Action next;
+                lock (s_queue)
+                {
+                    if (s_queue.Count == 0) { s_draining = false; return; }
+                    next = s_queue.Dequeue();
+                }
+                try { next(); }
+                catch { lock (s_queue) s_draining = false; throw; }
+            }
+        }
+
+        public static Activity Launch(Type activityType, Intent intent = null)
+        {
+            intent ??= new Intent();
+            intent.Component ??= new ComponentName(Application.Context, activityType);
+            return Start(intent);
+        }
+
+        // Starts the activity marked MainLauncher, as the home screen does.
+        public static Activity LaunchMainLauncher(Assembly assembly = null)
+        {
+            var type = (assembly?.GetTypes() ?? PackageTypes()).FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
+            var intent = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
+            return Launch(type, intent);
+        }
+
+        // Opens a link as a browser does: a VIEW intent to the activity whose IntentFilter names the scheme.
+        public static Activity OpenLink(string url) =>
+            Start(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask));
+
+        public static void PressBack() => Post(() => CurrentActivity?.OnBackPressed());
+
+        static Activity Start(Intent intent)
+        {
+            lock (StartedActivities) StartedActivities.Add(intent);
+            Activity result = null;
+            Post(() => result = StartCore(new Intent(intent)));
+            return result;
+        }
+
+        internal static void StartActivity(Context context, Intent intent)
+        {
+            lock (StartedActivities) StartedActivities.Add(intent);
+            var copy = new Intent(intent);
+            Post(() => StartCore(copy));
+        }
+
+        static Activity StartCore(Intent intent)
+        {
+            var type = intent.Component?.Type ?? ResolveActivity(intent);
+            if (type == null) return null;
+            var mode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? LaunchMode.Multiple;
+            var top = CurrentActivity;
+            Activity existing = null;
+            if (top != null && top.GetType() == type && (mode != LaunchMode.Multiple || intent.Flags.HasFlag(ActivityFlags.SingleTop)))
+                existing = top;
+            else if (mode >= LaunchMode.SingleTask || intent.Flags.HasFlag(ActivityFlags.ClearTop))
+                lock (s_stack) existing = s_stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
+            if (existing != null)
+            {
+                foreach (var above in Activities.SkipWhile(a => a != existing).Skip(1).Reverse())
+                {
+                    above.IsFinishing = true;
+                    lock (Finished) Finished.Add(above);
+                    if (above.IsResumed) above.PerformPause();
+                    if (above.IsStarted) above.PerformStop();
+                    above.PerformDestroy();
+                    lock (s_stack) s_stack.Remove(above);
+                }
+                if (existing.IsResumed) existing.PerformPause();
+                existing.PerformNewIntent(intent);
+                Resume(existing);
+                return existing;
+            }
+            if (top != null && top.IsResumed) top.PerformPause();
+            var activity = (Activity)Activator.CreateInstance(type, true);
+            activity.Intent = intent;
+            lock (s_stack) s_stack.Add(activity);
+            activity.PerformCreate(null);
+            if (!activity.IsFinishing)
+            {
+                activity.PerformStart(false);
+                activity.PerformResume();
+                ActivityResumed?.Invoke(activity);
+            }
+            if (top != null && top.IsStarted && !activity.IsFinishing) top.PerformStop();
+            return activity;
+        }
+
+        static void Resume(Activity a)
+        {
+            if (!a.IsStarted) a.PerformStart(true);
+            if (!a.IsResumed) { a.PerformResume(); ActivityResumed?.Invoke(a); }
+        }
+
+        internal static void Destroy(Activity a)
+        {
+            if (a.IsDestroyed) return;
+            bool wasTop = a == CurrentActivity;
+            if (a.IsResumed) a.PerformPause();
+            lock (s_stack) s_stack.Remove(a);
+            if (wasTop && CurrentActivity is Activity previous) Resume(previous);
+            if (a.IsStarted) a.PerformStop();
+            a.PerformDestroy();
+        }
+
+        static Type ResolveActivity(Intent intent)
+        {
+            if (intent.Action == Intent.ActionMain && intent.HasCategory(Intent.CategoryLauncher))
+                return PackageTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            return PackageTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => Matches(f, intent)));
+        }
+
+        static bool Matches(IntentFilterAttribute f, Intent intent) =>
+            f.Actions?.Contains(intent.Action) == true
+            && (f.DataScheme == null ? intent.Data == null : intent.Data?.Scheme == f.DataScheme)
+            && (intent.Categories ?? new string[0]).All(c => f.Categories?.Contains(c) == true);
+
+        // Types of the loaded assemblies that are built against this Android (the app's "package").
+        internal static IEnumerable<Type> PackageTypes() =>
+            AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => s_isPackage.GetOrAdd(a, x => !x.IsDynamic && x.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")))
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .Where(t => !t.IsAbstract);
+
+        public static void SendBroadcast(Intent intent)
+        {
+            lock (Broadcasts) Broadcasts.Add(intent);
+            Post(() =>
+            {
+                var receivers = new List<BroadcastReceiver>();
+                if (intent.Component != null)
+                    receivers.Add((BroadcastReceiver)Activator.CreateInstance(intent.Component.Type, true));
+                else
+                {
+                    lock (s_receivers) receivers.AddRange(s_receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver));
+                    receivers.AddRange(PackageTypes()
+                        .Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled != false
+                            && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(intent.Action) == true))
+                        .Select(t => (BroadcastReceiver)Activator.CreateInstance(t, true)));
+                }
+                foreach (var r in receivers) r.OnReceive(Application.Context, new Intent(intent));
+            });
+        }
+
+        internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { lock (s_receivers) s_receivers.Add((receiver, filter)); }
+        internal static void UnregisterReceiver(BroadcastReceiver receiver) { lock (s_receivers) s_receivers.RemoveAll(r => r.Receiver == receiver); }
+
+        internal static ComponentName StartService(Intent intent)
+        {
+            lock (StartedServices) StartedServices.Add(intent);
+            if (intent.Component == null) return null;
+            var copy = new Intent(intent);
+            Post(() =>
+            {
+                var service = (Service)Activator.CreateInstance(copy.Component.Type, true);
+                service.OnCreate();
+                service.OnStartCommand(copy, 0, StartedServices.Count);
+            });
+            return intent.Component;
+        }
+
+        internal static Java.Lang.Object GetSystemService(string name) => name switch
+        {
+            Context.AlarmService => AlarmManager,
+            Context.JobSchedulerService => JobScheduler,
+            Context.NotificationService => NotificationManager,
+            _ => null,
+        };
+
+        internal static void SmsRetrieverStarted() { SmsRetrieverStarts++; s_smsListening = true; }
+
+        // An SMS reaches the phone: a started SMS retriever broadcasts it to the app (once), as Play services does.
+        public static bool DeliverSms(string message) => SmsBroadcast(CommonStatusCodes.Success, message);
+
+        // The retriever's five minutes run out without a message.
+        public static bool SmsRetrieverTimeout() => SmsBroadcast(CommonStatusCodes.Timeout, null);
+
+        static bool SmsBroadcast(int status, string message)
+        {
+            if (!s_smsListening) return false;
+            s_smsListening = false;
+            var intent = new Intent(SmsRetriever.SmsRetrievedAction).PutExtra(SmsRetriever.ExtraStatus, new Statuses(status));
+            if (message != null) intent.PutExtra(SmsRetriever.ExtraSmsMessage, message);
+            SendBroadcast(intent);
+            return true;
+        }
+
+        // Back to a freshly booted device (for tests that start the app again in one process).
+        public static void Reset()
+        {
+            lock (s_stack) s_stack.Clear();
+            lock (s_receivers) s_receivers.Clear();
+            lock (s_queue) { s_queue.Clear(); s_draining = false; }
+            StartedActivities.Clear(); Finished.Clear(); Broadcasts.Clear(); StartedServices.Clear();
+            LogEntries.Clear(); Toasts.Clear(); KilledProcesses.Clear();
+            SmsRetrieverStarts = 0; s_smsListening = false;
+            Clock = DefaultClock;
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
+            AlarmManager.Clear(); JobScheduler.CancelAll(); JobScheduler.Finished.Clear(); NotificationManager.Clear();
+            PendingIntent.Clear();
+            lock (Android.Support.V4.App.JobIntentService.Enqueued) Android.Support.V4.App.JobIntentService.Enqueued.Clear();
+            Xamarin.Essentials.Platform.Initialized = false;
+            Xamarin.Forms.Platform.Android.FormsPlatform.Reset();
+            Xamarin.Forms.Platform.Android.Dialogs.Reset();
+        }
+    }
+}

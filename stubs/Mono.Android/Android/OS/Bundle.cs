@@ -1,0 +1,58 @@
+// Stands in for android.os.BaseBundle/Bundle/PersistableBundle and IParcelable: key/value maps.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Android.OS
+{
+    public interface IParcelable { }
+
+    public abstract class BaseBundle : Java.Lang.Object
+    {
+        internal readonly Dictionary<string, object> Map = new Dictionary<string, object>();
+
+        public int Size() => Map.Count;
+        public bool IsEmpty => Map.Count == 0;
+        public bool ContainsKey(string key) => Map.ContainsKey(key);
+        public ICollection<string> KeySet() => Map.Keys.ToList();
+        public void Remove(string key) => Map.Remove(key);
+        public void Clear() => Map.Clear();
+
+        public void PutString(string key, string value) => Map[key] = value;
+        public void PutInt(string key, int value) => Map[key] = value;
+        public void PutLong(string key, long value) => Map[key] = value;
+        public void PutBoolean(string key, bool value) => Map[key] = value;
+
+        public string GetString(string key) => Map.TryGetValue(key, out var v) ? v as string : null;
+        public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
+        public int GetInt(string key, int defaultValue = 0) => Map.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
+        public long GetLong(string key, long defaultValue = 0) => Map.TryGetValue(key, out var v) && v is long l ? l : defaultValue;
+        public bool GetBoolean(string key, bool defaultValue = false) => Map.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
+
+        internal object RawGet(string key) => Map.TryGetValue(key, out var v) ? v : null;
+
+        public override string ToString() =>
+            GetType().Name + "[{" + string.Join(", ", Map.Select(p => p.Key + "=" + p.Value)) + "}]";
+    }
+
+    public class Bundle : BaseBundle, IParcelable
+    {
+        public Bundle() { }
+        public Bundle(Bundle other) { PutAll(other); }
+
+        public void PutAll(Bundle other)
+        {
+            foreach (var p in other.Map) Map[p.Key] = p.Value;
+        }
+
+        public void PutParcelable(string key, IParcelable value) => Map[key] = value;
+
+        public Java.Lang.Object Get(string key) => RawGet(key) as Java.Lang.Object;
+        public Java.Lang.Object GetParcelable(string key) => RawGet(key) as Java.Lang.Object;
+    }
+
+    public sealed class PersistableBundle : BaseBundle
+    {
+        public PersistableBundle() { }
+        public PersistableBundle(PersistableBundle other) { foreach (var p in other.Map) Map[p.Key] = p.Value; }
+    }
+}

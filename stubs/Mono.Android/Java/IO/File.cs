@@ -1,0 +1,12 @@
+// Stands in for java.io.File: a path on the stand-in device's disk.
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) { Path = path; }
+
+        public string Path { get; }
+        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
+        public override string ToString() => Path;
+    }
+}

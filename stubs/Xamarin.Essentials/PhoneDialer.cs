@@ -1,0 +1,46 @@
+// Stands in for Xamarin.Essentials PhoneDialer and Email: no dialer or mail app here; each request is kept for the caller to see.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public static class PhoneDialer
+    {
+        public static List<string> Dialed { get; } = new List<string>();
+
+        public static void Open(string number)
+        {
+            if (string.IsNullOrWhiteSpace(number))
+            {
+                throw new ArgumentNullException(nameof(number));
+            }
+            lock (Dialed)
+            {
+                Dialed.Add(number);
+            }
+        }
+    }
+
+    public class EmailMessage
+    {
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public List<string> To { get; set; } = new List<string>();
+    }
+
+    public static class Email
+    {
+        public static List<EmailMessage> Composed { get; } = new List<EmailMessage>();
+
+        public static Task ComposeAsync(string subject, string body, params string[] to)
+        {
+            lock (Composed)
+            {
+                Composed.Add(new EmailMessage { Subject = subject, Body = body, To = (to ?? new string[0]).ToList() });
+            }
+            return Task.CompletedTask;
+        }
+    }
+}
