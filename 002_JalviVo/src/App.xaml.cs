@@ -62,8 +62,46 @@ namespace JalviVo
             containerRegistry.RegisterSingleton<ISyncService>(container => container.Resolve<SyncService>());
 
             containerRegistry.RegisterForNavigation<NavigationPage>();
-            containerRegistry.RegisterForNavigation<SplashScreenPage>();
+            containerRegistry.RegisterForNavigation<AboutRalronexOverviewPage>();
+            containerRegistry.RegisterForNavigation<AddMedicalDevicePage>();
+            containerRegistry.RegisterForNavigation<AllChartsOverviewPage>();
+            containerRegistry.RegisterForNavigation<ArticleSearchPage>();
+            containerRegistry.RegisterForNavigation<BloodGlucoseChartPage>();
+            containerRegistry.RegisterForNavigation<BloodGlucoseChartsPage>();
+            containerRegistry.RegisterForNavigation<BloodGlucoseOverviewPage>();
+            containerRegistry.RegisterForNavigation<BloodGlucosePage>();
+            containerRegistry.RegisterForNavigation<CGMChartPage>();
+            containerRegistry.RegisterForNavigation<ChangePasswordPage>();
+            containerRegistry.RegisterForNavigation<CheckoutBasketPage>();
+            containerRegistry.RegisterForNavigation<ContactusPage>();
+            containerRegistry.RegisterForNavigation<DailyBloodGlucosePage>();
+            containerRegistry.RegisterForNavigation<EditBloodGlucosePage>();
+            containerRegistry.RegisterForNavigation<EditBloodPressurePage>();
+            containerRegistry.RegisterForNavigation<EditHbA1cPage>();
+            containerRegistry.RegisterForNavigation<EditMigraineAttackPage>();
+            containerRegistry.RegisterForNavigation<EditReminderPage>();
+            containerRegistry.RegisterForNavigation<EditUserAddressPage>();
+            containerRegistry.RegisterForNavigation<EditWeightPage>();
+            containerRegistry.RegisterForNavigation<FinalizingOrderPage>();
+            containerRegistry.RegisterForNavigation<HomePage>();
             containerRegistry.RegisterForNavigation<LoginByPhoneNumberPage>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<MedicalDevicesPage>();
+            containerRegistry.RegisterForNavigation<MyBloodGlucoseChartPage>();
+            containerRegistry.RegisterForNavigation<MyBloodGlucoseNotebookPage>();
+            containerRegistry.RegisterForNavigation<MyBloodGlucoseWebViewPage>();
+            containerRegistry.RegisterForNavigation<NotificationMessagePage>();
+            containerRegistry.RegisterForNavigation<ProductDetailsPage>();
+            containerRegistry.RegisterForNavigation<ProductsPage>();
+            containerRegistry.RegisterForNavigation<RegisterPage>();
+            containerRegistry.RegisterForNavigation<ResetPasswordPage>();
+            containerRegistry.RegisterForNavigation<RulesPage>();
+            containerRegistry.RegisterForNavigation<ShowOrderDetailPage>();
+            containerRegistry.RegisterForNavigation<SplashScreenPage>();
+            containerRegistry.RegisterForNavigation<SyncPage>();
+            containerRegistry.RegisterForNavigation<TicketPage>();
+            containerRegistry.RegisterForNavigation<VerificationCodePage>();
         }
 
         /// <summary>

@@ -24,6 +24,11 @@ namespace JalviVo.Models
         public string Mark { get; set; }
         public string Model { get; set; }
         public string Image { get; set; }
+        public string Title { get; set; }
+        public string Descriptions { get; set; }
+        public string OEMAndFacilitiesCountryName { get; set; }
+        public bool IsAvailableToOrder { get; set; }
+        public int? Price { get; set; }
 
         [JsonIgnore]
         public MedicalDeviceType MedicalDeviceType { get; set; }

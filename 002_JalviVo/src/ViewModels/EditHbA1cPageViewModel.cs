@@ -117,7 +117,7 @@ namespace JalviVo.ViewModels
         {
             if (HasErrors)
             {
-                var errors = GetAllErrors();
+                var errors = GetAllErrors() as IEnumerable<string>;
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Resources.Ok);
                 return;
             }

@@ -166,7 +166,7 @@ namespace JalviVo.ViewModels
                 }
 
 
-                var result = new AspNetIdentityAuthenticationService.Models.AuthenticationResult();
+                AspNetIdentityAuthenticationService.Models.AuthenticationResult result = null;
 
                 await Task.Run(async () =>
                 {
@@ -253,15 +253,15 @@ namespace JalviVo.ViewModels
 
                        
                         break;
-                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.Error:
+                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.CannotAccessServer:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.CannotAccessServer, Resources.Ok);
                         break;
-                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.WrongUserAndPass:
+                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UserOrPassIsIncorrect:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.UserOrPassIsIncorrect, Resources.Ok);
                         break;
-                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UnknownError:
+                    case AspNetIdentityAuthenticationService.Enums.AuthenticationStatus.UnkownIssue:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                         break;

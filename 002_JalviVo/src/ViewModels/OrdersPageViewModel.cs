@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 
+using Flurl;
 using Flurl.Http;
 
 using JalviVo.Helpers;

@@ -3,6 +3,7 @@ using Flurl.Http;
 using JalviVo.Helpers;
 using JalviVo.Models;
 using JalviVo.Strings;
+using JalviVo.Views;
 using MvvmHelpers;
 using Polly;
 using Polly.Registry;

@@ -4,6 +4,7 @@ using JalviVo.Models;
 using JalviVo.Services;
 using JalviVo.Services.Interfaces;
 using JalviVo.Strings;
+using JalviVo.Views;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;
 using Prism.Logging;
@@ -54,7 +55,7 @@ namespace JalviVo.ViewModels
                             SyncConfiguration = syncConfig == SyncConfigurations.StartupSyncConfig,
                             AppVersionNumber = Xamarin.Essentials.AppInfo.VersionString,
                             OperatingSystem = _deviceService.RuntimePlatform == Prism.AppModel.RuntimePlatform.Android ?
-                            OperatingSystemType.Android : OperatingSystemType.Ios
+                            OperatingSystemType.Android : OperatingSystemType.iOS
                         });
                 }
                 catch (Exception ex)

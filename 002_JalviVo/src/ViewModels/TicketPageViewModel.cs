@@ -48,7 +48,7 @@ namespace JalviVo.ViewModels
             {
                 await _pageDialogService.DisplayAlertAsync(
                     null,
-                    GetAllErrors().ConcatAllInOne(),
+                    (GetAllErrors() as System.Collections.Generic.IEnumerable<string>).ConcatAllInOne(),
                     Resources.Ok);
 
                 IsBusy = false;

@@ -152,7 +152,7 @@ namespace JalviVo.ViewModels
 
                 switch (result.Status)
                 {
-                    case AuthenticationStatus.Success:
+                    case AuthenticationStatus.Ok:
                         var user = userInDatabase;
                         try
                         {
@@ -229,15 +229,15 @@ namespace JalviVo.ViewModels
                         await _navigationService.NavigateAsync("SyncPage", parameters, useModalNavigation: true,
                             animated: true);
                         break;
-                    case AuthenticationStatus.CannotLogin:
+                    case AuthenticationStatus.CannotAccessServer:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.CannotAccessServer, Resources.Ok);
                         break;
-                    case AuthenticationStatus.IncorrectCredentials:
+                    case AuthenticationStatus.UserOrPassIsIncorrect:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.UserOrPassIsIncorrect, Resources.Ok);
                         break;
-                    case AuthenticationStatus.UnknownIssue:
+                    case AuthenticationStatus.UnkownIssue:
                         IsBusy = false;
                         await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                         break;
@@ -372,7 +372,7 @@ namespace JalviVo.ViewModels
                                     })
                                 .ReceiveJson<VerifyPhoneNumberResponse>();
 
-                            if (response.Status == PhoneNumberVerificationRequestStatus.Success)
+                            if (response.Status == VerifyPhoneNumberResult.Successful)
                             {
                                 _token = response.Token;
                                 RemainingTime = TimeSpan.FromMinutes(2);

@@ -1,4 +1,3 @@
-using JalviVo.Extensions;
 using JalviVo.Helpers;
 using JalviVo.Models;
 using MvvmHelpers;

@@ -52,7 +52,7 @@ namespace JalviVo.Views
                 {
                     Padding = new Thickness(0),
                     Text = "\uF2ED",
-                    FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesome"],
+                    FontFamily = (string)Application.Current.Resources["FontAwesome"],
                     FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Button)),
                     TextColor = Color.Red,
                     BackgroundColor = Color.Transparent,

@@ -11,7 +11,7 @@ namespace JalviVo.Views {
         /// Builds one list row; every binding without a source resolves against the row's own item,
         /// so the template assumes items expose Value, TestDate, TestState.Name.
         /// </summary>
-        internal object LoadBloodGlucoseItemTemplate() {
+        internal object LoadLowBloodGlucoseItemTemplate() {
             var grid = new Grid {
                 Margin = new Thickness(0.0),
                 Padding = new Thickness(0.0, 0.0, 8.0, 0.0)

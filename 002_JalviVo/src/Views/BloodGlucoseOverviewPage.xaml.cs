@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BloodGlucoseOverviewPage : ContentPage
     {
         public BloodGlucoseOverviewPage()

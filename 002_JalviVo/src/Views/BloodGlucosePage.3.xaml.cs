@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BloodGlucosePage : ContentPage
     {
         /// <summary>

@@ -3,15 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BloodGlucosePage : ContentPage
     {
-        public BloodGlucosePage()
-        {
-            // An empty title makes pages pushed from here show the back arrow without text.
-            NavigationPage.SetBackButtonTitle(this, "");
-            InitializeComponent();
-        }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
@@ -26,14 +19,14 @@ namespace JalviVo.Views
         /// Page resources are checked first and application resources only as a fallback. The
         /// Application indexer throws if the key is in neither.
         /// </summary>
-        private object FindResource(string key)
+        private object FindResourceOrThrow(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
             return Application.Current.Resources[key];
         }
 
-        private DataTemplate CreateBloodGlucoseItemTemplate()
+        private DataTemplate CreateLowBloodGlucoseItemTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -14,6 +14,7 @@ namespace JalviVo.Views
         {
             // Must run first; it builds the XAML-declared controls, including SfListView.
             InitializeComponent();
+            ApplyItemTemplates();
         }
     }
 }

@@ -5,7 +5,7 @@ namespace JalviVo.Views
 {
     public partial class DailyBloodGlucosePage : Xamarin.Forms.ContentPage
     {
-        private sealed partial class BloodGlucoseItemTemplate
+        private sealed partial class LowBloodGlucoseItemTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        public DailyBloodGlucosePage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateDeleteTemplate()
         {
             // A fresh panel is built for each row that shows the delete action.
@@ -55,7 +49,7 @@ namespace JalviVo.Views
             });
         }
 
-        private object FindResource(string key)
+        private object FindResourceOrThrow(string key)
         {
             // Page resources take precedence; otherwise the app-level dictionary is used, which
             // throws if the key is absent there too.

@@ -13,14 +13,6 @@ namespace JalviVo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        private DatePicker TestDatePicker;
-        private SfListView SfListView;
-
-        public DailyBloodGlucosePage()
-        {
-            InitializeComponent();
-        }
-
         private static string Translate(string text)
         {
             // Runs the translation markup extension from code so strings built here use the same

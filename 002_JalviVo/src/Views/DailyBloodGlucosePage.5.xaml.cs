@@ -1,6 +1,5 @@
 using JalviVo.Models;
 using JalviVo.ViewModels;
-using RalronexCientApi.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -15,6 +14,7 @@ namespace JalviVo.Views
         {
             // Must run first; named XAML elements are null until it loads them.
             InitializeComponent();
+            RegisterNames();
         }
     }
 }

@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        public DailyBloodGlucosePage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateBloodGlucoseItemTemplate()
         {
             return new DataTemplate(() =>

@@ -4,11 +4,6 @@ namespace JalviVo.Views
 {
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        public DailyBloodGlucosePage()
-        {
-            InitializeComponent();
-        }
-
         protected override void OnAppearing()
         {
             // Runs on every appearance, so returning to this page refocuses the picker.

@@ -1,4 +1,3 @@
-using JalviVo.Enums;
 using Prism.DryIoc;
 using Prism.Logging;
 using System;
@@ -7,11 +6,11 @@ using System.Linq;
 using ChartDataMarkerLabelCreatedEventArgs = Syncfusion.SfChart.XForms.ChartDataMarkerLabelCreatedEventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using JalviVo.Services.Commands;
-using Strings = JalviVo.Strings.Resources;
 
 namespace JalviVo.Views
 {
+    using Strings = JalviVo.Strings.Resources;
+
     public partial class DashboardChartsView
     {
         /// <summary>

@@ -10,6 +10,7 @@ namespace JalviVo.Views
         public EditBloodGlucosePage()
         {
             InitializeComponent();            
+            DeviceComboBox.ItemTemplate = CreateDeviceItemTemplate();
         }
 
         private void DeviceImage_OnPropertyChanged(object sender, PropertyChangedEventArgs e)

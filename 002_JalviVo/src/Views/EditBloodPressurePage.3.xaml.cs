@@ -8,11 +8,6 @@ namespace JalviVo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditBloodPressurePage : ContentPage
     {
-        public EditBloodPressurePage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateDeviceItemTemplate()
         {
             // The factory runs once per list item, so each row gets its own Image and Label

@@ -16,8 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviVo.Views
 {
-    public delegate void ShowOrderResult(string data);
-
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : MasterDetailPage
     {

@@ -3,6 +3,7 @@ using System.Linq;
 using JalviVo.i18n;
 using JalviVo.Models;
 using JalviVo.ViewModels;
+using MyBloodGlucose = JalviVo.Models.BloodGlucose;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -54,7 +55,7 @@ namespace JalviVo.Views
             // no markers.
             ShowDataMarkerSwitchBloodGlucose.IsToggled = false;
 
-            var selectedItem = (sender as Picker).SelectedItem;
+            var selectedItem = (sender as Xamarin.Forms.Picker).SelectedItem;
 
             // Series can be null before the first build; a fresh collection lets the Add calls
             // below run without a null check each.

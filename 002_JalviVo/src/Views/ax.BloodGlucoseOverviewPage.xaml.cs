@@ -76,7 +76,7 @@ namespace JalviVo.Views
                 Setters =
                 {
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, 6) },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(3, 10) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(3, 10) },
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Application.Current.Resources["primaryColorResource"] },
                     new Setter { Property = Frame.CornerRadiusProperty, Value = 10f },
                     new Setter { Property = FlexLayout.BasisProperty, Value = new FlexBasis(0.24f, true) },

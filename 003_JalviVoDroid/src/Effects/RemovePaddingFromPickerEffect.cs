@@ -3,6 +3,9 @@ using JalviVo.Droid.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("JalviVo")]
+[assembly: ExportEffect(typeof(JalviVo.Droid.Effects.RemovePaddingFromPickerEffect), "RemovePaddingFromPickerEffect")]
+
 namespace JalviVo.Droid.Effects
 {
     /// <summary>

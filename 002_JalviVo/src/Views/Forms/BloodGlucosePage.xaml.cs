@@ -1,4 +1,3 @@
-using JalviVo.ViewModels.Forms;
 
 using Xamarin.Forms;
 
