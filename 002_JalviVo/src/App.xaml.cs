@@ -16,6 +16,9 @@ using Prism.Ioc;
 using Prism.Logging;
 using Realms;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 
 namespace JalviVo
 {
