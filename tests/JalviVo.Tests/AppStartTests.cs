@@ -1,8 +1,9 @@
 namespace JalviVo.Tests
 {
+    using Android.App;
+    using Android.Content;
     using JalviVo.ViewModels;
     using JalviVo.Views;
-    using Xamarin.Forms;
     using Xunit;
 
     [Collection("server")]
@@ -19,8 +20,26 @@ namespace JalviVo.Tests
 
             var page = Phone.WaitForPage<LoginByPhoneNumberPage>();
 
-            Assert.Same(page, Application.Current.MainPage);
+            Assert.Same(page, Xamarin.Forms.Application.Current.MainPage);
             Assert.IsType<LoginByPhoneNumberPageViewModel>(page.BindingContext);
+        }
+
+        [Fact]
+        public void TappedNotificationOpensTheAppAndShowsItsTitleAndMessage()
+        {
+            Phone.Start(server);
+            Phone.WaitForPage<LoginByPhoneNumberPage>();
+
+            // A notification's content intent launches the splash screen with its texts as extras.
+            var intent = new Intent();
+            intent.PutExtra("Title", "یادآوری");
+            intent.PutExtra("Message", "قند خون ناشتا را اندازه بگیرید");
+            AndroidHost.Launch(typeof(JalviVo.Droid.SplashActivity), intent);
+
+            var page = Phone.WaitForPage<NotificationMessagePage>();
+            var viewModel = (NotificationMessagePageViewModel)page.BindingContext;
+            Assert.Equal("یادآوری", viewModel.Title);
+            Assert.Equal("قند خون ناشتا را اندازه بگیرید", viewModel.Message);
         }
     }
 }
