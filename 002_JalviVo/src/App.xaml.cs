@@ -90,6 +90,7 @@ namespace JalviVo
             containerRegistry.RegisterForNavigation<LoginByPhoneNumberPage>();
             containerRegistry.RegisterForNavigation<LoginPage>();
             containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<ManualSyncPage>();
             containerRegistry.RegisterForNavigation<MedicalDevicesPage>();
             containerRegistry.RegisterForNavigation<MyBloodGlucoseChartPage>();
             containerRegistry.RegisterForNavigation<MyBloodGlucoseNotebookPage>();
@@ -104,6 +105,7 @@ namespace JalviVo
             containerRegistry.RegisterForNavigation<SplashScreenPage>();
             containerRegistry.RegisterForNavigation<SyncPage>();
             containerRegistry.RegisterForNavigation<TicketPage>();
+            containerRegistry.RegisterForNavigation<UserProfilePage>();
             containerRegistry.RegisterForNavigation<VerificationCodePage>();
         }
 

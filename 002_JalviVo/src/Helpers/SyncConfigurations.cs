@@ -63,7 +63,7 @@ namespace JalviVo.Helpers
             typeof(MedicalDeviceType), typeof(MedicalDevice), typeof(UserMedicalDevice)
         });
 
-        public static readonly SyncService.SyncConfig AfterEditUserConfig = new SyncService.SyncConfig(new List<Type> { typeof(User) });
+        public static readonly SyncService.SyncConfig AfterEditUserConfig = new SyncService.SyncConfig(new List<Type> { typeof(User), typeof(UserProfile) });
 
         private static SyncService.SyncItem Item<T>(int order, bool onlySyncFrom = true, bool waitToComplete = true)
         {

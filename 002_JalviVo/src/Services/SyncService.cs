@@ -627,8 +627,8 @@ namespace JalviVo.Services
                 userProfile.BloodType = realm.All<BloodType>().FirstOrDefault(b => b.Id == userProfile.BloodTypeId);
                 userProfile.Gender = realm.All<Gender>().FirstOrDefault(g => g.Id == userProfile.GenderId);
                 userProfile.RegularInsulinType = realm.All<RegularInsulinType>().FirstOrDefault(i => i.Id == userProfile.RegularInsulinTypeId);
-                userProfile.NphInsulinType = realm.All<NphInsulinType>().FirstOrDefault(i => i.Id == userProfile.RegularInsulinTypeId);
-                userProfile.MixInsulinType = realm.All<MixInsulinType>().FirstOrDefault(i => i.Id == userProfile.RegularInsulinTypeId);
+                userProfile.NphInsulinType = realm.All<NphInsulinType>().FirstOrDefault(i => i.Id == userProfile.NphInsulinTypeId);
+                userProfile.MixInsulinType = realm.All<MixInsulinType>().FirstOrDefault(i => i.Id == userProfile.MixInsulinTypeId);
             }
             else if (typeof(T) == typeof(MigrainePreAttackCondition))
             {

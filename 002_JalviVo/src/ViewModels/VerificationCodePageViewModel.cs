@@ -368,7 +368,7 @@ namespace JalviVo.ViewModels
                             var response = await $"{AppConstants.VerifyPhoneNumberUri}".PostJsonAsync(
                                     new
                                     {
-                                        Phone = _phoneNumber ?? ""
+                                        PhoneNumber = _phoneNumber ?? ""
                                     })
                                 .ReceiveJson<VerifyPhoneNumberResponse>();
 
