@@ -3,6 +3,8 @@ namespace JalviVo.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
+    using System.Reflection;
     using System.Threading;
     using Android.App;
     using Xamarin.Forms;
@@ -33,6 +35,49 @@ namespace JalviVo.Tests
         {
             WaitUntil(() => CurrentPage is T, seconds, $"the app to show {typeof(T).Name}; it shows {CurrentPage?.GetType().Name}");
             return (T)CurrentPage;
+        }
+
+        /// <summary>
+        /// The first view of type T on the page the user sees that passes the check.
+        /// </summary>
+        public static T Find<T>(Func<T, bool> check = null) where T : Element
+        {
+            var found = CurrentPage.Descendants().OfType<T>().FirstOrDefault(view => check == null || check(view));
+            return found ?? throw new InvalidOperationException($"{CurrentPage.GetType().Name} shows no matching {typeof(T).Name}.");
+        }
+
+        /// <summary>
+        /// Types into the entry whose text is bound to the given view-model property.
+        /// </summary>
+        public static void Type(string boundProperty, string text)
+        {
+            Find<InputView>(view => IsBoundTo(view, InputView.TextProperty, boundProperty)).Text = text;
+        }
+
+        /// <summary>
+        /// Taps the button whose command is bound to the given view-model command.
+        /// </summary>
+        public static void Tap(string boundCommand)
+        {
+            Find<Button>(button => IsBoundTo(button, Button.CommandProperty, boundCommand)).SendClicked();
+        }
+
+        /// <summary>
+        /// Waits for a dialog that is open, and answers it with the given button.
+        /// </summary>
+        public static Dialog Answer(string button)
+        {
+            WaitUntil(() => Dialogs.Open.Count > 0, 20, "a dialog to open");
+            var dialog = Dialogs.Open[Dialogs.Open.Count - 1];
+            dialog.Tap(button);
+            return dialog;
+        }
+
+        private static bool IsBoundTo(BindableObject view, BindableProperty property, string path)
+        {
+            // Xamarin.Forms keeps a property's binding in its internal context.
+            var context = typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { property });
+            return (context?.GetType().GetField("Binding").GetValue(context) as Binding)?.Path == path;
         }
 
         public static void WaitUntil(Func<bool> condition, int seconds, string what)

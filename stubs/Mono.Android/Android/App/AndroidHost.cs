@@ -256,6 +256,7 @@ namespace Android.App
         public static void Reset()
         {
             lock (s_stack) s_stack.Clear();
+            Xamarin.Forms.Forms.TimerSpeed = 1;
             lock (s_receivers) s_receivers.Clear();
             lock (s_queue) { s_queue.Clear(); s_draining = false; }
             StartedActivities.Clear(); Finished.Clear(); Broadcasts.Clear(); StartedServices.Clear();

@@ -14,6 +14,10 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static bool IsInitialized { get; private set; }
+
+        // How much faster than real time the device's timers run; a test may raise it so a
+        // two-minute timer fires in a fraction of a second.
+        public static double TimerSpeed { get; set; } = 1;
         public static global::Android.Content.Context Context { get; private set; }
 
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
@@ -66,6 +70,7 @@ namespace Xamarin.Forms.Platform.Android
         // Calls the callback every interval on a timer thread until it returns false.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            interval = TimeSpan.FromTicks((long)(interval.Ticks / Forms.TimerSpeed));
             Timer timer = null;
             timer = new Timer(_ =>
             {
