@@ -66,6 +66,7 @@ namespace JalviVo
 
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<AboutRalronexOverviewPage>();
+            containerRegistry.RegisterForNavigation<AboutRalronexPage>();
             containerRegistry.RegisterForNavigation<AddMedicalDevicePage>();
             containerRegistry.RegisterForNavigation<AllChartsOverviewPage>();
             containerRegistry.RegisterForNavigation<ArticleSearchPage>();
@@ -106,6 +107,19 @@ namespace JalviVo
             containerRegistry.RegisterForNavigation<SyncPage>();
             containerRegistry.RegisterForNavigation<TicketPage>();
             containerRegistry.RegisterForNavigation<UserProfilePage>();
+            containerRegistry.RegisterForNavigation<WeightChartPage>();
+            containerRegistry.RegisterForNavigation<WeightOverviewPage>();
+            containerRegistry.RegisterForNavigation<WeightPage>();
+            containerRegistry.RegisterForNavigation<MigraneAttackPage>();
+            containerRegistry.RegisterForNavigation<BloodPressurePage>();
+            containerRegistry.RegisterForNavigation<BloodPressureOverviewPage>();
+            containerRegistry.RegisterForNavigation<BloodPressureChartPage>();
+            containerRegistry.RegisterForNavigation<ShowArticlePage>();
+            containerRegistry.RegisterForNavigation<ArticlesPage>();
+            containerRegistry.RegisterForNavigation<AddressPage>();
+            containerRegistry.RegisterForNavigation<SelectUserAddressPage>();
+            containerRegistry.RegisterForNavigation<OrdersPage>();
+            containerRegistry.RegisterForNavigation<RemindersPage>();
             containerRegistry.RegisterForNavigation<VerificationCodePage>();
         }
 

@@ -36,7 +36,8 @@ namespace JalviVo.Tests
             {
                 { "fromDate", System.DateTime.Today.AddDays(-7) },
                 { "toDate", System.DateTime.Today },
-                { "htmlFilePath", "notebook.html" }
+                { "htmlFilePath", "notebook.html" },
+                { "Article", new JalviVo.Models.Knowledge { Title = "مقاله", Contents = "<p>متن</p>" } }
             };
 
             var failures = new List<string>();

@@ -53,6 +53,7 @@ namespace JalviVo.Droid.Services
             Intent alarmIntent = new Intent(this, typeof(AlarmBroadcastReceiver));
             alarmIntent.PutExtra("title", title);
             alarmIntent.PutExtra("body", body);
+            alarmIntent.PutExtra("requestid", requestId);
             // Creating the broadcast again with the same requestId replaces the earlier alarm
             // instead of adding a second one.
             PendingIntent pendingIntent = PendingIntent.GetBroadcast(this, requestId, alarmIntent, PendingIntentFlags.UpdateCurrent);
