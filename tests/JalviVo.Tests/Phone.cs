@@ -16,14 +16,35 @@ namespace JalviVo.Tests
     /// </summary>
     public static class Phone
     {
-        public static void Start(ServerFixture server)
+        /// <summary>
+        /// Keeping the data is a restart of the app on the same device.
+        /// </summary>
+        public static void Start(ServerFixture server, bool keepData = false)
         {
             AndroidHost.Reset();
             Environment.SetEnvironmentVariable("JALVIVO_SERVER_URL", server.BaseUri.ToString());
-            Environment.SetEnvironmentVariable("JALVIVO_DATA_DIR",
-                Path.Combine(Path.GetTempPath(), "jalvivo-tests", Guid.NewGuid().ToString("N")));
+            if (!keepData)
+            {
+                Environment.SetEnvironmentVariable("JALVIVO_DATA_DIR",
+                    Path.Combine(Path.GetTempPath(), "jalvivo-tests", Guid.NewGuid().ToString("N")));
+            }
 
             AndroidHost.LaunchMainLauncher(typeof(JalviVo.Droid.SplashActivity).Assembly);
+        }
+
+        /// <summary>
+        /// Starts the app and logs in with a user name and password, as far as the home page.
+        /// </summary>
+        public static void LogIn(ServerFixture server, string userName = "demo", string password = "demo123")
+        {
+            Start(server);
+            WaitForPage<JalviVo.Views.LoginByPhoneNumberPage>();
+            Tap("LoginByUsernameAndPasswordCommand");
+            WaitForPage<JalviVo.Views.LoginPage>();
+            Type("UserName", userName);
+            Type("Password", password);
+            Tap("LoginCommand");
+            WaitForPage<JalviVo.Views.HomePage>();
         }
 
         public static Page CurrentPage => FormsPlatform.CurrentPage;
@@ -38,11 +59,13 @@ namespace JalviVo.Tests
         }
 
         /// <summary>
-        /// The first view of type T on the page the user sees that passes the check.
+        /// The first view of type T that the user sees and that passes the check.
         /// </summary>
         public static T Find<T>(Func<T, bool> check = null) where T : Element
         {
-            var found = CurrentPage.Descendants().OfType<T>().FirstOrDefault(view => check == null || check(view));
+            // The page on top first, then the pages it stands in (a drawer's menu, say).
+            var found = FormsPlatform.VisiblePages.Reverse().SelectMany(page => page.Descendants()).OfType<T>()
+                .FirstOrDefault(view => check == null || check(view));
             return found ?? throw new InvalidOperationException($"{CurrentPage.GetType().Name} shows no matching {typeof(T).Name}.");
         }
 
@@ -60,6 +83,21 @@ namespace JalviVo.Tests
         public static void Tap(string boundCommand)
         {
             Find<Button>(button => IsBoundTo(button, Button.CommandProperty, boundCommand)).SendClicked();
+        }
+
+        /// <summary>
+        /// Opens the drawer menu's group whose title holds the given text, then taps its item with
+        /// the given title (a group without items opens its page itself).
+        /// </summary>
+        public static void TapMenu(string group, string item = null)
+        {
+            var menu = Find<Syncfusion.ListView.XForms.SfListView>();
+            var groupResult = menu.DataSource.Groups.First(g => ((string)g.Key).Contains(group));
+            menu.RaiseItemTapped(groupResult);
+            if (item != null)
+            {
+                menu.RaiseItemTapped(groupResult.Items.Cast<JalviVo.Models.MenuItem>().First(i => i.Title == item));
+            }
         }
 
         /// <summary>

@@ -21,6 +21,18 @@ namespace JalviVo.Tests
 
         public Uri BaseUri { get; }
 
+        /// <summary>
+        /// Creates an account on the server, as the register page does.
+        /// </summary>
+        public void Register(string userName, string password)
+        {
+            var hash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(password)));
+            using var client = new System.Net.Http.HttpClient();
+            var body = new System.Net.Http.StringContent(
+                $"{{\"User\":{{\"UserName\":\"{userName}\",\"ClientPassword\":\"{hash}\"}}}}", System.Text.Encoding.UTF8, "application/json");
+            client.PostAsync(new Uri(BaseUri, "api/app/RegisterUser"), body).Result.EnsureSuccessStatusCode();
+        }
+
         public void Dispose() => App.StopAsync().GetAwaiter().GetResult();
     }
 
