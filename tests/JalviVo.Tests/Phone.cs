@@ -78,10 +78,18 @@ namespace JalviVo.Tests
         }
 
         /// <summary>
-        /// Taps the button whose command is bound to the given view-model command.
+        /// Taps the toolbar item or button whose command is bound to the given view-model command.
         /// </summary>
         public static void Tap(string boundCommand)
         {
+            var toolbarItem = FormsPlatform.VisiblePages.SelectMany(page => page.ToolbarItems)
+                .FirstOrDefault(item => IsBoundTo(item, MenuItem.CommandProperty, boundCommand));
+            if (toolbarItem != null)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return;
+            }
+
             Find<Button>(button => IsBoundTo(button, Button.CommandProperty, boundCommand)).SendClicked();
         }
 
