@@ -22,6 +22,9 @@ namespace JalviVo.Tests
         public static void Start(ServerFixture server, bool keepData = false)
         {
             AndroidHost.Reset();
+            // A new process starts with the app's in-memory settings empty.
+            JalviVo.Helpers.Settings.CurrentDraftOrderId = null;
+            JalviVo.Helpers.Settings.BasketCount = 0;
             Environment.SetEnvironmentVariable("JALVIVO_SERVER_URL", server.BaseUri.ToString());
             if (!keepData)
             {
@@ -90,7 +93,176 @@ namespace JalviVo.Tests
                 return;
             }
 
-            Find<Button>(button => IsBoundTo(button, Button.CommandProperty, boundCommand)).SendClicked();
+            Tap(boundCommand, null);
+        }
+
+        /// <summary>
+        /// Taps the button, or the view with a tap gesture, whose command is bound to the given
+        /// view-model command (also through a list's BindingContext, as rows bind it) and, when a
+        /// parameter is given, whose command parameter is that value: a tile, or a row's item.
+        /// </summary>
+        public static void Tap(string boundCommand, object parameter)
+        {
+            var view = Find<View>(v => TapTarget(v, boundCommand, parameter) != null);
+            if (view is Button button)
+            {
+                button.SendClicked();
+                return;
+            }
+
+            ((TapGestureRecognizer)TapTarget(view, boundCommand, parameter)).SendTapped(view);
+        }
+
+        /// <summary>
+        /// Taps the view that shows the given text (a tile's caption, say): the nearest button or
+        /// tap gesture on it or around it.
+        /// </summary>
+        public static void TapText(string text)
+        {
+            for (Element element = Find<View>(view => view.IsVisible && TextOf(view) == text); element != null; element = element.Parent)
+            {
+                if (element is Button button)
+                {
+                    button.SendClicked();
+                    return;
+                }
+
+                var gesture = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                if (gesture != null)
+                {
+                    gesture.SendTapped((View)element);
+                    return;
+                }
+            }
+
+            throw new InvalidOperationException($"Nothing happens on a tap on \"{text}\".");
+        }
+
+        /// <summary>
+        /// The text the user sees in the label or entry whose text is bound to the given
+        /// view-model property.
+        /// </summary>
+        public static string Text(string boundProperty)
+        {
+            var view = Find<View>(v => (v is Label && IsBoundTo(v, Label.TextProperty, boundProperty)) || (v is InputView && IsBoundTo(v, InputView.TextProperty, boundProperty)));
+            return TextOf(view);
+        }
+
+        /// <summary>
+        /// The row of a list the user sees that shows the given item.
+        /// </summary>
+        public static View Row(object item)
+        {
+            return Find<Syncfusion.ListView.XForms.SfListView>(list => list.Children.Any(row => Equals(row.BindingContext, item)))
+                .Children.First(row => Equals(row.BindingContext, item));
+        }
+
+        /// <summary>
+        /// The texts of the labels in a view (a row, say), in order.
+        /// </summary>
+        public static string[] Texts(Element view)
+        {
+            return view.Descendants().OfType<Label>().Where(label => label.IsVisible).Select(TextOf).ToArray();
+        }
+
+        /// <summary>
+        /// Sets the control whose value is bound to the given view-model property as the user
+        /// would: a date picker's date, a time picker's time, a numeric box's number (of the type
+        /// its parser gives).
+        /// </summary>
+        public static void Set(string boundProperty, object value)
+        {
+            var (view, property) = FindBound(boundProperty);
+            if (view is Syncfusion.SfNumericTextBox.XForms.SfNumericTextBox box && value != null)
+            {
+                value = box.ParserMode == Syncfusion.SfNumericTextBox.XForms.Parsers.Decimal ? Convert.ToDecimal(value) : (object)Convert.ToDouble(value);
+            }
+
+            view.SetValue(property, value);
+        }
+
+        /// <summary>
+        /// The value of the control whose value is bound to the given view-model property: what a
+        /// picker, date or time picker or numeric box shows.
+        /// </summary>
+        public static object Value(string boundProperty)
+        {
+            var (view, property) = FindBound(boundProperty);
+            return view.GetValue(property);
+        }
+
+        /// <summary>
+        /// Picks the item shown with the given text in the picker or combo box whose selection is
+        /// bound to the given view-model property.
+        /// </summary>
+        public static void Pick(string boundProperty, string shown)
+        {
+            var (view, _) = FindBound(boundProperty);
+            if (view is Picker picker)
+            {
+                var path = (picker.ItemDisplayBinding as Binding)?.Path;
+                picker.SelectedIndex = picker.ItemsSource.Cast<object>().ToList().FindIndex(item => Display(item, path) == shown);
+                return;
+            }
+
+            // A combo box's drop-down shows each item through its item template, if it has one.
+            var comboBox = (Syncfusion.XForms.ComboBox.SfComboBox)view;
+            string Row(object item)
+            {
+                if (comboBox.ItemTemplate == null)
+                {
+                    return Display(item, comboBox.DisplayMemberPath);
+                }
+
+                var row = (View)comboBox.ItemTemplate.CreateContent();
+                row.BindingContext = item;
+                var shownText = string.Join(" ", Texts(row).Where(text => !string.IsNullOrEmpty(text)));
+                return shownText.Length > 0 ? shownText : Display(item, comboBox.DisplayMemberPath);
+            }
+
+            comboBox.SelectedItem = comboBox.DataSource.Cast<object>().FirstOrDefault(item => Row(item) == shown)
+                ?? throw new InvalidOperationException($"The drop-down shows no \"{shown}\"; it shows {string.Join(", ", comboBox.DataSource.Cast<object>().Select(item => $"\"{Row(item)}\""))}.");
+        }
+
+        private static object TapTarget(View view, string boundCommand, object parameter)
+        {
+            if (view is Button button)
+            {
+                return IsCommandBoundTo(button, Button.CommandProperty, boundCommand) && (parameter == null || Equals(button.CommandParameter, parameter)) ? button : null;
+            }
+
+            return view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(gesture =>
+                IsCommandBoundTo(gesture, TapGestureRecognizer.CommandProperty, boundCommand) && (parameter == null || Equals(gesture.CommandParameter, parameter)));
+        }
+
+        private static bool IsCommandBoundTo(BindableObject view, BindableProperty property, string command)
+        {
+            return IsBoundTo(view, property, command) || IsBoundTo(view, property, "BindingContext." + command);
+        }
+
+        private static (BindableObject View, BindableProperty Property) FindBound(string boundProperty)
+        {
+            BindableProperty Bound(View view) => view.GetType().GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+                .Where(field => field.FieldType == typeof(BindableProperty)).Select(field => (BindableProperty)field.GetValue(null))
+                .FirstOrDefault(property => property != VisualElement.IsVisibleProperty && IsBoundTo(view, property, boundProperty));
+            var found = Find<View>(view => Bound(view) != null);
+            return (found, Bound(found));
+        }
+
+        private static string TextOf(View view)
+        {
+            return view switch
+            {
+                Label label => label.FormattedText?.ToString() ?? label.Text,
+                Button button => button.Text,
+                InputView input => input.Text,
+                _ => null,
+            };
+        }
+
+        private static string Display(object item, string path)
+        {
+            return string.IsNullOrEmpty(path) ? item?.ToString() : item?.GetType().GetProperty(path)?.GetValue(item)?.ToString();
         }
 
         /// <summary>
@@ -99,7 +271,8 @@ namespace JalviVo.Tests
         /// </summary>
         public static void TapMenu(string group, string item = null)
         {
-            var menu = Find<Syncfusion.ListView.XForms.SfListView>();
+            // The drawer's list, not a list of the page it stands beside.
+            var menu = Find<Syncfusion.ListView.XForms.SfListView>(list => IsBoundTo(list, Syncfusion.ListView.XForms.SfListView.TapCommandProperty, "NavigateCommand"));
             var groupResult = menu.DataSource.Groups.First(g => ((string)g.Key).Contains(group));
             menu.RaiseItemTapped(groupResult);
             if (item != null)

@@ -1,6 +1,7 @@
 namespace JalviVo.Tests
 {
     using Microsoft.AspNetCore.Builder;
+    using Microsoft.Extensions.DependencyInjection;
     using System;
     using System.Linq;
     using Xunit;
@@ -31,6 +32,20 @@ namespace JalviVo.Tests
             var body = new System.Net.Http.StringContent(
                 $"{{\"User\":{{\"UserName\":\"{userName}\",\"ClientPassword\":\"{hash}\"}}}}", System.Text.Encoding.UTF8, "application/json");
             client.PostAsync(new Uri(BaseUri, "api/app/RegisterUser"), body).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// Registers a new user, gives the server the records the user already has (seed gets the
+        /// user's id) and logs in as that user from the app's start.
+        /// </summary>
+        public string LogInAsNewUser(Action<string> seed = null)
+        {
+            var name = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            Register(name, "pass123");
+            var user = (string)App.Services.GetRequiredService<ApiServer.ServerStore>().FindUserByName(name)["Id"];
+            seed?.Invoke(user);
+            Phone.LogIn(this, name, "pass123");
+            return user;
         }
 
         public void Dispose() => App.StopAsync().GetAwaiter().GetResult();

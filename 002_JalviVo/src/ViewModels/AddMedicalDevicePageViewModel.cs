@@ -70,6 +70,7 @@ namespace JalviVo.ViewModels
             {
                 if (Equals(_selectedMedicalDevice, value)) return;
                 SetProperty(ref _selectedMedicalDevice, value);
+                OnPropertyChanged(nameof(DeviceImage));
             }
         }
 

@@ -166,10 +166,19 @@ namespace JalviVo.Views
             }
         }
 
+        /// <summary>
+        /// Draws the basket count (none for an empty basket) on the basket toolbar item, once the
+        /// toolbar of the page just shown is built.
+        /// </summary>
         private async void UpdateBasketCount(int count)
         {
             await Task.Delay(1000);
             var currentView = (Detail as NavigationPage).CurrentPage;
+            var basketItem = ToolbarItems.FirstOrDefault(item => item.Command != null && item.Command == (BindingContext as MainPageViewModel)?.ShowBasketCommand);
+            if (basketItem != null)
+            {
+                _badgeService.SetBadge(currentView, basketItem, ToolbarItems.IndexOf(basketItem), count > 0 ? count.ToString() : string.Empty, Color.Red, Color.White);
+            }
         }
 
         protected override void OnBindingContextChanged()

@@ -257,6 +257,7 @@ namespace Android.App
         {
             lock (s_stack) s_stack.Clear();
             Xamarin.Forms.Forms.TimerSpeed = 1;
+            Xamarin.Forms.Platform.Android.AndroidPlatformServices.StopTimers();
             lock (s_receivers) s_receivers.Clear();
             lock (s_queue) { s_queue.Clear(); s_draining = false; }
             StartedActivities.Clear(); Finished.Clear(); Broadcasts.Clear(); StartedServices.Clear();

@@ -67,6 +67,8 @@ namespace Xamarin.Forms.Platform.Android
             return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync().ConfigureAwait(false) : null;
         }
 
+        static readonly System.Collections.Generic.List<Timer> s_timers = new System.Collections.Generic.List<Timer>();
+
         // Calls the callback every interval on a timer thread until it returns false.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -77,9 +79,19 @@ namespace Xamarin.Forms.Platform.Android
                 bool again;
                 try { again = callback(); }
                 catch (Exception e) { Console.WriteLine(e); again = false; }
-                if (again) timer.Change(interval, Timeout.InfiniteTimeSpan); else timer.Dispose();
+                lock (s_timers)
+                {
+                    if (again && s_timers.Contains(timer)) timer.Change(interval, Timeout.InfiniteTimeSpan); else { timer.Dispose(); s_timers.Remove(timer); }
+                }
             });
+            lock (s_timers) s_timers.Add(timer);
             timer.Change(interval, Timeout.InfiniteTimeSpan);
+        }
+
+        // The process ends: its timers stop.
+        internal static void StopTimers()
+        {
+            lock (s_timers) { s_timers.ForEach(timer => timer.Dispose()); s_timers.Clear(); }
         }
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
