@@ -70,11 +70,8 @@ namespace JalviVo.Controls
 
         private void Refresh()
         {
-            List<string> messages = null;
-            var hasMessages = PropertyName != null && AllErrors != null &&
-                              AllErrors.TryGetValue(PropertyName, out messages) && messages.Count > 0;
-            _messages.Text = hasMessages ? string.Join(Environment.NewLine, messages) : null;
-            IsVisible = hasMessages;
+            _messages.Text = Converters.GetErrorMessageConverter.MessagesFor(AllErrors, PropertyName);
+            IsVisible = _messages.Text != null;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using Xamarin.Forms;
 
@@ -12,8 +11,7 @@ namespace JalviVo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is Dictionary<string, List<string>> errors && parameter is string propertyName &&
-                   errors.TryGetValue(propertyName, out var messages) && messages.Count > 0;
+            return GetErrorMessageConverter.MessagesFor(value, parameter) != null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -13,8 +13,17 @@ namespace JalviVo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is Dictionary<string, List<string>> errors && parameter is string propertyName &&
-                errors.TryGetValue(propertyName, out var messages) && messages.Count > 0)
+            return MessagesFor(value, parameter);
+        }
+
+        /// <summary>
+        /// The messages the errors (ValidationBase.Errors) hold for the property, one a line, or
+        /// null when there are none.
+        /// </summary>
+        internal static string MessagesFor(object errors, object propertyName)
+        {
+            if (errors is Dictionary<string, List<string>> errorsByProperty && propertyName is string name &&
+                errorsByProperty.TryGetValue(name, out var messages) && messages.Count > 0)
             {
                 return string.Join(Environment.NewLine, messages);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JalviVo.Models;
 using JalviVo.Services;
 
@@ -40,7 +41,7 @@ namespace JalviVo.Helpers
             // Articles are the largest pull, so they follow in the background.
             Item<KnowledgeType>(6, waitToComplete: false),
             Item<Knowledge>(7, waitToComplete: false)
-        }.ToDictionary();
+        }.ToDictionary(item => item.EntityType);
 
         private static readonly List<Type> AllTypes = new List<Type>(SyncItems.Keys);
 
@@ -75,17 +76,6 @@ namespace JalviVo.Helpers
                 OnlySyncFrom = onlySyncFrom,
                 IncludeInGetVolume = true
             };
-        }
-
-        private static Dictionary<Type, SyncService.SyncItem> ToDictionary(this List<SyncService.SyncItem> items)
-        {
-            var dictionary = new Dictionary<Type, SyncService.SyncItem>();
-            foreach (var item in items)
-            {
-                dictionary.Add(item.EntityType, item);
-            }
-
-            return dictionary;
         }
     }
 }

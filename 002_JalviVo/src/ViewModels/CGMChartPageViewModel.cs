@@ -197,7 +197,7 @@ namespace JalviVo.ViewModels
             // shared.
             return $"{AppConstants.ServerBaseUri}{normalUri}";
         }
-        private string CompressString(string html)
+        internal static string CompressString(string html)
         {
             var bytes = System.Text.Encoding.UTF8.GetBytes(html);
 

@@ -116,7 +116,7 @@ namespace JalviVo.ViewModels
         {
             if (HasErrors)
             {
-                await _pageDialogService.DisplayAlertAsync(null, (GetAllErrors() as IEnumerable<string>).ConcatAllInOne(), Resources.Ok);
+                await _pageDialogService.DisplayAlertAsync(null, GetAllErrors().ConcatAllInOne(), Resources.Ok);
                 return;
             }
 

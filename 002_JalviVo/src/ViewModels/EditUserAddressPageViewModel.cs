@@ -121,11 +121,9 @@ namespace JalviVo.ViewModels
 
         private async void ExecuteSaveCommand()
         {
-            ValidateProperty(SelectedCity, nameof(SelectedCity));
-            ValidateProperty(Address, nameof(Address));
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Strings.Resources.Ok);
                 return;
             }

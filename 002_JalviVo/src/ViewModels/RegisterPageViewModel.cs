@@ -103,12 +103,12 @@ namespace JalviVo.ViewModels
 
         private async void ExecuteRegisterCommand()
         {
-            ValidateProperty(UserName, nameof(UserName));
-            ValidateProperty(Password, nameof(Password));
+            // The other fields are checked on arrival and as they change; the match with the
+            // password goes stale when the password changes after it.
             ValidateProperty(ConfirmPassword, nameof(ConfirmPassword));
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Resources.Ok);
                 return;
             }

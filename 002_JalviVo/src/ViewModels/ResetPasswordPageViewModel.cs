@@ -43,10 +43,9 @@ namespace JalviVo.ViewModels
 
         private async void ExecuteResetPasswordCommand()
         {
-            ValidateProperty(Email, nameof(Email));
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Resources.Ok);
                 return;
             }

@@ -48,7 +48,7 @@ namespace JalviVo.ViewModels
             {
                 await _pageDialogService.DisplayAlertAsync(
                     null,
-                    (GetAllErrors() as System.Collections.Generic.IEnumerable<string>).ConcatAllInOne(),
+                    GetAllErrors().ConcatAllInOne(),
                     Resources.Ok);
 
                 IsBusy = false;

@@ -45,9 +45,9 @@ namespace JalviVo.ViewModels
             return _errors.SelectMany(err => err.Value.ToList()).ToList();
         }
 
-        public IEnumerable GetAllErrors()
+        public IEnumerable<string> GetAllErrors()
         {
-            return AllErrorsList;
+            return (IEnumerable<string>)AllErrorsList;
         }
 
         [JsonIgnore]

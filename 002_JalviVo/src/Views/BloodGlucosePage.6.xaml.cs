@@ -15,17 +15,6 @@ namespace JalviVo.Views
             NavigationPage.SetBackButtonTitle(this, "");
         }
 
-        /// <summary>
-        /// Page resources are checked first and application resources only as a fallback. The
-        /// Application indexer throws if the key is in neither.
-        /// </summary>
-        private object FindResourceOrThrow(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
-
         private DataTemplate CreateLowBloodGlucoseItemTemplate()
         {
             return new DataTemplate(() =>

@@ -48,15 +48,5 @@ namespace JalviVo.Views
                 return container;
             });
         }
-
-        private object FindResourceOrThrow(string key)
-        {
-            // Page resources take precedence; otherwise the app-level dictionary is used, which
-            // throws if the key is absent there too.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            return Application.Current.Resources[key];
-        }
     }
 }

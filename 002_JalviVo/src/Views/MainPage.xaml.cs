@@ -174,11 +174,7 @@ namespace JalviVo.Views
         {
             await Task.Delay(1000);
             var currentView = (Detail as NavigationPage).CurrentPage;
-            var basketItem = ToolbarItems.FirstOrDefault(item => item.Command != null && item.Command == (BindingContext as MainPageViewModel)?.ShowBasketCommand);
-            if (basketItem != null)
-            {
-                _badgeService.SetBadge(currentView, basketItem, ToolbarItems.IndexOf(basketItem), count > 0 ? count.ToString() : string.Empty, Color.Red, Color.White);
-            }
+            _badgeService.SetBadge(currentView, BasketToolbarItem, ToolbarItems.IndexOf(BasketToolbarItem), count > 0 ? count.ToString() : string.Empty, Color.Red, Color.White);
         }
 
         protected override void OnBindingContextChanged()
