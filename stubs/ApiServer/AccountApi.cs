@@ -91,7 +91,7 @@ namespace ApiServer
                 {
                     if (Http.Get(dto, "User") is JObject fields)
                     {
-                        foreach (var name in new[] { "FirstName", "LastName", "Email", "PhoneNumber" })
+                        foreach (var name in ServerStore.EditableUserFields)
                             if (Http.Str(fields, name) is string value)
                                 user[name] = name == "PhoneNumber" ? Http.Digits(value) : value;
                         store.Touch("User", user);

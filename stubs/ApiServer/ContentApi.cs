@@ -174,8 +174,8 @@ namespace ApiServer
 
         /// <summary>Latin text for Helvetica: Persian and Arabic digits to ASCII, letters transliterated, anything else not ASCII as '?'.</summary>
         public static string ToLatin(string text) =>
-            string.Concat(text.Select(c => c < 128 ? c.ToString() : c >= '۰' && c <= '۹' ? ((char)('0' + c - '۰')).ToString()
-                : c >= '٠' && c <= '٩' ? ((char)('0' + c - '٠')).ToString() : Latin.TryGetValue(c, out var latin) ? latin : "?"));
+            string.Concat(text.Select(c => c < 128 ? c.ToString() : Http.AsciiDigit(c) is char digit ? digit.ToString()
+                : Latin.TryGetValue(c, out var latin) ? latin : "?"));
 
         private static IEnumerable<string> Wrap(string line)
         {

@@ -112,6 +112,9 @@ namespace ApiServer
         /// <summary>The EDM model; the enums sit in the namespaces the app's $filter literals name.</summary>
         public static readonly IEdmModel Model = BuildModel();
 
+        /// <summary>The $metadata document of the model, written once (the model never changes).</summary>
+        private static readonly string Metadata = WriteMetadata();
+
         /// <summary>The query services the options use: OData's defaults with the case-insensitive filter binder.</summary>
         private static readonly IServiceProvider QueryServices = new ODataOptions()
             .AddRouteComponents("odata", Model, services => services.AddSingleton<IFilterBinder, CaseInsensitiveFilterBinder>()).GetRouteServices("odata");
@@ -135,15 +138,17 @@ namespace ApiServer
             return builder.GetEdmModel();
         }
 
+        private static string WriteMetadata()
+        {
+            var text = new StringWriter();
+            using (var xml = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
+                CsdlWriter.TryWriteCsdl(Model, xml, CsdlTarget.OData, out _);
+            return text.ToString().Replace("utf-16", "utf-8");
+        }
+
         public static void Map(WebApplication app, RouteGroupBuilder authenticated, ServerStore store)
         {
-            app.MapGet("odata/$metadata", () =>
-            {
-                var text = new StringWriter();
-                using (var xml = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
-                    CsdlWriter.TryWriteCsdl(Model, xml, CsdlTarget.OData, out _);
-                return Results.Text(text.ToString().Replace("utf-16", "utf-8"), "application/xml; charset=utf-8");
-            });
+            app.MapGet("odata/$metadata", () => Results.Text(Metadata, "application/xml; charset=utf-8"));
 
             // The signed-in user's own row (the app looks itself up by name right after sign-in).
             authenticated.MapGet("odata/User", (HttpContext context) =>
@@ -151,7 +156,7 @@ namespace ApiServer
 
             authenticated.MapGet("odata/UserAddress", (HttpContext context) =>
             {
-                var userId = Guid.Parse(Http.UserId(context));
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                     return Query(context, "UserAddress", store.UserAddresses.Where(a => a.UserId == userId).ToList());
             });
@@ -159,24 +164,25 @@ namespace ApiServer
             authenticated.MapPost("odata/UserAddress", async (HttpContext context) =>
             {
                 var body = await Http.ReadObjectAsync(context.Request);
-                var userId = Guid.Parse(Http.UserId(context));
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                 {
                     var id = Http.Guid(body, "Id") ?? Guid.NewGuid();
                     var address = store.UserAddresses.FirstOrDefault(a => a.Id == id);
                     if (address != null && address.UserId != userId)
                         return Http.Text("این آدرس متعلق به کاربر دیگری است", 403);
-                    var error = SaveAddress(store, address ?? new UserAddress { Id = id, UserId = userId }, body);
-                    return error ?? Entity(context, "UserAddress", store.UserAddresses.First(a => a.Id == id), 201);
+                    address ??= new UserAddress { Id = id, UserId = userId };
+                    return SaveAddress(store, address, body) ?? Entity(context, "UserAddress", address, 201);
                 }
             });
 
             authenticated.MapMethods("odata/UserAddress({key})", new[] { "PATCH", "PUT" }, async (HttpContext context, string key) =>
             {
                 var body = await Http.ReadObjectAsync(context.Request);
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                 {
-                    var address = Guid.TryParse(key, out var id) ? store.UserAddresses.FirstOrDefault(a => a.Id == id && a.UserId == Guid.Parse(Http.UserId(context))) : null;
+                    var address = Guid.TryParse(key, out var id) ? store.UserAddresses.FirstOrDefault(a => a.Id == id && a.UserId == userId) : null;
                     return address == null ? Http.Text("آدرس یافت نشد", 404) : SaveAddress(store, address, body) ?? Results.NoContent();
                 }
             });
@@ -196,14 +202,13 @@ namespace ApiServer
             authenticated.MapGet("odata/MedicalDeviceSelectDto", (HttpContext context) =>
                 Query(context, "MedicalDeviceSelectDto", store.Visible("MedicalDevice", null).Select(r => r.Data).Where(d => !(bool)d["IsDeleted"]).Select(d =>
                 {
-                    var type = store.Find("MedicalDeviceType", (string)d["MedicalDeviceTypeId"])?.Data;
-                    var code = (MedicalDeviceTypeCode?)(int?)type?["MedicalDeviceTypeCode"];
+                    var (type, code, codeName) = DeviceTypeOf(store, d);
                     return new MedicalDeviceSelectDto
                     {
                         Id = Guid.Parse((string)d["Id"]), Mark = (string)d["Mark"], Model = (string)d["Model"], MarkModel = $"{d["Mark"]} {d["Model"]}".Trim(),
                         MedicalDeviceTypeId = Guid.TryParse((string)d["MedicalDeviceTypeId"], out var typeId) ? typeId : Guid.Empty,
                         MedicalDeviceTypePersianTitle = (string)type?["PersianTitle"], MedicalDeviceTypeCode = code,
-                        MedicalDeviceTypeCodeName = code.HasValue ? DeviceTypeNames.GetValueOrDefault(code.Value) : null, Title = (string)d["Title"], Descriptions = (string)d["Descriptions"],
+                        MedicalDeviceTypeCodeName = codeName, Title = (string)d["Title"], Descriptions = (string)d["Descriptions"],
                     };
                 }).ToList()));
 
@@ -214,8 +219,7 @@ namespace ApiServer
                 return Query(context, "UserMedicalDeviceShowDto", store.Visible("UserMedicalDevice", (string)user["Id"]).Select(r => r.Data).Where(u => !(bool)u["IsDeleted"]).Select(u =>
                 {
                     var device = store.Find("MedicalDevice", (string)u["MedicalDeviceId"])?.Data;
-                    var type = store.Find("MedicalDeviceType", (string)device?["MedicalDeviceTypeId"])?.Data;
-                    var code = (MedicalDeviceTypeCode?)(int?)type?["MedicalDeviceTypeCode"];
+                    var (type, code, codeName) = DeviceTypeOf(store, device);
                     return new UserMedicalDeviceShowDto
                     {
                         Id = Guid.Parse((string)u["Id"]), IsActive = (bool?)u["IsActive"] ?? false, Mark = (string)device?["Mark"], Model = (string)device?["Model"],
@@ -223,7 +227,7 @@ namespace ApiServer
                         FullName = fullName, MedicalDeviceTypeId = Guid.TryParse((string)type?["Id"], out var typeId) ? typeId : Guid.Empty,
                         ECRICode = (string)type?["ECRICode"], EnglishTitle = (string)type?["EnglishTitle"], MedicalDeviceTypeCode = code,
                         MedicalEquipmentCode = (string)type?["MedicalEquipmentCode"], PersianTitle = (string)type?["PersianTitle"],
-                        MedicalDeviceTypeCodeName = code.HasValue ? DeviceTypeNames.GetValueOrDefault(code.Value) : null,
+                        MedicalDeviceTypeCodeName = codeName,
                         MedicalDeviceTitle = (string)device?["Title"], MedicalDeviceDescriptions = (string)device?["Descriptions"],
                     };
                 }).ToList());
@@ -273,15 +277,22 @@ namespace ApiServer
 
             authenticated.MapGet("odata/MyOrderDto", (HttpContext context) =>
             {
-                var userId = Guid.Parse(Http.UserId(context));
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                     return Query(context, "MyOrderDto", store.Orders.Where(o => o.UserId == userId && !o.IsDeleted).Select(o => new MyOrderDto
                     {
                         Id = o.Id, OrderNumber = o.OrderNumber, OrderStatus = o.OrderStatus, FinalizedByUserDateTime = o.FinalizedByUserDateTime ?? o.CreatedTime,
-                        Count = store.DetailsOf(o.Id).Sum(d => d.Quantity), PaymentStatus = o.PaymentStatus,
-                        AmountSentToGateway = o.OrderStatus == OrderStatus.Draft ? store.AmountOf(o.Id) : o.AmountSentToGateway,
+                        Count = store.ItemCountOf(o.Id), PaymentStatus = o.PaymentStatus, AmountSentToGateway = store.OrderAmountOf(o),
                     }).ToList());
             });
+        }
+
+        /// <summary>A device's MedicalDeviceType row (null when the device or its type is missing), the type's code and the code's Persian name.</summary>
+        private static (JObject Type, MedicalDeviceTypeCode? Code, string CodeName) DeviceTypeOf(ServerStore store, JObject device)
+        {
+            var type = store.Find("MedicalDeviceType", (string)device?["MedicalDeviceTypeId"])?.Data;
+            var code = (MedicalDeviceTypeCode?)(int?)type?["MedicalDeviceTypeCode"];
+            return (type, code, code.HasValue ? DeviceTypeNames.GetValueOrDefault(code.Value) : null);
         }
 
         /// <summary>Checks and applies the members an address body has (adding a new address to the store); null when saved, else the error to answer.</summary>

@@ -89,6 +89,8 @@ namespace ApiServer
 
         public static string UserId(HttpContext context) => (string)User(context)["Id"];
 
+        public static Guid UserGuid(HttpContext context) => System.Guid.Parse(UserId(context));
+
         public static string BaseUrl(HttpRequest request) => $"{request.Scheme}://{request.Host}";
 
         /// <summary>A member of a JSON object by name, ignoring case (the app's bodies mix PascalCase and camelCase).</summary>
@@ -101,7 +103,11 @@ namespace ApiServer
 
         /// <summary>Persian and Arabic digits to ASCII, spaces removed.</summary>
         public static string Digits(string text) =>
-            text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).Select(c => c >= '۰' && c <= '۹' ? (char)('0' + c - '۰') : c >= '٠' && c <= '٩' ? (char)('0' + c - '٠') : c).ToArray());
+            text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).Select(c => AsciiDigit(c) ?? c).ToArray());
+
+        /// <summary>The ASCII digit for a Persian or Arabic digit; null for any other character.</summary>
+        public static char? AsciiDigit(char c) =>
+            c >= '۰' && c <= '۹' ? (char)('0' + c - '۰') : c >= '٠' && c <= '٩' ? (char)('0' + c - '٠') : null;
 
         /// <summary>Sets the named properties of an object from the members of a body that has them (lenient: "true" reads as true).</summary>
         public static void Patch(object target, JObject body, params string[] names)

@@ -124,6 +124,9 @@ namespace ApiServer
         /// <summary>Sync entities shared by every user (lookups and the device catalogue); the app cannot change them.</summary>
         public static readonly string[] SharedEntities = { "TestState", "TestSituation", "RegularInsulinType", "NphInsulinType", "MixInsulinType", "Gender", "BloodType", "AttackSeverity", "PreAttackCondition", "KnowledgeType", "Knowledge", "ReminderType", "MedicalDeviceType", "MedicalDevice" };
 
+        /// <summary>The User fields the app may change, through EditUser or a User sync push; never the name or password.</summary>
+        public static readonly string[] EditableUserFields = { "FirstName", "LastName", "Email", "PhoneNumber" };
+
         private static readonly TimeSpan PhoneCodeLifetime = TimeSpan.FromMinutes(10);
 
         private readonly Dictionary<string, Dictionary<string, SyncRow>> tables = new Dictionary<string, Dictionary<string, SyncRow>>();
@@ -203,6 +206,10 @@ namespace ApiServer
         /// <summary>Upper-case hex SHA-256 of the UTF-8 password, as the app computes ClientPassword.</summary>
         public static string Hash(string password) =>
             Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(password ?? "")));
+
+        /// <summary>Lower-case hex of the given number of random bytes: the phone-code, SMS-password, reset and payment tokens.</summary>
+        public static string RandomToken(int byteCount) =>
+            Convert.ToHexString(RandomNumberGenerator.GetBytes(byteCount)).ToLowerInvariant();
 
         /// <summary>The next Version for an entity type: strictly increasing, never reused.</summary>
         public int NextVersion(string entity)
@@ -384,7 +391,7 @@ namespace ApiServer
         public string StartPhoneVerification(string phone)
         {
             var code = RandomNumberGenerator.GetInt32(0, 10000).ToString("D4");
-            var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+            var token = RandomToken(16);
             var text = $"<#> کد ورود: {code}";
             lock (Gate)
             {
@@ -414,7 +421,7 @@ namespace ApiServer
             {
                 var id = (string)user["Id"];
                 if (!smsPasswords.TryGetValue(id, out var password))
-                    smsPasswords[id] = password = Convert.ToHexString(RandomNumberGenerator.GetBytes(6)).ToLowerInvariant();
+                    smsPasswords[id] = password = RandomToken(6);
                 return password;
             }
         }
@@ -424,7 +431,7 @@ namespace ApiServer
         /// <summary>"Sends" the reset mail (console and SentMails) with a one-time link to the reset page; returns the token.</summary>
         public string StartPasswordReset(JObject user, string baseUrl)
         {
-            var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+            var token = RandomToken(16);
             var link = $"{baseUrl}/security/ResetPassword?token={token}";
             var body = $"سلام {user["FirstName"]} {user["LastName"]}،\nبرای تعیین رمز عبور جدید حساب «{user["UserName"]}» این پیوند را باز کنید:\n{link}";
             lock (Gate)
@@ -471,6 +478,16 @@ namespace ApiServer
         }
 
         public int AmountOf(Guid orderId) => DetailsOf(orderId).Sum(d => d.Quantity * d.UnitPrice);
+
+        /// <summary>The amount an order shows: a draft's is what its rows come to now, a finalized one's what was sent to the gateway.</summary>
+        public int OrderAmountOf(Order order)
+        {
+            lock (Gate)
+                return order.OrderStatus == OrderStatus.Draft ? AmountOf(order.Id) : order.AmountSentToGateway;
+        }
+
+        /// <summary>How many items an order holds: the sum of its rows' quantities.</summary>
+        public int ItemCountOf(Guid orderId) => DetailsOf(orderId).Sum(d => d.Quantity);
 
         /// <summary>Adds a device to the order (or raises the quantity of its row, at most 10); the unit price is the catalogue price now.</summary>
         public OrderDetail AddToOrder(Order order, JObject device, int quantity)

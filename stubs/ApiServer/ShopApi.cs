@@ -7,14 +7,13 @@ namespace ApiServer
     using Newtonsoft.Json.Linq;
     using System;
     using System.Linq;
-    using System.Security.Cryptography;
 
     public static class ShopApi
     {
         public static void Map(WebApplication app, RouteGroupBuilder authenticated, ServerStore store)
         {
             // The basket badge: the draft order and how many items it holds (sum of quantities).
-            authenticated.MapGet("api/app/CurrentOrder", (HttpContext context) => Http.Json(Basket(store, Http.UserId(context))));
+            authenticated.MapGet("api/app/CurrentOrder", (HttpContext context) => Http.Json(Basket(store, Http.UserGuid(context))));
 
             authenticated.MapGet("api/app/OrderDetailInfo", (HttpContext context, string orderId) =>
             {
@@ -32,7 +31,7 @@ namespace ApiServer
                     return Http.Json(new
                     {
                         Details = details, order.OrderNumber, OrderStatus = (int)order.OrderStatus,
-                        Amount = order.OrderStatus == OrderStatus.Draft ? store.AmountOf(order.Id) : order.AmountSentToGateway,
+                        Amount = store.OrderAmountOf(order),
                         PaymentMethod = (int?)order.PaymentMethod, PaymentStatus = (int)order.PaymentStatus, order.Description, Address = AddressText(store, order.UserAddressId),
                     });
                 }
@@ -43,15 +42,15 @@ namespace ApiServer
             {
                 var body = await Http.ReadObjectAsync(context.Request);
                 var quantity = (int?)Http.Get(body, "Quantity") ?? 1;
-                var userId = Http.UserId(context);
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                 {
                     var device = store.Find("MedicalDevice", Http.Guid(body, "MedicalDeviceId")?.ToString())?.Data;
-                    if (device == null || (bool)device["IsDeleted"] || !((bool?)device["IsAvailableToOrder"] ?? false) || device["Price"]?.Type != JTokenType.Integer)
+                    if (!IsOrderable(device))
                         return Http.Text("این کالا قابل سفارش نیست");
                     if (quantity < 1 || quantity > 10)
                         return Http.Text("تعداد باید بین ۱ تا ۱۰ باشد");
-                    store.AddToOrder(store.DraftOrderOf(Guid.Parse(userId), true), device, quantity);
+                    store.AddToOrder(store.DraftOrderOf(userId, true), device, quantity);
                     return Http.Json(Basket(store, userId));
                 }
             });
@@ -60,10 +59,11 @@ namespace ApiServer
             authenticated.MapMethods("odata/OrderDetail({key})", new[] { "PATCH", "PUT" }, async (HttpContext context, string key) =>
             {
                 var body = await Http.ReadObjectAsync(context.Request);
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                 {
                     var detail = Guid.TryParse(key, out var id) ? store.OrderDetails.FirstOrDefault(d => d.Id == id && !d.IsDeleted) : null;
-                    var order = detail == null ? null : store.Orders.FirstOrDefault(o => o.Id == detail.OrderId && o.UserId == Guid.Parse(Http.UserId(context)));
+                    var order = detail == null ? null : store.Orders.FirstOrDefault(o => o.Id == detail.OrderId && o.UserId == userId);
                     if (order == null)
                         return Http.Text("ردیف سفارش یافت نشد", 404);
                     if (order.OrderStatus != OrderStatus.Draft)
@@ -83,7 +83,7 @@ namespace ApiServer
             authenticated.MapPost("api/app/FinalizeOrder", async (HttpContext context) =>
             {
                 var body = await Http.ReadObjectAsync(context.Request);
-                var userId = Guid.Parse(Http.UserId(context));
+                var userId = Http.UserGuid(context);
                 lock (store.Gate)
                 {
                     var order = OrderOf(store, context, Http.Str(body, "orderId"));
@@ -105,7 +105,7 @@ namespace ApiServer
                     order.GatewayId = gatewayId;
                     order.PaymentMethod = gatewayId != null ? PaymentMethod.Online : method == (int)PaymentMethod.ByPOSAtPlace ? PaymentMethod.ByPOSAtPlace : PaymentMethod.CashAtPlace;
                     order.PaymentStatus = gatewayId != null ? PaymentStatus.Paying : PaymentStatus.Unpaid;
-                    order.PaymentToken = gatewayId != null ? Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant() : null;
+                    order.PaymentToken = gatewayId != null ? ServerStore.RandomToken(16) : null;
                     order.AmountSentToGateway = store.AmountOf(order.Id);
                     order.FinalizedByUserDateTime = DateTimeOffset.UtcNow;
                     order.OrderStatus = OrderStatus.New;
@@ -145,25 +145,31 @@ namespace ApiServer
                     var draft = store.DraftOrderOf(order.UserId, true);
                     if (draft != order)
                         foreach (var detail in store.DetailsOf(order.Id))
-                            if (store.Find("MedicalDevice", detail.MedicalDeviceId.ToString())?.Data is JObject device && !(bool)device["IsDeleted"]
-                                && ((bool?)device["IsAvailableToOrder"] ?? false) && device["Price"]?.Type == JTokenType.Integer)
+                            if (store.Find("MedicalDevice", detail.MedicalDeviceId.ToString())?.Data is JObject device && IsOrderable(device))
                                 store.AddToOrder(draft, device, detail.Quantity);
-                    return Http.Json(Basket(store, Http.UserId(context)));
+                    return Http.Json(Basket(store, Http.UserGuid(context)));
                 }
             });
         }
 
-        private static object Basket(ServerStore store, string userId)
+        private static object Basket(ServerStore store, Guid userId)
         {
             lock (store.Gate)
             {
-                var draft = store.DraftOrderOf(Guid.Parse(userId), false);
-                return new { OrderId = draft?.Id, Count = draft == null ? 0 : store.DetailsOf(draft.Id).Sum(d => d.Quantity) };
+                var draft = store.DraftOrderOf(userId, false);
+                return new { OrderId = draft?.Id, Count = draft == null ? 0 : store.ItemCountOf(draft.Id) };
             }
         }
 
-        private static Order OrderOf(ServerStore store, HttpContext context, string orderId) =>
-            Guid.TryParse(orderId, out var id) ? store.Orders.FirstOrDefault(o => o.Id == id && !o.IsDeleted && o.UserId == Guid.Parse(Http.UserId(context))) : null;
+        /// <summary>A catalogue device the shop sells: there, not deleted, available to order, with a whole-number price.</summary>
+        private static bool IsOrderable(JObject device) =>
+            device != null && !(bool)device["IsDeleted"] && ((bool?)device["IsAvailableToOrder"] ?? false) && device["Price"]?.Type == JTokenType.Integer;
+
+        private static Order OrderOf(ServerStore store, HttpContext context, string orderId)
+        {
+            var userId = Http.UserGuid(context);
+            return Guid.TryParse(orderId, out var id) ? store.Orders.FirstOrDefault(o => o.Id == id && !o.IsDeleted && o.UserId == userId) : null;
+        }
 
         private static string PaymentUrl(HttpContext context, Order order) =>
             order.PaymentMethod == PaymentMethod.Online && order.PaymentStatus != PaymentStatus.Paid

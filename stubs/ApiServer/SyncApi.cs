@@ -75,7 +75,7 @@ namespace ApiServer
                 // Only the user's own row, and not its name or password: those change through the account endpoints.
                 if (existing == null)
                     return null;
-                foreach (var name in new[] { "FirstName", "LastName", "Email", "PhoneNumber" })
+                foreach (var name in ServerStore.EditableUserFields)
                     if (row.GetValue(name, StringComparison.OrdinalIgnoreCase) is JToken value)
                         existing.Data[name] = value;
                 store.Touch(entity, existing.Data);
