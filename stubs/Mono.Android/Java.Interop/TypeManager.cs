@@ -2,18 +2,12 @@
 namespace Java.Interop
 {
     using System;
-    using System.Collections.Generic;
 
     public static class TypeManager
     {
-        private static readonly List<(string[] Packages, Converter<string, Type>[] Lookups)> registered = new List<(string[], Converter<string, Type>[])>();
-
+        // Nothing reads the registrations, so they are not kept.
         public static void RegisterPackages(string[] packages, Converter<string, Type>[] lookups)
         {
-            lock (registered)
-            {
-                registered.Add((packages, lookups));
-            }
         }
 
         /// <summary>Entries are "java/type/Name:Managed.Type, Assembly"; null when the Java type has none.</summary>

@@ -44,8 +44,7 @@ namespace Prism.Common
         /// <summary>The page the user sees inside a container page (the page itself when it is not one).</summary>
         public static Page GetCurrentPage(Page page)
         {
-            var child = page == null ? null : GetShownChild(page);
-            return child == null ? page : GetCurrentPage(child);
+            return GetChain(page).LastOrDefault();
         }
 
         private static Page GetShownChild(Page page)

@@ -191,11 +191,7 @@ namespace Prism.Navigation
             {
                 PageUtilities.Invoke<INavigatedAware>(entry.Page, a => a.OnNavigatedTo(entry.Parameters));
             }
-            var destroyed = new HashSet<object>();
-            foreach (var page in plan.Removed)
-            {
-                PageUtilities.Destroy(page, destroyed);
-            }
+            DestroyRemoved(plan.Removed);
         }
 
         /// <summary>"../../X": pushes X onto the NavigationPage, then removes the page left and the ones below it, one per "..".</summary>
@@ -330,6 +326,12 @@ namespace Prism.Navigation
             PageUtilities.UpdateVisibility(before, after);
             PageUtilities.Invoke<INavigatedAware>(leaving, a => a.OnNavigatedFrom(backParameters));
             PageUtilities.Invoke<INavigatedAware>(after.LastOrDefault(), a => a.OnNavigatedTo(backParameters));
+            DestroyRemoved(removed);
+        }
+
+        /// <summary>Destroys the pages the navigation removed, each page and view model once.</summary>
+        private static void DestroyRemoved(IEnumerable<Page> removed)
+        {
             var destroyed = new HashSet<object>();
             foreach (var page in removed)
             {

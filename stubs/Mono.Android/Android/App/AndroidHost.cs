@@ -17,6 +17,7 @@ namespace Android.App
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> s_receivers = new List<(BroadcastReceiver, IntentFilter)>();
         static readonly Queue<Action> s_queue = new Queue<Action>();
         static readonly ConcurrentDictionary<Assembly, bool> s_isPackage = new ConcurrentDictionary<Assembly, bool>();
+        static readonly ConcurrentDictionary<Assembly, Type[]> s_packageTypes = new ConcurrentDictionary<Assembly, Type[]>();
         static bool s_draining;
         static bool s_smsListening;
 
@@ -43,10 +44,6 @@ namespace Android.App
         public static readonly List<int> KilledProcesses = new List<int>();
         public static int SmsRetrieverStarts { get; private set; }
         public static bool SmsRetrieverListening => s_smsListening;
-
-        public static event Action<Activity> ActivityResumed;
-        public static event Action<int> ProcessKilled;
-        internal static void RaiseProcessKilled(int pid) => ProcessKilled?.Invoke(pid);
 
         public static Activity CurrentActivity { get { lock (s_stack) return s_stack.LastOrDefault(); } }
         public static IReadOnlyList<Activity> Activities { get { lock (s_stack) return s_stack.ToList(); } }
@@ -83,7 +80,7 @@ namespace Android.App
         // Starts the activity marked MainLauncher, as the home screen does.
         public static Activity LaunchMainLauncher(Assembly assembly = null)
         {
-            var type = (assembly?.GetTypes() ?? PackageTypes()).FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+            var type = (assembly?.GetTypes() ?? PackageTypes()).FirstOrDefault(IsMainLauncher)
                 ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
             var intent = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
             return Launch(type, intent);
@@ -95,20 +92,17 @@ namespace Android.App
 
         public static void PressBack() => Post(() => CurrentActivity?.OnBackPressed());
 
+        // Records the intent, then starts a copy of it on the main looper (the activity, or null while another callback runs).
         static Activity Start(Intent intent)
         {
             lock (StartedActivities) StartedActivities.Add(intent);
+            var copy = new Intent(intent);
             Activity result = null;
-            Post(() => result = StartCore(new Intent(intent)));
+            Post(() => result = StartCore(copy));
             return result;
         }
 
-        internal static void StartActivity(Context context, Intent intent)
-        {
-            lock (StartedActivities) StartedActivities.Add(intent);
-            var copy = new Intent(intent);
-            Post(() => StartCore(copy));
-        }
+        internal static void StartActivity(Context context, Intent intent) => Start(intent);
 
         static Activity StartCore(Intent intent)
         {
@@ -146,7 +140,6 @@ namespace Android.App
             {
                 activity.PerformStart(false);
                 activity.PerformResume();
-                ActivityResumed?.Invoke(activity);
             }
             if (top != null && top.IsStarted && !activity.IsFinishing) top.PerformStop();
             return activity;
@@ -155,7 +148,7 @@ namespace Android.App
         static void Resume(Activity a)
         {
             if (!a.IsStarted) a.PerformStart(true);
-            if (!a.IsResumed) { a.PerformResume(); ActivityResumed?.Invoke(a); }
+            if (!a.IsResumed) a.PerformResume();
         }
 
         internal static void Destroy(Activity a)
@@ -172,7 +165,7 @@ namespace Android.App
         static Type ResolveActivity(Intent intent)
         {
             if (intent.Action == Intent.ActionMain && intent.HasCategory(Intent.CategoryLauncher))
-                return PackageTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+                return PackageTypes().FirstOrDefault(IsMainLauncher);
             return PackageTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => Matches(f, intent)));
         }
@@ -182,12 +175,20 @@ namespace Android.App
             && (f.DataScheme == null ? intent.Data == null : intent.Data?.Scheme == f.DataScheme)
             && (intent.Categories ?? new string[0]).All(c => f.Categories?.Contains(c) == true);
 
-        // Types of the loaded assemblies that are built against this Android (the app's "package").
+        static bool IsMainLauncher(Type t) => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true;
+
+        // Types of the loaded assemblies that are built against this Android (the app's "package"); each assembly's are looked up once.
         internal static IEnumerable<Type> PackageTypes() =>
             AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => s_isPackage.GetOrAdd(a, x => !x.IsDynamic && x.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")))
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .Where(t => !t.IsAbstract);
+                .SelectMany(a => s_packageTypes.GetOrAdd(a, LoadPackageTypes));
+
+        static Type[] LoadPackageTypes(Assembly a)
+        {
+            IEnumerable<Type> types;
+            try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null); }
+            return types.Where(t => !t.IsAbstract).ToArray();
+        }
 
         public static void SendBroadcast(Intent intent)
         {
@@ -217,13 +218,19 @@ namespace Android.App
             lock (StartedServices) StartedServices.Add(intent);
             if (intent.Component == null) return null;
             var copy = new Intent(intent);
+            RunService<Service>(copy.Component.Type, service => service.OnStartCommand(copy, 0, StartedServices.Count));
+            return intent.Component;
+        }
+
+        // On the main looper: creates the service, runs its OnCreate, then starts it.
+        internal static void RunService<TService>(Type serviceType, Action<TService> start) where TService : Service
+        {
             Post(() =>
             {
-                var service = (Service)Activator.CreateInstance(copy.Component.Type, true);
+                var service = (TService)Activator.CreateInstance(serviceType, true);
                 service.OnCreate();
-                service.OnStartCommand(copy, 0, StartedServices.Count);
+                start(service);
             });
-            return intent.Component;
         }
 
         internal static Java.Lang.Object GetSystemService(string name) => name switch

@@ -1,5 +1,4 @@
 // Stands in for android.app.job (JobScheduler, JobInfo, JobService, JobParameters): jobs are kept and run when the host says so.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -71,12 +70,7 @@ namespace Android.App.Job
             JobInfo job;
             lock (_jobs) { job = _jobs.FirstOrDefault(j => j.Id == jobId); if (job != null) _jobs.Remove(job); }
             if (job == null) return false;
-            AndroidHost.Post(() =>
-            {
-                var service = (JobService)Activator.CreateInstance(job.Service.Type, true);
-                service.OnCreate();
-                service.OnStartJob(new JobParameters(job.Id, new PersistableBundle(job.Extras)));
-            });
+            AndroidHost.RunService<JobService>(job.Service.Type, service => service.OnStartJob(new JobParameters(job.Id, new PersistableBundle(job.Extras))));
             return true;
         }
 

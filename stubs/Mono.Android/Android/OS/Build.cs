@@ -31,7 +31,6 @@ namespace Android.OS
         public static void KillProcess(int pid)
         {
             lock (Android.App.AndroidHost.KilledProcesses) Android.App.AndroidHost.KilledProcesses.Add(pid);
-            Android.App.AndroidHost.RaiseProcessKilled(pid);
         }
     }
 }

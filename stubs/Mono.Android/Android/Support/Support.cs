@@ -53,12 +53,7 @@ namespace Android.Support.V4.App
             var type = cls.Type;
             var copy = new Intent(work);
             lock (Enqueued) Enqueued.Add((type, jobId, copy));
-            AndroidHost.Post(() =>
-            {
-                var service = (JobIntentService)System.Activator.CreateInstance(type, true);
-                service.OnCreate();
-                service.OnHandleWork(copy);
-            });
+            AndroidHost.RunService<JobIntentService>(type, service => service.OnHandleWork(copy));
         }
     }
 }

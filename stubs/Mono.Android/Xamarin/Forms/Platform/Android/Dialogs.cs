@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms.Platform.Android's alert and action-sheet popups: each is recorded and answered as the user would, with the answer a test queued.
+// Stands in for Xamarin.Forms.Platform.Android's alert and action-sheet popups: each is recorded and stays open until a test answers it as the user would (Dialog.Tap).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +24,7 @@ namespace Xamarin.Forms.Platform.Android
         public bool IsOpen { get; private set; } = true;
         public string Answer { get; private set; }
 
-        // The user taps a button (for an alert, true = Accept, false = Cancel).
+        // The user taps a button.
         public void Tap(string button)
         {
             if (!IsOpen) throw new InvalidOperationException("The dialog is closed.");
@@ -35,24 +35,17 @@ namespace Xamarin.Forms.Platform.Android
             else _sheet.SetResult(button);
         }
 
-        public void Tap(bool accept) => Tap(accept ? Accept ?? Cancel : Cancel ?? Accept);
-
         public override string ToString() =>
             (IsAlert ? "Alert" : "ActionSheet") + $" \"{Title}\"" + (Message != null ? $": {Message}" : "") + " [" + string.Join(" | ", Buttons) + "]";
     }
 
     public static class Dialogs
     {
-        static readonly Queue<object> s_answers = new Queue<object>();
         static bool s_subscribed;
 
         public static List<Dialog> Shown { get; } = new List<Dialog>();
         public static IReadOnlyList<Dialog> Open { get { lock (Shown) return Shown.Where(d => d.IsOpen).ToList(); } }
         public static event Action<Dialog> Opened;
-
-        // Queues how the user will answer the next dialogs: a button text, or true/false for accept/cancel.
-        public static void Answer(string button) { lock (s_answers) s_answers.Enqueue(button); }
-        public static void Answer(bool accept) { lock (s_answers) s_answers.Enqueue(accept); }
 
         internal static void Subscribe()
         {
@@ -66,20 +59,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (Shown) Shown.Add(dialog);
             Opened?.Invoke(dialog);
-            object answer = null;
-            lock (s_answers) if (s_answers.Count > 0) answer = s_answers.Dequeue();
-            try
-            {
-                if (answer is bool b) dialog.Tap(b);
-                else if (answer is string s) dialog.Tap(s);
-            }
-            catch (ArgumentException e) { Console.WriteLine("Dialog left open: " + e.Message); }
         }
 
         internal static void Reset()
         {
             lock (Shown) Shown.Clear();
-            lock (s_answers) s_answers.Clear();
         }
     }
 }

@@ -87,8 +87,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void OnBackPressed()
         {
-            var modal = _application?.MainPage?.Navigation.ModalStack;
-            var top = modal?.Count > 0 ? modal.Last() : _application?.MainPage;
+            var top = FormsPlatform.TopPage(_application);
             if (top?.SendBackButtonPressed() == true) return;
             base.OnBackPressed();
         }

@@ -89,8 +89,7 @@ namespace Xamarin.Forms.Platform.Android
             var app = Application;
             if (app == null) return;
             var chain = new List<Page>();
-            var modal = app.MainPage?.Navigation.ModalStack;
-            for (var p = modal?.Count > 0 ? modal.Last() : app.MainPage; p != null; p = Inner(p))
+            for (var p = TopPage(app); p != null; p = Inner(p))
                 chain.Add(p);
 
             var old = s_chain;
@@ -110,6 +109,13 @@ namespace Xamarin.Forms.Platform.Android
 
             if (shown != null) PageShown?.Invoke(shown);
             foreach (var p in chain) Render(p);
+        }
+
+        // The page shown on top: the last modal page, else MainPage.
+        internal static Page TopPage(Application app)
+        {
+            var modal = app?.MainPage?.Navigation.ModalStack;
+            return modal?.Count > 0 ? modal.Last() : app?.MainPage;
         }
 
         static Page Inner(Page p) => p switch
