@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using StandIns.Shared;
 
 namespace Microsoft.AppCenter
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using Plugin.Settings.Abstractions;
+using StandIns.Shared;
 
 namespace Plugin.Settings.Abstractions
 {
@@ -78,17 +79,7 @@ namespace Plugin.Settings
 
         private static void Save(string fileName, Dictionary<string, string> values)
         {
-            var path = PathOf(fileName);
-            var temp = path + ".tmp";
-            File.WriteAllText(temp, JsonConvert.SerializeObject(values, Formatting.Indented));
-            if (File.Exists(path))
-            {
-                File.Replace(temp, path, null);
-            }
-            else
-            {
-                File.Move(temp, path);
-            }
+            DeviceFolder.SaveAtomically(PathOf(fileName), JsonConvert.SerializeObject(values, Formatting.Indented));
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for Realm's configurations: they name the database file, which lives in the device's data folder.
 using System.IO;
+using StandIns.Shared;
 
 namespace Realms
 {
@@ -17,8 +18,6 @@ namespace Realms
         /// placed in the device's data folder as it is when asked.
         /// </summary>
         public string DatabasePath => Path.GetFullPath(Path.Combine(DeviceFolder.Path, _optionalPath ?? "default.realm"));
-
-        public ulong SchemaVersion { get; set; }
     }
 
     public class RealmConfiguration : RealmConfigurationBase

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns.Shared;
 
 namespace Realms
 {
@@ -386,16 +387,7 @@ namespace Realms
         private void Save(JObject root)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_path));
-            var temp = _path + ".tmp";
-            File.WriteAllText(temp, root.ToString(Formatting.Indented));
-            if (File.Exists(_path))
-            {
-                File.Replace(temp, _path, null);
-            }
-            else
-            {
-                File.Move(temp, _path);
-            }
+            DeviceFolder.SaveAtomically(_path, root.ToString(Formatting.Indented));
         }
 
         private sealed class Table

@@ -19,9 +19,6 @@ namespace Xamarin.Essentials
         /// <summary>Every address the browser was asked to open, in order.</summary>
         public static List<Uri> Opened { get; } = new List<Uri>();
 
-        /// <summary>Where the browser's last page ended up (after redirects), or null if it could not be loaded.</summary>
-        public static Uri LastPage { get; private set; }
-
         /// <summary>
         /// Receives links in the app's scheme (ralronex:), as Android hands them to the activity whose
         /// intent filter names the scheme. Set by the Android stand-in.
@@ -39,7 +36,6 @@ namespace Xamarin.Essentials
             {
                 Opened.Add(uri);
             }
-            LastPage = null;
             for (var hops = 0; hops < 20; hops++)
             {
                 if (uri.Scheme == "ralronex")
@@ -67,7 +63,6 @@ namespace Xamarin.Essentials
                     var status = (int)response.StatusCode;
                     if (status < 300 || status > 399 || response.Headers.Location == null)
                     {
-                        LastPage = uri;
                         Console.WriteLine($"Browser: showing {uri} ({status})");
                         return;
                     }
@@ -79,7 +74,6 @@ namespace Xamarin.Essentials
 
         private static Task OpenInAppAsync(Uri link)
         {
-            LastPage = link;
             var handler = AppLinkHandler;
             if (handler == null)
             {

@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Essentials FileSystem: package assets come from the Assets folder beside the running app, app folders from the device's data folder.
 using System.IO;
 using System.Threading.Tasks;
+using StandIns.Shared;
 
 namespace Xamarin.Essentials
 {
