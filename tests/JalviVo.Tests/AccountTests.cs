@@ -2,9 +2,7 @@ namespace JalviVo.Tests
 {
     using System.Linq;
     using Android.App;
-    using ApiServer;
     using JalviVo.Views;
-    using Microsoft.Extensions.DependencyInjection;
     using Realms;
     using Xunit;
 
@@ -14,8 +12,6 @@ namespace JalviVo.Tests
         private readonly ServerFixture server;
 
         public AccountTests(ServerFixture server) => this.server = server;
-
-        private ServerStore Store => server.App.Services.GetRequiredService<ServerStore>();
 
         [Fact]
         public void LogInWithUserNameAndPasswordSyncsAndOpensHome()
@@ -36,7 +32,7 @@ namespace JalviVo.Tests
             Phone.Tap("LoginCommand");
             Phone.WaitForPage<VerificationCodePage>();
 
-            var sms = Store.SentSms.Last(message => message.Phone == "09123334455");
+            var sms = server.Store.SentSms.Last(message => message.Phone == "09123334455");
             Assert.True(AndroidHost.DeliverSms(sms.Text));
 
             Phone.WaitForPage<HomePage>();
@@ -52,7 +48,7 @@ namespace JalviVo.Tests
             Phone.Type("PhoneNumber", "09123334466");
             Phone.Tap("LoginCommand");
             Phone.WaitForPage<VerificationCodePage>();
-            var code = Store.SentSms.Last(message => message.Phone == "09123334466").Code;
+            var code = server.Store.SentSms.Last(message => message.Phone == "09123334466").Code;
 
             ((ViewModels.VerificationCodePageViewModel)Phone.CurrentPage.BindingContext).VerificationCode = code == "1111" ? "2222" : "1111";
 
@@ -64,9 +60,7 @@ namespace JalviVo.Tests
         public void WrongOrMissingPasswordShowsTheMessagesAndOfflineLoginUsesTheStoredHash()
         {
             Phone.Start(server);
-            Phone.WaitForPage<LoginByPhoneNumberPage>();
-            Phone.Tap("LoginByUsernameAndPasswordCommand");
-            Phone.WaitForPage<LoginPage>();
+            Phone.OpenLoginPage();
 
             Phone.Type("UserName", "demo");
             Phone.Tap("LoginCommand");
@@ -85,12 +79,8 @@ namespace JalviVo.Tests
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
             try
             {
-                Phone.WaitForPage<LoginByPhoneNumberPage>();
-                Phone.Tap("LoginByUsernameAndPasswordCommand");
-                Phone.WaitForPage<LoginPage>();
-                Phone.Type("UserName", "demo");
-                Phone.Type("Password", "demo123");
-                Phone.Tap("LoginCommand");
+                Phone.OpenLoginPage();
+                Phone.SubmitLogin("demo", "demo123");
                 Phone.WaitForPage<HomePage>();
             }
             finally
@@ -103,9 +93,7 @@ namespace JalviVo.Tests
         public void RegisterCreatesAnAccountThatCanLogIn()
         {
             Phone.Start(server);
-            Phone.WaitForPage<LoginByPhoneNumberPage>();
-            Phone.Tap("LoginByUsernameAndPasswordCommand");
-            Phone.WaitForPage<LoginPage>();
+            Phone.OpenLoginPage();
             Phone.Tap("RegisterUserCommand");
             Phone.WaitForPage<RegisterPage>();
 
@@ -119,10 +107,8 @@ namespace JalviVo.Tests
             Phone.Answer(Strings.Resources.Ok);
 
             Phone.WaitForPage<LoginPage>();
-            Assert.Equal("reza@example.com", (string)Store.FindUserByName("reza")["Email"]);
-            Phone.Type("UserName", "reza");
-            Phone.Type("Password", "secret1");
-            Phone.Tap("LoginCommand");
+            Assert.Equal("reza@example.com", (string)server.Store.FindUserByName("reza")["Email"]);
+            Phone.SubmitLogin("reza", "secret1");
             Phone.WaitForPage<HomePage>();
         }
 
@@ -130,22 +116,20 @@ namespace JalviVo.Tests
         public void ResetPasswordSendsTheMailToAKnownAddress()
         {
             Phone.Start(server);
-            Phone.WaitForPage<LoginByPhoneNumberPage>();
-            Phone.Tap("LoginByUsernameAndPasswordCommand");
-            Phone.WaitForPage<LoginPage>();
+            Phone.OpenLoginPage();
             Phone.Tap("ResetPasswordCommand");
             Phone.WaitForPage<ResetPasswordPage>();
-            var mailsBefore = Store.SentMails.Count;
+            var mailsBefore = server.Store.SentMails.Count;
 
             Phone.Type("Email", "nobody@example.com");
             Phone.Tap("ResetPasswordCommand");
             Phone.Answer(Strings.Resources.Ok);
-            Assert.Equal(mailsBefore, Store.SentMails.Count);
+            Assert.Equal(mailsBefore, server.Store.SentMails.Count);
 
             Phone.Type("Email", "demo@example.com");
             Phone.Tap("ResetPasswordCommand");
             Phone.Answer(Strings.Resources.Ok);
-            Assert.Equal(mailsBefore + 1, Store.SentMails.Count);
+            Assert.Equal(mailsBefore + 1, server.Store.SentMails.Count);
             Phone.WaitForPage<LoginPage>();
         }
 
@@ -182,7 +166,7 @@ namespace JalviVo.Tests
             Phone.Tap("SaveCommand");
             Phone.WaitForPage<HomePage>();
 
-            Assert.Equal(182, (int)Store.ProfileOf(Helpers.Settings.CurrentUserId)["Height"]);
+            Assert.Equal(182, (int)server.Store.ProfileOf(Helpers.Settings.CurrentUserId)["Height"]);
             Assert.Equal(182, Realm.GetInstance(App.RealmConfiguration).All<Models.UserProfile>().Single().Height);
         }
 
@@ -198,7 +182,7 @@ namespace JalviVo.Tests
             Phone.Answer("بله");
 
             Phone.WaitForPage<LoginByPhoneNumberPage>();
-            Assert.NotNull(Store.Find("Weight", weight.Id));
+            Assert.NotNull(server.Store.Find("Weight", weight.Id));
             Assert.Null(Helpers.Settings.LoginCredentials);
         }
 

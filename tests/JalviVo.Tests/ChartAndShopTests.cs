@@ -7,16 +7,14 @@ namespace JalviVo.Tests
     using System.Net.Http;
     using Android.App;
     using Android.Content;
-    using ApiServer;
     using JalviVo.Models;
     using JalviVo.Views;
-    using Microsoft.Extensions.DependencyInjection;
-    using Newtonsoft.Json.Linq;
     using Realms;
     using Syncfusion.SfChart.XForms;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xunit;
+    using static JalviVo.Tests.ServerFixture;
 
     /// <summary>
     /// The chart, notebook and sharing jobs (issue 9) and the medical device and shop jobs
@@ -25,9 +23,7 @@ namespace JalviVo.Tests
     [Collection("server")]
     public class ChartAndShopTests
     {
-        private const string AccuChek = "c015ec6b-edec-4f91-bb73-5f1a07dfba2a";
         private const string OneTouch = "7d9daa14-57e1-4612-8a2c-dd4f0c7a6093";
-        private const string OmronM3 = "cc19d6f5-0346-4cbf-bafe-98161e3f0295";
         private static readonly Guid Tehran = Guid.Parse("5f42756f-2e11-48fa-be70-ce6a73e40dc0");
         private static readonly Guid Mashhad = Guid.Parse("5ba569da-8cfa-4a2c-8366-8adda81638fc");
 
@@ -37,18 +33,16 @@ namespace JalviVo.Tests
 
         private static Realm Db => Realm.GetInstance(App.RealmConfiguration);
 
-        private ServerStore Store => server.App.Services.GetRequiredService<ServerStore>();
-
         // ---- charts, notebook and sharing ----
 
         [Fact]
         public void ChartMenusOpenEachChartPage()
         {
-            LogInAsNewUser();
+            server.LogInAsNewUser();
 
             Phone.Tap("NavigateToCommand", "AllChartsOverviewPage");
             Phone.WaitForPage<AllChartsOverviewPage>();
-            OpensEach(new[]
+            Phone.OpensEach(new[]
             {
                 ("میانگین و وضعیت قند خون", typeof(BloodGlucoseChartPage)), ("نمودار قند خون من", typeof(MyBloodGlucoseChartPage)),
                 ("نمودار CGM", typeof(CGMChartPage)), ("دفترچه قند خون روزانه", typeof(MyBloodGlucoseNotebookPage)),
@@ -57,7 +51,7 @@ namespace JalviVo.Tests
 
             Phone.TapMenu("قند خون", "نمودار های قند خون");
             Phone.WaitForPage<BloodGlucoseChartsPage>();
-            OpensEach(new[]
+            Phone.OpensEach(new[]
             {
                 ("میانگین و وضعیت قند خون", typeof(BloodGlucoseChartPage)), ("نمودار قند خون من", typeof(MyBloodGlucoseChartPage)),
                 ("نمودار CGM", typeof(CGMChartPage)), ("دفترچه قند خون روزانه", typeof(MyBloodGlucoseNotebookPage)),
@@ -67,7 +61,7 @@ namespace JalviVo.Tests
         [Fact]
         public void AverageAndInRangeStatisticsFollowRangeAndMealAndAreSharedAsALink()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 // Limits: before a meal 70..130, after a meal 70..180.
                 Reading(user, "101", 100, 0);
@@ -113,7 +107,7 @@ namespace JalviVo.Tests
         [Fact]
         public void PerTestStateChartShowsASeriesPerStateAndIsSharedAsALink()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 Reading(user, "101", 90, 3);
                 Reading(user, "101", 110, 1);
@@ -142,7 +136,7 @@ namespace JalviVo.Tests
         [Fact]
         public void ContinuousChartShowsAllReadingsButHbA1cAndIsSharedAsALink()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 Reading(user, "501", 140, 1);
                 Reading(user, "101", 95, 2);
@@ -168,12 +162,12 @@ namespace JalviVo.Tests
         [Fact]
         public void BloodPressureAndWeightChartsPlotTheReadingsOldestFirst()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
-                Seed("BloodPressure", user, new { SbValue = 135, DbValue = 85, TestDate = DateTimeOffset.Now.AddDays(-1) });
-                Seed("BloodPressure", user, new { SbValue = 120, DbValue = 80, TestDate = DateTimeOffset.Now.AddDays(-5) });
-                Seed("Weight", user, new { Value = 71.5, MeasuermentTime = DateTimeOffset.Now.AddDays(-2) });
-                Seed("Weight", user, new { Value = 73.0, MeasuermentTime = DateTimeOffset.Now.AddDays(-9) });
+                server.Seed("BloodPressure", user, new { SbValue = 135, DbValue = 85, TestDate = DateTimeOffset.Now.AddDays(-1) });
+                server.Seed("BloodPressure", user, new { SbValue = 120, DbValue = 80, TestDate = DateTimeOffset.Now.AddDays(-5) });
+                server.Seed("Weight", user, new { Value = 71.5, MeasuermentTime = DateTimeOffset.Now.AddDays(-2) });
+                server.Seed("Weight", user, new { Value = 73.0, MeasuermentTime = DateTimeOffset.Now.AddDays(-9) });
             });
 
             Phone.TapMenu("فشار خون", "نمودار فشار خون من");
@@ -199,12 +193,12 @@ namespace JalviVo.Tests
         public void NotebookOfADateRangeIsViewedPrintedAndSharedAsAPdf()
         {
             var today = DateTime.Today;
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 Reading(user, "101", 95, 0, 8);
                 Reading(user, "201", 190, 0, 10);
                 Reading(user, "301", 111, 5, 12);
-                Seed("Weight", user, new { Value = 72.5, MeasuermentTime = new DateTimeOffset(today.AddHours(7)) });
+                server.Seed("Weight", user, new { Value = 72.5, MeasuermentTime = new DateTimeOffset(today.AddHours(7)) });
             });
             Phone.TapMenu("قند خون", "دفترچه قند خون روزانه");
             Phone.WaitForPage<MyBloodGlucoseNotebookPage>();
@@ -244,10 +238,10 @@ namespace JalviVo.Tests
         [Fact]
         public void MyDevicesAreListedByTypeAndOneIsTurnedOn()
         {
-            var user = LogInAsNewUser(id =>
+            var user = server.LogInAsNewUser(id =>
             {
-                Seed("UserMedicalDevice", id, new { MedicalDeviceId = AccuChek, IsActive = true, CreatedById = id });
-                Seed("UserMedicalDevice", id, new { MedicalDeviceId = OmronM3, IsActive = false, CreatedById = id });
+                server.Seed("UserMedicalDevice", id, new { MedicalDeviceId = AccuChek, IsActive = true, CreatedById = id });
+                server.Seed("UserMedicalDevice", id, new { MedicalDeviceId = OmronM3, IsActive = false, CreatedById = id });
             });
             Phone.TapMenu("تجهیزات پزشکی");
             Phone.WaitForPage<MedicalDevicesPage>();
@@ -263,14 +257,14 @@ namespace JalviVo.Tests
             Assert.Equal("آیا مایل به فعال سازی دستگاه زیر می باشید؟", question.Title);
             Assert.Equal("Omron/M3", question.Message);
             Phone.WaitUntil(() => Shown<Models.DTO.UserMedicalDeviceShowDto>("BloodPressureDevices").Single().IsActive, 20, "the list to show the device on");
-            Assert.True((bool)Store.Visible("UserMedicalDevice", user).Single(row => (string)row.Data["MedicalDeviceId"] == OmronM3).Data["IsActive"]);
+            Assert.True((bool)server.Store.Visible("UserMedicalDevice", user).Single(row => (string)row.Data["MedicalDeviceId"] == OmronM3).Data["IsActive"]);
             Phone.WaitUntil(() => Db.All<UserMedicalDevice>().ToList().Single(d => d.MedicalDeviceId == OmronM3).IsActive, 20, "the sync to bring the change");
         }
 
         [Fact]
         public void ADeviceOfATypeIsFoundByBrandAndModelAndAdded()
         {
-            var user = LogInAsNewUser(id => Seed("UserMedicalDevice", id, new { MedicalDeviceId = AccuChek, IsActive = true, CreatedById = id }));
+            var user = server.LogInAsNewUser(id => server.Seed("UserMedicalDevice", id, new { MedicalDeviceId = AccuChek, IsActive = true, CreatedById = id }));
             Phone.TapMenu("تجهیزات پزشکی");
             Phone.WaitForPage<MedicalDevicesPage>();
             Phone.WaitUntil(() => Shown<Models.DTO.UserMedicalDeviceShowDto>("BloodGlucoseDevices").Length == 1, 20, "the devices to load");
@@ -294,14 +288,14 @@ namespace JalviVo.Tests
 
             Phone.WaitForPage<MedicalDevicesPage>();
             Phone.WaitUntil(() => Shown<Models.DTO.UserMedicalDeviceShowDto>("BloodGlucoseDevices").Length == 2, 20, "the new device in the list");
-            Assert.True((bool)Store.Visible("UserMedicalDevice", user).Single(row => (string)row.Data["MedicalDeviceId"] == OneTouch).Data["IsActive"]);
+            Assert.True((bool)server.Store.Visible("UserMedicalDevice", user).Single(row => (string)row.Data["MedicalDeviceId"] == OneTouch).Data["IsActive"]);
             Assert.Contains(Db.All<UserMedicalDevice>().ToList(), device => device.MedicalDeviceId == OneTouch);
         }
 
         [Fact]
         public void ProductsAreBrowsedAndOneIsAddedToTheBasket()
         {
-            var user = LogInAsNewUser();
+            var user = server.LogInAsNewUser();
             Phone.Tap("ShowBasketCommand");
             Phone.WaitForPage<CheckoutBasketPage>();
             Assert.True(Phone.Find<Label>(label => label.Text == "سبد خرید شما خالی است").IsVisible);
@@ -319,7 +313,7 @@ namespace JalviVo.Tests
             Phone.Tap("AddToBasketCommand");
             Assert.Equal("محصول به سبد خرید شما اضافه شد", Phone.Answer(JalviVo.Strings.Resources.Ok).Message);
             Phone.WaitForPage<ProductsPage>();
-            var row = Store.DetailsOf(Store.DraftOrderOf(Guid.Parse(user), false).Id).Single();
+            var row = server.Store.DetailsOf(server.Store.DraftOrderOf(Guid.Parse(user), false).Id).Single();
             Assert.Equal((Guid.Parse(OneTouch), 1, 3900000), (row.MedicalDeviceId, row.Quantity, row.UnitPrice));
             Assert.Equal(1, Helpers.Settings.BasketCount);
         }
@@ -327,7 +321,7 @@ namespace JalviVo.Tests
         [Fact]
         public void BasketQuantityIsChangedAndARowRemoved()
         {
-            var user = LogInAsNewUser(id => Basket(id, (OneTouch, 1), (OmronM3, 1)));
+            var user = server.LogInAsNewUser(id => server.Basket(id, (OneTouch, 1), (OmronM3, 1)));
             var page = OpenBasket();
             Assert.Contains("10,100,000", Phone.Texts(page));
 
@@ -335,22 +329,22 @@ namespace JalviVo.Tests
             RowOf(oneTouch).Descendants().OfType<Picker>().Single().SelectedItem = 3;
             Phone.WaitUntil(() => Phone.Texts(page).Contains("17,900,000"), 20, "the new total");
             Assert.Contains("11,700,000", Phone.Texts(RowOf(oneTouch)));
-            Phone.WaitUntil(() => Store.OrderDetails.Single(d => d.Id == oneTouch.OrderDetailId).Quantity == 3, 20, "the quantity to reach the server");
+            Phone.WaitUntil(() => server.Store.OrderDetails.Single(d => d.Id == oneTouch.OrderDetailId).Quantity == 3, 20, "the quantity to reach the server");
 
             var omron = Shown<OrderDetailInfoRowData>("OrderDetails").Single(row => row.Title.Contains("امرن"));
             ((Button)RowOf(omron).Descendants().Single(view => view is Button)).SendClicked();
             Phone.WaitUntil(() => Shown<OrderDetailInfoRowData>("OrderDetails").Length == 1, 20, "the row to go");
             Assert.Contains("11,700,000", Phone.Texts(page));
-            Assert.True(Store.OrderDetails.Single(d => d.Id == omron.OrderDetailId).IsDeleted);
+            Assert.True(server.Store.OrderDetails.Single(d => d.Id == omron.OrderDetailId).IsDeleted);
             Assert.Equal(3, Helpers.Settings.BasketCount);
         }
 
         [Fact]
         public void ADeliveryAddressIsAddedWithAMapPinAndChosen()
         {
-            var user = LogInAsNewUser(id =>
+            var user = server.LogInAsNewUser(id =>
             {
-                Basket(id, (OneTouch, 1));
+                server.Basket(id, (OneTouch, 1));
                 Address(id, Tehran, "خیابان آزادی، پلاک ۵", main: true);
             });
             OpenBasket();
@@ -376,7 +370,7 @@ namespace JalviVo.Tests
 
             Phone.WaitForPage<SelectUserAddressPage>();
             Phone.WaitUntil(() => Phone.Texts(Phone.CurrentPage).Contains("بلوار سجاد، پلاک ۱۰"), 20, "the new address in the list");
-            var saved = Store.UserAddresses.Single(a => a.UserId == Guid.Parse(user) && a.Address == "بلوار سجاد، پلاک ۱۰");
+            var saved = server.Store.UserAddresses.Single(a => a.UserId == Guid.Parse(user) && a.Address == "بلوار سجاد، پلاک ۱۰");
             Assert.Equal((Mashhad, "9177948974", "05138001234", "36.3152,59.5663", false),
                 (saved.CityId, saved.PostalCode, saved.PhoneNumber, saved.GEOLocation, saved.IsMainPostalAddress));
             Assert.Contains("مشهد", Phone.Texts(Phone.CurrentPage));
@@ -394,9 +388,9 @@ namespace JalviVo.Tests
         [Fact]
         public void AnOrderIsPlacedToBePaidOnDelivery()
         {
-            var user = LogInAsNewUser(id =>
+            var user = server.LogInAsNewUser(id =>
             {
-                Basket(id, (OmronM3, 2));
+                server.Basket(id, (OmronM3, 2));
                 Address(id, Mashhad, "بلوار سجاد، پلاک ۱۰", main: true);
             });
             var opened = Browser.Opened.Count;
@@ -412,7 +406,7 @@ namespace JalviVo.Tests
             Phone.Answer(JalviVo.Strings.Resources.Yes);
 
             var page = Phone.WaitForPage<ShowOrderDetailPage>();
-            var order = Store.Orders.Single(o => o.UserId == Guid.Parse(user));
+            var order = server.Store.Orders.Single(o => o.UserId == Guid.Parse(user));
             var placed = Phone.Answer("تایید");
             Assert.Equal("سفارش شما با موفقیت ثبت شد", placed.Title);
             Assert.StartsWith($"شماره سفارش شما {order.OrderNumber} می باشد.", placed.Message);
@@ -425,15 +419,15 @@ namespace JalviVo.Tests
             Assert.Contains(Phone.Texts(page), text => text?.StartsWith("مشهد، بلوار سجاد، پلاک ۱۰") == true);
             Assert.Equal(opened, Browser.Opened.Count);
             Assert.Equal(0, Helpers.Settings.BasketCount);
-            Assert.Null(Store.DraftOrderOf(Guid.Parse(user), false));
+            Assert.Null(server.Store.DraftOrderOf(Guid.Parse(user), false));
         }
 
         [Fact]
         public void ReturnFromThePaymentPageShowsTheFailureThenThePaidOrder()
         {
-            var user = LogInAsNewUser(id =>
+            var user = server.LogInAsNewUser(id =>
             {
-                Basket(id, (OneTouch, 1));
+                server.Basket(id, (OneTouch, 1));
                 Address(id, Tehran, "خیابان آزادی، پلاک ۵", main: true);
             });
             ToFinalizing();
@@ -445,7 +439,7 @@ namespace JalviVo.Tests
             // The bank page (unpaid) sends the browser back to the app, which says so.
             var failed = Phone.Answer("تایید");
             Assert.Equal("پرداخت شما ناموفق بوده است.", failed.Title);
-            var order = Store.Orders.Single(o => o.UserId == Guid.Parse(user));
+            var order = server.Store.Orders.Single(o => o.UserId == Guid.Parse(user));
             var payment = Browser.Opened.Last();
             Assert.Equal($"{server.BaseUri}payment/{order.Id}", payment.GetLeftPart(UriPartial.Path));
             Assert.Equal(ApiServer.PaymentStatus.UnsuccessfulPayment, order.PaymentStatus);
@@ -456,7 +450,7 @@ namespace JalviVo.Tests
             var details = Phone.WaitForPage<ShowOrderDetailPage>();
 
             // Paid after all: going back to the bank page returns to the order, shown as paid.
-            Assert.True(Store.MarkPaid(order.Id));
+            Assert.True(server.Store.MarkPaid(order.Id));
             Browser.OpenAsync(payment, BrowserLaunchMode.External).Wait();
             Assert.Equal("سفارش شما با موفقیت ثبت شد", Phone.Answer("تایید").Title);
             var paid = Phone.WaitForPage<ShowOrderDetailPage>();
@@ -468,14 +462,14 @@ namespace JalviVo.Tests
         [Fact]
         public void OrderHistoryListsPlacedOrdersAndOneIsOrderedAgain()
         {
-            var user = LogInAsNewUser(id =>
+            var user = server.LogInAsNewUser(id =>
             {
                 PastOrder(id, (OmronM3, 1), (OneTouch, 2));
-                Basket(id, (AccuChek, 1));
+                server.Basket(id, (AccuChek, 1));
             });
             Phone.TapMenu("پروفایل", "سوابق سفارش ها");
             var page = Phone.WaitForPage<OrdersPage>();
-            var placed = Store.Orders.Single(o => o.UserId == Guid.Parse(user) && o.OrderStatus != ApiServer.OrderStatus.Draft);
+            var placed = server.Store.Orders.Single(o => o.UserId == Guid.Parse(user) && o.OrderStatus != ApiServer.OrderStatus.Draft);
             // The basket is no placed order.
             Phone.WaitUntil(() => Phone.Texts(page).Contains($"شماره سفارش: {placed.OrderNumber}"), 20, "the orders to load");
             Assert.Single(Phone.Texts(page), text => text.StartsWith("شماره سفارش"));
@@ -493,10 +487,10 @@ namespace JalviVo.Tests
         [Fact]
         public void AnOrdersDetailsAreShownAndItIsOrderedAgain()
         {
-            var user = LogInAsNewUser(id => PastOrder(id, (OneTouch, 2)));
+            var user = server.LogInAsNewUser(id => PastOrder(id, (OneTouch, 2)));
             Phone.TapMenu("پروفایل", "سوابق سفارش ها");
             Phone.WaitForPage<OrdersPage>();
-            var placed = Store.Orders.Single(o => o.UserId == Guid.Parse(user));
+            var placed = server.Store.Orders.Single(o => o.UserId == Guid.Parse(user));
             Phone.WaitUntil(() => Phone.Texts(Phone.CurrentPage).Contains($"شماره سفارش: {placed.OrderNumber}"), 20, "the orders to load");
 
             Phone.TapText($"شماره سفارش: {placed.OrderNumber}");
@@ -510,25 +504,11 @@ namespace JalviVo.Tests
             Phone.Tap("ReOrderCommand");
             Phone.WaitForPage<CheckoutBasketPage>();
             Phone.WaitUntil(() => Shown<OrderDetailInfoRowData>("OrderDetails").Length == 1, 20, "the order's rows in the basket");
-            var row = Store.DetailsOf(Store.DraftOrderOf(Guid.Parse(user), false).Id).Single();
+            var row = server.Store.DetailsOf(server.Store.DraftOrderOf(Guid.Parse(user), false).Id).Single();
             Assert.Equal((Guid.Parse(OneTouch), 2), (row.MedicalDeviceId, row.Quantity));
         }
 
         // ---- helpers ----
-
-        private string LogInAsNewUser(Action<string> seed = null) => server.LogInAsNewUser(seed);
-
-        /// <summary>
-        /// A basket the user filled earlier: devices and quantities in the draft order on the server.
-        /// </summary>
-        private void Basket(string user, params (string Device, int Quantity)[] rows)
-        {
-            var order = Store.DraftOrderOf(Guid.Parse(user), true);
-            foreach (var (device, quantity) in rows)
-            {
-                Store.AddToOrder(order, Store.Find("MedicalDevice", device).Data, quantity);
-            }
-        }
 
         /// <summary>
         /// An order the user placed last month, paid on delivery and received.
@@ -536,13 +516,13 @@ namespace JalviVo.Tests
         private void PastOrder(string user, params (string Device, int Quantity)[] rows)
         {
             Address(user, Tehran, "خیابان آزادی، پلاک ۵", main: true);
-            lock (Store.Gate)
+            lock (server.Store.Gate)
             {
-                Basket(user, rows);
-                var order = Store.DraftOrderOf(Guid.Parse(user), false);
-                order.UserAddressId = Store.UserAddresses.Last().Id;
+                server.Basket(user, rows);
+                var order = server.Store.DraftOrderOf(Guid.Parse(user), false);
+                order.UserAddressId = server.Store.UserAddresses.Last().Id;
                 order.PaymentMethod = ApiServer.PaymentMethod.CashAtPlace;
-                order.AmountSentToGateway = Store.AmountOf(order.Id);
+                order.AmountSentToGateway = server.Store.AmountOf(order.Id);
                 order.FinalizedByUserDateTime = DateTimeOffset.Now.AddDays(-30);
                 order.OrderStatus = ApiServer.OrderStatus.Received;
             }
@@ -557,7 +537,8 @@ namespace JalviVo.Tests
             Phone.WaitUntil(() => Helpers.Settings.CurrentDraftOrderId != null, 20, "the app to learn the basket");
             Phone.Tap("ShowBasketCommand");
             var page = Phone.WaitForPage<CheckoutBasketPage>();
-            Phone.WaitUntil(() => Shown<OrderDetailInfoRowData>("OrderDetails").Length > 0, 20, "the basket to load");
+            // The rows come first, then the order's number, state and total.
+            Phone.WaitUntil(() => Shown<OrderDetailInfoRowData>("OrderDetails").Length > 0 && !((ViewModels.CheckoutBasketPageViewModel)page.BindingContext).IsBusy, 20, "the basket to load");
             return page;
         }
 
@@ -566,12 +547,12 @@ namespace JalviVo.Tests
         /// </summary>
         private void Address(string user, Guid city, string text, bool main)
         {
-            lock (Store.Gate)
+            lock (server.Store.Gate)
             {
-                Store.UserAddresses.Add(new ApiServer.UserAddress
+                server.Store.UserAddresses.Add(new ApiServer.UserAddress
                 {
                     Id = Guid.NewGuid(), UserId = Guid.Parse(user), CityId = city, Address = text, PhoneNumber = "09120001122",
-                    GEOLocation = "35.7,51.4", IsMainPostalAddress = main, Version = Store.NextVersion("UserAddress"),
+                    GEOLocation = "35.7,51.4", IsMainPostalAddress = main, Version = server.Store.NextVersion("UserAddress"),
                 });
             }
         }
@@ -586,7 +567,7 @@ namespace JalviVo.Tests
             Phone.Tap("NextStepCommand");
             Phone.WaitForPage<SelectUserAddressPage>();
             Phone.WaitUntil(() => Phone.CurrentPage.BindingContext is ViewModels.SelectUserAddressPageViewModel { SelectedUserAddress: not null }, 20, "an address to be chosen");
-            var gateways = Store.Gateways.Where(g => g.IsActive).ToList();
+            var gateways = server.Store.Gateways.Where(g => g.IsActive).ToList();
             try
             {
                 gateways.ForEach(g => g.IsActive = withoutGateways == null);
@@ -602,42 +583,13 @@ namespace JalviVo.Tests
         }
 
         /// <summary>
-        /// Taps each caption of the menu page the user sees, checks the page it opens and goes back.
-        /// </summary>
-        private static void OpensEach((string Caption, Type Page)[] tiles)
-        {
-            var menu = Phone.CurrentPage;
-            foreach (var (caption, page) in tiles)
-            {
-                Phone.TapText(caption);
-                Phone.WaitUntil(() => Phone.CurrentPage.GetType() == page, 20, $"\"{caption}\" to open {page.Name}");
-                AndroidHost.PressBack();
-                Phone.WaitUntil(() => Phone.CurrentPage == menu, 20, $"back to {menu.GetType().Name}");
-            }
-        }
-
-        /// <summary>
-        /// A glucose reading the user recorded on another phone, with the profile's limits of the day.
+        /// A glucose reading the user recorded on another phone, the given days ago (now, or at the
+        /// given hour), with the profile's limits of the day.
         /// </summary>
         private void Reading(string user, string stateCode, double value, int daysAgo, int hour = -1)
         {
             var time = hour < 0 ? DateTimeOffset.Now.AddDays(-daysAgo) : new DateTimeOffset(DateTime.Today.AddDays(-daysAgo).AddHours(hour));
-            var state = Store.Visible("TestState", null).Select(row => row.Data).First(row => (string)row["Code"] == stateCode);
-            Seed("BloodGlucose", user, new
-            {
-                Value = value, TestTime = time, TestStateId = (string)state["Id"],
-                MinimumBeforeMeal = 70, MaximumBeforeMeal = 130, MinimumAfterMeal = 70, MaximumAfterMeal = 180,
-            });
-        }
-
-        private void Seed(string entity, string user, object row)
-        {
-            var data = JObject.FromObject(row);
-            data["Id"] = Guid.NewGuid().ToString();
-            data["IsDeleted"] = false;
-            data["ISV"] = false;
-            data["UserId"] = user;
-            Store.Put(entity, data, user);
+            server.Seed("BloodGlucose", user, server.Reading(stateCode, value, time));
         }
 
         /// <summary>
@@ -645,7 +597,7 @@ namespace JalviVo.Tests
         /// </summary>
         private static T[] Shown<T>(string boundList)
         {
-            var list = Phone.Find<ItemsView<Cell>>(view => BoundPath(view, ItemsView<Cell>.ItemsSourceProperty) == boundList);
+            var list = Phone.Find<ItemsView<Cell>>(view => Phone.BoundPath(view, ItemsView<Cell>.ItemsSourceProperty) == boundList);
             return ((IEnumerable)list.ItemsSource)?.Cast<T>().ToArray() ?? new T[0];
         }
 
@@ -665,12 +617,6 @@ namespace JalviVo.Tests
         {
             var list = Phone.Find<ListView>(view => ((IEnumerable)view.ItemsSource)?.Cast<object>().Contains(item) == true);
             return ((ITemplatedItemsView<Cell>)list).TemplatedItems.OfType<ViewCell>().Single(cell => cell.BindingContext == item).View;
-        }
-
-        private static string BoundPath(BindableObject view, BindableProperty property)
-        {
-            var context = typeof(BindableObject).GetMethod("GetContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(view, new object[] { property });
-            return (context?.GetType().GetField("Binding").GetValue(context) as Binding)?.Path;
         }
 
         private static double[] Values(ChartSeries series)

@@ -5,14 +5,12 @@ namespace JalviVo.Tests
     using System.Linq;
     using Android.App;
     using Android.OS;
-    using ApiServer;
     using JalviVo.Droid.BroadcastReceivers;
     using JalviVo.Droid.Services;
     using JalviVo.Models;
     using JalviVo.Services.Interfaces;
     using JalviVo.Strings;
     using JalviVo.Views;
-    using Microsoft.Extensions.DependencyInjection;
     using Prism.Ioc;
     using Realms;
     using Xamarin.Essentials;
@@ -28,8 +26,6 @@ namespace JalviVo.Tests
         private readonly ServerFixture server;
 
         public ContentAndReminderTests(ServerFixture server) => this.server = server;
-
-        private ServerStore Store => server.App.Services.GetRequiredService<ServerStore>();
 
         private static IReadOnlyList<AlarmManager.Alarm> Alarms => AndroidHost.AlarmManager.Alarms;
 
@@ -131,7 +127,7 @@ namespace JalviVo.Tests
             Phone.Type("Comments", "نمودار قند خون دیر باز می شود");
             Phone.Tap("SubmitTicketCommand");
             Phone.WaitForPage<HomePage>();
-            var ticket = Store.Tickets.Single(t => t.Title == "کندی نمودار");
+            var ticket = server.Store.Tickets.Single(t => t.Title == "کندی نمودار");
             Assert.Equal("نمودار قند خون دیر باز می شود", ticket.Description);
             Assert.Equal(Helpers.Settings.CurrentUserId, ticket.UserId);
         }
@@ -196,14 +192,7 @@ namespace JalviVo.Tests
         [Fact]
         public void BasketCountShowsAsABadgeOnTheToolbarsBasketItem()
         {
-            server.Register("badge", "badge123");
-            lock (Store.Gate)
-            {
-                var order = Store.DraftOrderOf(Guid.Parse((string)Store.FindUserByName("badge")["Id"]), true);
-                Store.AddToOrder(order, Store.Find("MedicalDevice", "c015ec6b-edec-4f91-bb73-5f1a07dfba2a").Data, 2);
-            }
-
-            Phone.LogIn(server, "badge", "badge123");
+            server.LogInAsNewUser(user => server.Basket(user, (ServerFixture.AccuChek, 2)));
 
             var mainPage = (MainPage)Xamarin.Forms.Application.Current.MainPage;
             var basket = mainPage.ToolbarItems.Single(item => item.Command == ((ViewModels.MainPageViewModel)mainPage.BindingContext).ShowBasketCommand);

@@ -4,15 +4,14 @@ namespace JalviVo.Tests
     using System.Collections.Generic;
     using System.Linq;
     using Android.App;
-    using ApiServer;
     using JalviVo.Models;
     using JalviVo.ViewModels;
     using JalviVo.Views;
-    using Microsoft.Extensions.DependencyInjection;
     using Newtonsoft.Json.Linq;
     using Realms;
     using Xamarin.Forms;
     using Xunit;
+    using static JalviVo.Tests.ServerFixture;
     using R = JalviVo.Strings.Resources;
 
     /// <summary>
@@ -22,16 +21,12 @@ namespace JalviVo.Tests
     [Collection("server")]
     public class HealthRecordTests
     {
-        private const string AccuChek = "c015ec6b-edec-4f91-bb73-5f1a07dfba2a";
-        private const string OmronM3 = "cc19d6f5-0346-4cbf-bafe-98161e3f0295";
         private const string BeurerMonitor = "99df0444-6e04-4654-94cd-779bb70878ca";
         private const string BeurerScale = "66030ee2-5f5b-4e91-9f49-a5dcc3ed90af";
 
         private readonly ServerFixture server;
 
         public HealthRecordTests(ServerFixture server) => this.server = server;
-
-        private ServerStore Store => server.App.Services.GetRequiredService<ServerStore>();
 
         private static Realm Db => Realm.GetInstance(App.RealmConfiguration);
 
@@ -41,11 +36,11 @@ namespace JalviVo.Tests
         public void HomeDashboardShowsWeightHeightAndBmiAndItsTilesOpenTheirPages()
         {
             var measured = DateTime.Today.AddDays(-1).AddHours(8.5);
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 SetHeight(user, 175);
-                Seed("Weight", user, new { Value = 80.0, MeasuermentTime = new DateTimeOffset(measured.AddDays(-3)) });
-                Seed("Weight", user, new { Value = 70.0, MeasuermentTime = new DateTimeOffset(measured) });
+                server.Seed("Weight", user, new { Value = 80.0, MeasuermentTime = new DateTimeOffset(measured.AddDays(-3)) });
+                server.Seed("Weight", user, new { Value = 70.0, MeasuermentTime = new DateTimeOffset(measured) });
             });
 
             Eventually(() =>
@@ -59,22 +54,16 @@ namespace JalviVo.Tests
 
             Phone.Tap("NavigateToCommand", "WeightPage");
             Phone.WaitForPage<WeightPage>();
-            foreach (var (tile, page) in new[]
+            AndroidHost.PressBack();
+            Phone.WaitForPage<HomePage>();
+            Phone.OpensEach(new[]
             {
                 ("قند خون", typeof(BloodGlucoseOverviewPage)), ("وزن", typeof(WeightOverviewPage)), ("فشار خون", typeof(BloodPressureOverviewPage)),
                 ("حملات میگرنی", typeof(MigraneAttackPage)), ("تجهیزات پزشکی من", typeof(MedicalDevicesPage)), ("دانستنی های سلامت", typeof(ArticlesPage)),
                 ("یادآوری ها", typeof(RemindersPage)), ("مشخصات من", typeof(UserProfilePage)), ("سوابق سفارش", typeof(OrdersPage)),
                 ("درباره ما", typeof(AboutRalronexOverviewPage)),
-            })
-            {
-                AndroidHost.PressBack();
-                Phone.WaitForPage<HomePage>();
-                Phone.TapText(tile);
-                Phone.WaitUntil(() => Phone.CurrentPage.GetType() == page, 20, $"the tile {tile} to open {page.Name}");
-            }
+            });
 
-            AndroidHost.PressBack();
-            Phone.WaitForPage<HomePage>();
             Phone.Tap("NavigateToCommand", "AllChartsOverviewPage");
             Phone.WaitForPage<AllChartsOverviewPage>();
         }
@@ -105,11 +94,11 @@ namespace JalviVo.Tests
         [Fact]
         public void GlucoseOverviewShowsTheFiveLatestReadingsAndOpensOneInItsDaysLog()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 for (var day = 1; day <= 6; day++)
                 {
-                    Seed("BloodGlucose", user, Reading("101", 90 + day, DateTime.Today.AddDays(-day).AddHours(7)));
+                    server.Seed("BloodGlucose", user, server.Reading("101", 90 + day, DateTime.Today.AddDays(-day).AddHours(7)));
                 }
             });
 
@@ -138,11 +127,11 @@ namespace JalviVo.Tests
         [Fact]
         public void GlucoseListShowsAllReadingsNewestFirstAndDeletesOne()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
-                Seed("BloodGlucose", user, Reading("101", 110, DateTime.Today.AddDays(-1).AddHours(8)));
-                Seed("BloodGlucose", user, Reading("201", 150, DateTime.Today.AddDays(-2).AddHours(10)));
-                Seed("BloodGlucose", user, Reading("101", 99, DateTime.Today.AddDays(-3).AddHours(8)));
+                server.Seed("BloodGlucose", user, server.Reading("101", 110, DateTime.Today.AddDays(-1).AddHours(8)));
+                server.Seed("BloodGlucose", user, server.Reading("201", 150, DateTime.Today.AddDays(-2).AddHours(10)));
+                server.Seed("BloodGlucose", user, server.Reading("101", 99, DateTime.Today.AddDays(-3).AddHours(8)));
             });
 
             Phone.TapMenu("قند خون", "قند خون من");
@@ -158,14 +147,14 @@ namespace JalviVo.Tests
 
             Eventually(() => Assert.Equal(new[] { 110.0, 99 }, Shown<BloodGlucose>().Select(shown => shown.Value)));
             AssertSoftDeleted(Db.Find<BloodGlucose>(reading.Id));
-            SyncUntil(() => (bool)Store.Find("BloodGlucose", reading.Id).Data["IsDeleted"], "the deletion to reach the server");
+            SyncUntil(() => (bool)server.Store.Find("BloodGlucose", reading.Id).Data["IsDeleted"], "the deletion to reach the server");
         }
 
         [Fact]
         public void GlucoseReadingIsRecordedAndEditedThroughTheDaysLog()
         {
             var device = "";
-            LogInAsNewUser(user => device = Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = AccuChek }));
+            server.LogInAsNewUser(user => device = server.Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = AccuChek }));
             Phone.TapMenu("قند خون", "قند خون من");
             Phone.WaitForPage<BloodGlucosePage>();
             Phone.Tap("NewBloodGlucoseCommand");
@@ -200,15 +189,15 @@ namespace JalviVo.Tests
             Assert.Equal(DateTime.Today.AddHours(13.5), reading.TestDate.LocalDateTime);
             Assert.Equal(("401", 4.0, "نوورپید (NovoRapid)", 10.0, "ان پی اچ (Insulatard)", device), (reading.TestState.Code, reading.RegularInsulin.Value, reading.RegularInsulinType.Name, reading.NPHInsulin.Value, reading.NphInsulinType.Name, reading.UserMedicalDeviceId));
             Assert.Equal(("بعد از پیاده روی", 70, 180, false), (reading.Description, reading.MinimumAfterMeal, reading.MaximumAfterMeal, reading.ISV));
-            SyncUntil(() => (double?)Store.Find("BloodGlucose", reading.Id)?.Data["Value"] == 150, "the reading to reach the server");
-            var stored = Store.Find("BloodGlucose", reading.Id).Data;
+            SyncUntil(() => (double?)server.Store.Find("BloodGlucose", reading.Id)?.Data["Value"] == 150, "the reading to reach the server");
+            var stored = server.Store.Find("BloodGlucose", reading.Id).Data;
             Assert.Equal((reading.TestStateId, 4.0, reading.RegularInsulinTypeId, device), ((string)stored["TestStateId"], (double)stored["RegularInsulin"], (string)stored["RegularInsulinTypeId"], (string)stored["UserMedicalDeviceId"]));
         }
 
         [Fact]
         public void HbA1cIsRecordedThroughTheDaysLogWithItsEstimatedGlucose()
         {
-            LogInAsNewUser();
+            server.LogInAsNewUser();
             Phone.TapText("قند خون");
             Phone.WaitForPage<BloodGlucoseOverviewPage>();
             Phone.TapText("افزودن قند خون جدید");
@@ -229,15 +218,15 @@ namespace JalviVo.Tests
             var reading = Db.All<BloodGlucose>().Single();
             Assert.Equal(("801", 7.0, 154.41, DateTime.Today.AddHours(12)), (reading.TestState.Code, reading.HbA1c.Value, reading.Value, reading.TestDate.LocalDateTime));
             Assert.Equal((4.0, 6.5, "آزمایشگاه"), (reading.MinimumHbA1c.Value, reading.MaximumHbA1c.Value, reading.Description));
-            SyncUntil(() => Store.Find("BloodGlucose", reading.Id) != null, "the HbA1c to reach the server");
-            Assert.Equal(7.0, (double)Store.Find("BloodGlucose", reading.Id).Data["HbA1c"]);
+            SyncUntil(() => server.Store.Find("BloodGlucose", reading.Id) != null, "the HbA1c to reach the server");
+            Assert.Equal(7.0, (double)server.Store.Find("BloodGlucose", reading.Id).Data["HbA1c"]);
         }
 
         [Fact]
         public void DaysLogBrowsesToAnotherDateAndDeletesAnEntry()
         {
             var id = "";
-            LogInAsNewUser(user => id = Seed("BloodGlucose", user, Reading("101", 95, DateTime.Today.AddDays(-1).AddHours(7.5))));
+            server.LogInAsNewUser(user => id = server.Seed("BloodGlucose", user, server.Reading("101", 95, DateTime.Today.AddDays(-1).AddHours(7.5))));
             Phone.TapText("قند خون");
             Phone.WaitForPage<BloodGlucoseOverviewPage>();
             Phone.TapText("افزودن قند خون جدید");
@@ -252,18 +241,18 @@ namespace JalviVo.Tests
 
             Eventually(() => Assert.Equal(-1, Slot("101").Value));
             AssertSoftDeleted(Db.Find<BloodGlucose>(id));
-            SyncUntil(() => (bool)Store.Find("BloodGlucose", id).Data["IsDeleted"], "the deletion to reach the server");
+            SyncUntil(() => (bool)server.Store.Find("BloodGlucose", id).Data["IsDeleted"], "the deletion to reach the server");
         }
 
         [Fact]
         public void BloodPressureIsRecordedEditedListedAndDeleted()
         {
             var (old, device) = ("", "");
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
-                old = Seed("BloodPressure", user, new { TestDate = new DateTimeOffset(DateTime.Today.AddDays(-10).AddHours(9)), SbValue = 140, DbValue = 90, HeartRate = 80, TestSituationId = SharedId("TestSituation", "Name", "نشسته") });
-                device = Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = OmronM3 });
-                Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = BeurerMonitor });
+                old = server.Seed("BloodPressure", user, new { TestDate = new DateTimeOffset(DateTime.Today.AddDays(-10).AddHours(9)), SbValue = 140, DbValue = 90, HeartRate = 80, TestSituationId = server.SharedId("TestSituation", "Name", "نشسته") });
+                device = server.Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = OmronM3 });
+                server.Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = BeurerMonitor });
             });
             Phone.TapText("فشار خون");
             Phone.WaitForPage<BloodPressureOverviewPage>();
@@ -308,15 +297,15 @@ namespace JalviVo.Tests
             AssertSoftDeleted(Db.Find<BloodPressure>(old));
             Assert.Equal((130, 82, 71, "ایستاده", "بعد از ورزش", device, DateTime.Today.AddHours(18.25)),
                 (reading.SbValue, reading.DbValue, reading.HeartRate.Value, reading.TestSituation.Name, reading.Comments, reading.UserMedicalDeviceId, reading.TestDate.LocalDateTime));
-            SyncUntil(() => (int?)Store.Find("BloodPressure", reading.Id)?.Data["SbValue"] == 130 && (bool)Store.Find("BloodPressure", old).Data["IsDeleted"], "the readings to reach the server");
-            Assert.Equal(reading.TestSituationId, (string)Store.Find("BloodPressure", reading.Id).Data["TestSituationId"]);
+            SyncUntil(() => (int?)server.Store.Find("BloodPressure", reading.Id)?.Data["SbValue"] == 130 && (bool)server.Store.Find("BloodPressure", old).Data["IsDeleted"], "the readings to reach the server");
+            Assert.Equal(reading.TestSituationId, (string)server.Store.Find("BloodPressure", reading.Id).Data["TestSituationId"]);
         }
 
         [Fact]
         public void WeightIsRecordedEditedAndShownInTheListTheOverviewAndOnHome()
         {
             var device = "";
-            LogInAsNewUser(user => device = Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = BeurerScale }));
+            server.LogInAsNewUser(user => device = server.Seed("UserMedicalDevice", user, new { IsActive = true, MedicalDeviceId = BeurerScale }));
             Phone.TapMenu("وزن", "وزن من");
             Phone.WaitForPage<WeightPage>();
             Phone.Tap("AddWeightCommand");
@@ -351,18 +340,18 @@ namespace JalviVo.Tests
 
             var stored = Db.All<Weight>().Single();
             Assert.Equal((DateTime.Today.AddDays(-1).AddHours(7.75), "ناشتا", device, false), (stored.MeasuermentDate.LocalDateTime, stored.Comments, stored.UserMedicalDeviceId, stored.ISV));
-            SyncUntil(() => (double?)Store.Find("Weight", stored.Id)?.Data["Value"] == 68, "the weight to reach the server");
-            Assert.Equal(device, (string)Store.Find("Weight", stored.Id).Data["UserMedicalDeviceId"]);
+            SyncUntil(() => (double?)server.Store.Find("Weight", stored.Id)?.Data["Value"] == 68, "the weight to reach the server");
+            Assert.Equal(device, (string)server.Store.Find("Weight", stored.Id).Data["UserMedicalDeviceId"]);
         }
 
         [Fact]
         public void MigraineAttackIsRecordedWithItsConditionsEditedAndAnOtherDeleted()
         {
             var (old, oldCondition) = ("", "");
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
-                old = Seed("MigraineAttack", user, new { AttackDatetime = new DateTimeOffset(DateTime.Today.AddDays(-5).AddHours(16)), AttackSeverityId = SharedId("AttackSeverity", "Name", "خفیف"), Description = "حمله قبلی" });
-                oldCondition = Seed("MigrainePreAttackCondition", user, new { MigraineAttackId = old, PreAttackConditionId = SharedId("PreAttackCondition", "Name", "گرسنگی") });
+                old = server.Seed("MigraineAttack", user, new { AttackDatetime = new DateTimeOffset(DateTime.Today.AddDays(-5).AddHours(16)), AttackSeverityId = server.SharedId("AttackSeverity", "Name", "خفیف"), Description = "حمله قبلی" });
+                oldCondition = server.Seed("MigrainePreAttackCondition", user, new { MigraineAttackId = old, PreAttackConditionId = server.SharedId("PreAttackCondition", "Name", "گرسنگی") });
             });
             Phone.TapText("حملات میگرنی");
             Phone.WaitForPage<MigraneAttackPage>();
@@ -399,15 +388,15 @@ namespace JalviVo.Tests
             Assert.Equal(new[] { "استرس", "نور شدید" }, conditions.Where(c => !c.IsDeleted).Select(c => c.PreAttackCondition.Name).OrderBy(name => name));
             Assert.Equal(new[] { "کم خوابی" }, conditions.Where(c => c.IsDeleted).Select(c => c.PreAttackCondition.Name));
             Assert.Equal((DateTime.Today.AddHours(17), "سردرد عصر"), (attack.AttackDate.LocalDateTime, attack.Description));
-            SyncUntil(() => conditions.All(c => Store.Find("MigrainePreAttackCondition", c.Id)?.Data["IsDeleted"].Value<bool>() == c.IsDeleted)
-                && (bool)Store.Find("MigrainePreAttackCondition", oldCondition).Data["IsDeleted"] && (bool)Store.Find("MigraineAttack", old).Data["IsDeleted"], "the attacks to reach the server");
-            Assert.Equal(attack.AttackSeverityId, (string)Store.Find("MigraineAttack", attack.Id).Data["AttackSeverityId"]);
+            SyncUntil(() => conditions.All(c => server.Store.Find("MigrainePreAttackCondition", c.Id)?.Data["IsDeleted"].Value<bool>() == c.IsDeleted)
+                && (bool)server.Store.Find("MigrainePreAttackCondition", oldCondition).Data["IsDeleted"] && (bool)server.Store.Find("MigraineAttack", old).Data["IsDeleted"], "the attacks to reach the server");
+            Assert.Equal(attack.AttackSeverityId, (string)server.Store.Find("MigraineAttack", attack.Id).Data["AttackSeverityId"]);
         }
 
         [Fact]
         public void BmiCategoryBandsStartAtTheirLowerBounds()
         {
-            LogInAsNewUser(user => SetHeight(user, 200));
+            server.LogInAsNewUser(user => SetHeight(user, 200));
             var minute = 0;
             foreach (var (weight, bmi, category) in new[]
             {
@@ -426,12 +415,12 @@ namespace JalviVo.Tests
         [Fact]
         public void GlucoseRowsShowLowNormalAndHighByTheReadingsOwnMealRangeAndHbA1cApart()
         {
-            LogInAsNewUser(user =>
+            server.LogInAsNewUser(user =>
             {
                 var hour = 0;
                 foreach (var (code, value) in new[] { ("101", 65.0), ("101", 130.0), ("101", 131.0), ("201", 175.0), ("201", 181.0), ("801", 154.41) })
                 {
-                    Seed("BloodGlucose", user, Reading(code, value, DateTime.Today.AddDays(-1).AddHours(++hour)));
+                    server.Seed("BloodGlucose", user, server.Reading(code, value, DateTime.Today.AddDays(-1).AddHours(++hour), code == "801" ? 7.0 : (double?)null));
                 }
             });
             Phone.TapMenu("قند خون", "قند خون من");
@@ -510,41 +499,11 @@ namespace JalviVo.Tests
             Phone.WaitUntil(() => !(Phone.CurrentPage is ManualSyncPage), 20, "the sync page to close");
         }
 
-        private string LogInAsNewUser(Action<string> seed = null) => server.LogInAsNewUser(seed);
-
         private void SetHeight(string user, int height)
         {
-            var profile = Store.ProfileOf(user);
+            var profile = server.Store.ProfileOf(user);
             profile["Height"] = height;
-            Store.Touch("UserProfile", profile);
-        }
-
-        /// <summary>
-        /// A record the user already has on the server (from another phone, say).
-        /// </summary>
-        private string Seed(string entity, string user, object row)
-        {
-            var data = JObject.FromObject(row);
-            data["Id"] ??= Guid.NewGuid().ToString();
-            data["IsDeleted"] = false;
-            data["ISV"] = false;
-            data["UserId"] = user;
-            Store.Put(entity, data, user);
-            return (string)data["Id"];
-        }
-
-        private object Reading(string code, double value, DateTime time)
-        {
-            return new
-            {
-                TestStateId = SharedId("TestState", "Code", code), Value = value, HbA1c = code == "801" ? 7.0 : (double?)null, TestTime = new DateTimeOffset(time),
-                MinimumBeforeMeal = 70, MaximumBeforeMeal = 130, MinimumAfterMeal = 70, MaximumAfterMeal = 180,
-            };
-        }
-
-        private string SharedId(string entity, string field, string value)
-        {
-            return (string)Store.Visible(entity, null).Select(row => row.Data).First(row => (string)row[field] == value)["Id"];
+            server.Store.Touch("UserProfile", profile);
         }
     }
 }

@@ -15,8 +15,7 @@ namespace JalviVo.Tests
     {
         public ModelLayerTests()
         {
-            Environment.SetEnvironmentVariable("JALVIVO_DATA_DIR",
-                Path.Combine(Path.GetTempPath(), "jalvivo-tests", Guid.NewGuid().ToString("N")));
+            Phone.UseNewDataFolder();
         }
 
         [Fact]

@@ -18,8 +18,8 @@ namespace JalviVo.Tests
         [Fact]
         public async Task EveryRegisteredPageOpens()
         {
-            Phone.Start(server);
-            Phone.WaitForPage<JalviVo.Views.LoginByPhoneNumberPage>();
+            // Logged in, so that the pages' server calls don't log the user out under the test.
+            Phone.LogIn(server);
             var app = (App)Application.Current;
             var navigation = app.Container.Resolve<INavigationService>();
             var pages = typeof(App).Assembly.GetTypes()

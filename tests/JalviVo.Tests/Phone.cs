@@ -28,11 +28,19 @@ namespace JalviVo.Tests
             Environment.SetEnvironmentVariable("JALVIVO_SERVER_URL", server.BaseUri.ToString());
             if (!keepData)
             {
-                Environment.SetEnvironmentVariable("JALVIVO_DATA_DIR",
-                    Path.Combine(Path.GetTempPath(), "jalvivo-tests", Guid.NewGuid().ToString("N")));
+                UseNewDataFolder();
             }
 
             AndroidHost.LaunchMainLauncher(typeof(JalviVo.Droid.SplashActivity).Assembly);
+        }
+
+        /// <summary>
+        /// Points the app at a new, empty data folder: the data of a fresh device.
+        /// </summary>
+        public static void UseNewDataFolder()
+        {
+            Environment.SetEnvironmentVariable("JALVIVO_DATA_DIR",
+                Path.Combine(Path.GetTempPath(), "jalvivo-tests", Guid.NewGuid().ToString("N")));
         }
 
         /// <summary>
@@ -41,13 +49,30 @@ namespace JalviVo.Tests
         public static void LogIn(ServerFixture server, string userName = "demo", string password = "demo123")
         {
             Start(server);
+            OpenLoginPage();
+            SubmitLogin(userName, password);
+            WaitForPage<JalviVo.Views.HomePage>();
+        }
+
+        /// <summary>
+        /// From the first page the app shows (login by phone number) to the login by user name and
+        /// password.
+        /// </summary>
+        public static void OpenLoginPage()
+        {
             WaitForPage<JalviVo.Views.LoginByPhoneNumberPage>();
             Tap("LoginByUsernameAndPasswordCommand");
             WaitForPage<JalviVo.Views.LoginPage>();
+        }
+
+        /// <summary>
+        /// Fills in the login page with a user name and password and taps to log in.
+        /// </summary>
+        public static void SubmitLogin(string userName, string password)
+        {
             Type("UserName", userName);
             Type("Password", password);
             Tap("LoginCommand");
-            WaitForPage<JalviVo.Views.HomePage>();
         }
 
         public static Page CurrentPage => FormsPlatform.CurrentPage;
@@ -294,9 +319,32 @@ namespace JalviVo.Tests
 
         private static bool IsBoundTo(BindableObject view, BindableProperty property, string path)
         {
+            return BoundPath(view, property) == path;
+        }
+
+        /// <summary>
+        /// The path of the binding that sets the given property of the view (null if none does).
+        /// </summary>
+        internal static string BoundPath(BindableObject view, BindableProperty property)
+        {
             // Xamarin.Forms keeps a property's binding in its internal context.
             var context = typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { property });
-            return (context?.GetType().GetField("Binding").GetValue(context) as Binding)?.Path == path;
+            return (context?.GetType().GetField("Binding").GetValue(context) as Binding)?.Path;
+        }
+
+        /// <summary>
+        /// Taps each caption of the menu page the user sees, checks the page it opens and goes back.
+        /// </summary>
+        public static void OpensEach((string Caption, Type Page)[] tiles)
+        {
+            var menu = CurrentPage;
+            foreach (var (caption, page) in tiles)
+            {
+                TapText(caption);
+                WaitUntil(() => CurrentPage.GetType() == page, 20, $"\"{caption}\" to open {page.Name}");
+                AndroidHost.PressBack();
+                WaitUntil(() => CurrentPage == menu, 20, $"back to {menu.GetType().Name}");
+            }
         }
 
         public static void WaitUntil(Func<bool> condition, int seconds, string what)

@@ -2,6 +2,7 @@ namespace JalviVo.Tests
 {
     using Microsoft.AspNetCore.Builder;
     using Microsoft.Extensions.DependencyInjection;
+    using Newtonsoft.Json.Linq;
     using System;
     using System.Linq;
     using Xunit;
@@ -11,6 +12,10 @@ namespace JalviVo.Tests
     /// </summary>
     public class ServerFixture : IDisposable
     {
+        // Medical devices of the server's catalogue.
+        public const string AccuChek = "c015ec6b-edec-4f91-bb73-5f1a07dfba2a";
+        public const string OmronM3 = "cc19d6f5-0346-4cbf-bafe-98161e3f0295";
+
         public ServerFixture()
         {
             App = ApiServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
@@ -21,6 +26,8 @@ namespace JalviVo.Tests
         public WebApplication App { get; }
 
         public Uri BaseUri { get; }
+
+        public ApiServer.ServerStore Store => App.Services.GetRequiredService<ApiServer.ServerStore>();
 
         /// <summary>
         /// Creates an account on the server, as the register page does.
@@ -42,10 +49,60 @@ namespace JalviVo.Tests
         {
             var name = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
             Register(name, "pass123");
-            var user = (string)App.Services.GetRequiredService<ApiServer.ServerStore>().FindUserByName(name)["Id"];
+            var user = (string)Store.FindUserByName(name)["Id"];
             seed?.Invoke(user);
             Phone.LogIn(this, name, "pass123");
             return user;
+        }
+
+        /// <summary>
+        /// A record the user already has on the server (from another phone, say).
+        /// </summary>
+        public string Seed(string entity, string user, object row)
+        {
+            var data = JObject.FromObject(row);
+            data["Id"] ??= Guid.NewGuid().ToString();
+            data["IsDeleted"] = false;
+            data["ISV"] = false;
+            data["UserId"] = user;
+            Store.Put(entity, data, user);
+            return (string)data["Id"];
+        }
+
+        /// <summary>
+        /// A glucose reading of the test state with the given code, with the profile's limits of
+        /// the day (before a meal 70..130, after a meal 70..180), to be seeded.
+        /// </summary>
+        public object Reading(string code, double value, DateTimeOffset time, double? hbA1c = null)
+        {
+            return new
+            {
+                TestStateId = SharedId("TestState", "Code", code), Value = value, HbA1c = hbA1c, TestTime = time,
+                MinimumBeforeMeal = 70, MaximumBeforeMeal = 130, MinimumAfterMeal = 70, MaximumAfterMeal = 180,
+            };
+        }
+
+        /// <summary>
+        /// The id of the reference record (shared by all users) whose field has the given value.
+        /// </summary>
+        public string SharedId(string entity, string field, string value)
+        {
+            return (string)Store.Visible(entity, null).Select(row => row.Data).First(row => (string)row[field] == value)["Id"];
+        }
+
+        /// <summary>
+        /// A basket the user filled earlier: devices and quantities in the draft order on the server.
+        /// </summary>
+        public void Basket(string user, params (string Device, int Quantity)[] rows)
+        {
+            lock (Store.Gate)
+            {
+                var order = Store.DraftOrderOf(Guid.Parse(user), true);
+                foreach (var (device, quantity) in rows)
+                {
+                    Store.AddToOrder(order, Store.Find("MedicalDevice", device).Data, quantity);
+                }
+            }
         }
 
         public void Dispose() => App.StopAsync().GetAwaiter().GetResult();

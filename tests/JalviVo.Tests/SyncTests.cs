@@ -2,10 +2,8 @@ namespace JalviVo.Tests
 {
     using System;
     using System.Linq;
-    using ApiServer;
     using JalviVo.Models;
     using JalviVo.Views;
-    using Microsoft.Extensions.DependencyInjection;
     using Realms;
     using Xamarin.Forms.Platform.Android;
     using Xunit;
@@ -16,8 +14,6 @@ namespace JalviVo.Tests
         private readonly ServerFixture server;
 
         public SyncTests(ServerFixture server) => this.server = server;
-
-        private ServerStore Store => server.App.Services.GetRequiredService<ServerStore>();
 
         private static Weight AddUnsyncedWeight(string id = null)
         {
@@ -47,12 +43,8 @@ namespace JalviVo.Tests
             AddUnsyncedWeight("not-a-guid");
 
             Phone.Start(server, keepData: true);
-            Phone.WaitForPage<LoginByPhoneNumberPage>();
-            Phone.Tap("LoginByUsernameAndPasswordCommand");
-            Phone.WaitForPage<LoginPage>();
-            Phone.Type("UserName", "demo");
-            Phone.Type("Password", "demo123");
-            Phone.Tap("LoginCommand");
+            Phone.OpenLoginPage();
+            Phone.SubmitLogin("demo", "demo123");
 
             var sheet = Phone.Answer(Strings.Resources.Retry);
             Assert.Equal(Strings.Resources.SyncFailed, sheet.Title);
@@ -68,7 +60,7 @@ namespace JalviVo.Tests
 
             Phone.Tap("SyncCommand");
 
-            Phone.WaitUntil(() => Store.Find("Weight", weight.Id) != null, 20, "the weight to reach the server");
+            Phone.WaitUntil(() => server.Store.Find("Weight", weight.Id) != null, 20, "the weight to reach the server");
             Phone.WaitForPage<HomePage>();
             Assert.Contains(FormsPlatform.History, page => page is ManualSyncPage);
         }
@@ -83,7 +75,7 @@ namespace JalviVo.Tests
             Xamarin.Forms.Forms.TimerSpeed = 600;
             Phone.TapMenu("صفحه اصلی");
 
-            Phone.WaitUntil(() => Store.Find("Weight", weight.Id) != null, 20, "the interval sync to push the weight");
+            Phone.WaitUntil(() => server.Store.Find("Weight", weight.Id) != null, 20, "the interval sync to push the weight");
         }
     }
 }
