@@ -21,6 +21,7 @@ namespace Prism
 
         protected PrismApplicationBase(IPlatformInitializer initializer = null)
         {
+            _container.Application = this;
             ModalPopped += (sender, e) =>
             {
                 if (!IsNavigating)

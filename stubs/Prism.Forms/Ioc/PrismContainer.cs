@@ -27,6 +27,9 @@ namespace Prism.Ioc
 
         internal NavigationRegistry Pages { get; } = new NavigationRegistry();
 
+        /// <summary>The application whose container this is.</summary>
+        internal Xamarin.Forms.Application Application { get; set; }
+
         public IContainerRegistry Register(Type from, Type to)
         {
             return Add(new Registration(from, to, singleton: false));

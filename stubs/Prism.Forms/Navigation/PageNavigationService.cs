@@ -411,9 +411,18 @@ namespace Prism.Navigation
             return page;
         }
 
-        private static Application GetApplication()
+        /// <summary>
+        /// The application of this service's container. Once another application has replaced it (its process
+        /// ended, as when the launcher starts the app again), its services navigate no more.
+        /// </summary>
+        private Application GetApplication()
         {
-            return Application.Current ?? throw new InvalidOperationException("There is no Xamarin.Forms Application to navigate in.");
+            var app = _container.Application;
+            if (app != Application.Current)
+            {
+                throw new InvalidOperationException("The application of this navigation service is no longer running.");
+            }
+            return app;
         }
 
         private sealed class Cursor
