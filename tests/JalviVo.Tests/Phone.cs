@@ -82,7 +82,9 @@ namespace JalviVo.Tests
         /// </summary>
         public static T WaitForPage<T>(int seconds = 20) where T : Page
         {
-            WaitUntil(() => CurrentPage is T, seconds, $"the app to show {typeof(T).Name}; it shows {CurrentPage?.GetType().Name}");
+            // Shown, and the navigation that shows it has run its pages' OnNavigatedTo.
+            WaitUntil(() => CurrentPage is T && !(Xamarin.Forms.Application.Current is Prism.PrismApplicationBase app && app.IsNavigating), seconds,
+                $"the app to show {typeof(T).Name}; it shows {CurrentPage?.GetType().Name}");
             return (T)CurrentPage;
         }
 
