@@ -214,7 +214,7 @@ namespace JalviVo.Tests
             Assert.Contains($"<td>{today.AddDays(-2):yyyy/MM/dd}</td>", notebook);
             Assert.DoesNotContain("111", notebook);
             Phone.Tap("PrintCommand");
-            Assert.Equal(1, webView.PrintCount);
+            Assert.Equal(notebook, AndroidHost.PrintManager.Jobs.Single().Html);
 
             AndroidHost.PressBack();
             Phone.WaitForPage<MyBloodGlucoseNotebookPage>();

@@ -4,18 +4,15 @@ using Xamarin.Forms;
 namespace JalviVo.Controls
 {
     /// <summary>
-    /// WebView that can be asked to print its page. Printing is done by a platform renderer that
-    /// handles PrintRequested; without one, Print only records the request in PrintCount.
+    /// WebView that can be asked to print its page. Printing is done by the platform renderer,
+    /// which handles PrintRequested.
     /// </summary>
     public class RalronexWebView : WebView
     {
         public event EventHandler PrintRequested;
 
-        public int PrintCount { get; private set; }
-
         public void Print()
         {
-            PrintCount++;
             PrintRequested?.Invoke(this, EventArgs.Empty);
         }
     }

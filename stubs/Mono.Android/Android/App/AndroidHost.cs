@@ -33,6 +33,7 @@ namespace Android.App
         public static AlarmManager AlarmManager { get; } = new AlarmManager();
         public static Job.JobScheduler JobScheduler { get; } = new Job.JobScheduler();
         public static NotificationManager NotificationManager { get; } = new NotificationManager();
+        public static Android.Print.PrintManager PrintManager { get; } = new Android.Print.PrintManager();
 
         // What happened, in order.
         public static readonly List<Intent> StartedActivities = new List<Intent>();
@@ -238,6 +239,7 @@ namespace Android.App
             Context.AlarmService => AlarmManager,
             Context.JobSchedulerService => JobScheduler,
             Context.NotificationService => NotificationManager,
+            Context.PrintService => PrintManager,
             _ => null,
         };
 
@@ -273,6 +275,7 @@ namespace Android.App
             Clock = DefaultClock;
             Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
             AlarmManager.Clear(); JobScheduler.CancelAll(); JobScheduler.Finished.Clear(); NotificationManager.Clear();
+            lock (PrintManager.Jobs) PrintManager.Jobs.Clear();
             PendingIntent.Clear();
             lock (Android.Support.V4.App.JobIntentService.Enqueued) Android.Support.V4.App.JobIntentService.Enqueued.Clear();
             Xamarin.Essentials.Platform.Initialized = false;

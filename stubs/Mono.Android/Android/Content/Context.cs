@@ -10,6 +10,7 @@ namespace Android.Content
         public const string AlarmService = "alarm";
         public const string JobSchedulerService = "jobscheduler";
         public const string NotificationService = "notification";
+        public const string PrintService = "print";
 
         public virtual string PackageName => AndroidHost.PackageName;
         public virtual PM.PackageManager PackageManager { get; } = new PM.PackageManager();

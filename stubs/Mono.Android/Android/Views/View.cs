@@ -8,8 +8,9 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         public View() { }
-        public View(Android.Content.Context context) { }
+        public View(Android.Content.Context context) { Context = context; }
 
+        public Android.Content.Context Context { get; }
         public int Id { get; set; }
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }

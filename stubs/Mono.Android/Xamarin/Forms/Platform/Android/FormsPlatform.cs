@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Xamarin.Forms.Internals;
 using AView = global::Android.Views.View;
 using AViewGroup = global::Android.Views.ViewGroup;
 
@@ -125,7 +126,7 @@ namespace Xamarin.Forms.Platform.Android
             _ => null,
         };
 
-        // What a renderer does for the page: enables it (pending alerts go out) and gives its elements native views.
+        // What a renderer does for the page: enables it (pending alerts go out) and gives its elements native views and their exported renderers.
         static void Render(Page page)
         {
             if (!page.IsPlatformEnabled)
@@ -146,8 +147,9 @@ namespace Xamarin.Forms.Platform.Android
         static void GiveNativeView(Element element)
         {
             var controller = (IElementController)element;
-            if (element is VisualElement && controller.EffectControlProvider == null)
-                controller.EffectControlProvider = new NativeViews();
+            if (!(element is VisualElement visual) || controller.EffectControlProvider != null) return;
+            controller.EffectControlProvider = new NativeViews();
+            Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, Forms.Context)?.SetElement(visual);
         }
 
         sealed class NativeViews : IEffectControlProvider
