@@ -5,9 +5,9 @@ namespace JalviVo.Models
         public string Username { get; set; }
         public string Password { get; set; }
         /// <summary>
-        /// Sent as a number; 0 is Success.
+        /// A plain int, not the VerifyPhoneNumberResult enum used elsewhere.
         /// </summary>
-        public VerificationCodeRequestStatus Status { get; set; }
+        public int Status { get; set; }
         public string StatusDescription { get; set; }
         public string StatusDisplayTitle { get; set; }
     }

@@ -91,7 +91,7 @@ namespace JalviVo.ViewModels
                     VerificationCode
                 }).ReceiveJson<VerificationCodeResponse>();
 
-                if (response.Status != VerificationCodeRequestStatus.Success)
+                if (response.Status != (int)VerificationCodeRequestStatus.Success)
                 {
                     IsBusy = false;
                     await _pageDialogService.DisplayAlertAsync(null, response.StatusDisplayTitle, "تایید");
@@ -368,7 +368,7 @@ namespace JalviVo.ViewModels
                             var response = await $"{AppConstants.VerifyPhoneNumberUri}".PostJsonAsync(
                                     new
                                     {
-                                        PhoneNumber = _phoneNumber ?? ""
+                                        Phone = _phoneNumber ?? ""
                                     })
                                 .ReceiveJson<VerifyPhoneNumberResponse>();
 

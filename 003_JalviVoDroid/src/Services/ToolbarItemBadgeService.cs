@@ -20,10 +20,10 @@ namespace JalviVo.Droid.Services
             Device.BeginInvokeOnMainThread(() =>
             {
                 var activity = Xamarin.Essentials.Platform.CurrentActivity;
-                var toolbar = activity?.FindViewById<global::Android.Support.V7.Widget.Toolbar>(Resource.Id.Toolbar);
+                var toolbar = activity.FindViewById<global::Android.Support.V7.Widget.Toolbar>(Resource.Id.Toolbar);
 
-                // Does nothing if there is no activity or toolbar, the value is empty, or the index
-                // is past the last menu item. An empty value does not clear an existing badge.
+                // Does nothing if there is no toolbar, the value is empty, or the index is past
+                // the last menu item. An empty value does not clear an existing badge.
                 if (toolbar != null && !string.IsNullOrEmpty(value) && toolbar.Menu.Size() > toolbarItemIndex)
                 {
                     global::Android.Views.IMenuItem menuItem = toolbar.Menu.GetItem(toolbarItemIndex);

@@ -20,6 +20,8 @@ namespace Android.App
         static readonly ConcurrentDictionary<Assembly, Type[]> s_packageTypes = new ConcurrentDictionary<Assembly, Type[]>();
         static bool s_draining;
         static bool s_smsListening;
+        static readonly System.Threading.AsyncLocal<int> s_process = new System.Threading.AsyncLocal<int>();
+        static int s_processes;
 
         public static string PackageName { get; set; } = "com.FendaZa.JalviVo";
 
@@ -261,9 +263,13 @@ namespace Android.App
             return true;
         }
 
+        // Whether the caller's work began in an app process that Reset has since ended: on a device it would run no more.
+        internal static bool InEndedProcess => s_process.Value != s_processes;
+
         // Back to a freshly booted device (for tests that start the app again in one process).
         public static void Reset()
         {
+            s_process.Value = ++s_processes;
             lock (s_stack) s_stack.Clear();
             Xamarin.Forms.Forms.TimerSpeed = 1;
             Xamarin.Forms.Platform.Android.AndroidPlatformServices.StopTimers();

@@ -12,8 +12,8 @@ namespace Android.Webkit
 
         public void LoadUrl(string url)
         {
-            var uri = new System.Uri(url);
-            Html = uri.IsFile && File.Exists(uri.LocalPath) ? File.ReadAllText(uri.LocalPath) : null;
+            Html = System.Uri.TryCreate(url, System.UriKind.Absolute, out var uri) && uri.IsFile && File.Exists(uri.LocalPath)
+                ? File.ReadAllText(uri.LocalPath) : null;
         }
 
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Html = data;

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms.Platform.Android's Forms.Init and its platform services (main thread = caller, timers on System.Threading.Timer).
+// Stands in for Xamarin.Forms.Platform.Android's Forms.Init and its platform services (main thread = caller, timers on System.Threading.Timer; an ended process's work no longer reaches the main thread).
 using System;
 using System.IO;
 using System.Linq;
@@ -44,7 +44,10 @@ namespace Xamarin.Forms.Platform.Android
         public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            if (!global::Android.App.AndroidHost.InEndedProcess) action();
+        }
         public Ticker CreateTicker() => new AndroidTicker();
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public string GetHash(string input) => GetMD5Hash(input);
