@@ -25,8 +25,6 @@ namespace ApiServer
                 return Results.Json(new { access_token = store.IssueToken(user), token_type = "bearer", expires_in = 1209600 });
             });
 
-            app.MapMethods("general/checkonline", new[] { "GET", "HEAD" }, () => Results.Ok());
-
             // Step 1 of phone login: a 4-digit code goes out by SMS (here: the console and store.SentSms).
             app.MapPost("api/phone/VerifyPhoneNumber", async (HttpContext context) =>
             {

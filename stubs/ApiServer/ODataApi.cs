@@ -12,16 +12,13 @@ namespace ApiServer
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.OData;
     using Microsoft.OData.Edm;
-    using Microsoft.OData.Edm.Csdl;
     using Microsoft.OData.ModelBuilder;
     using Microsoft.OData.UriParser;
     using Newtonsoft.Json.Linq;
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Linq.Expressions;
-    using System.Xml;
 
     public class User
     {
@@ -112,9 +109,6 @@ namespace ApiServer
         /// <summary>The EDM model; the enums sit in the namespaces the app's $filter literals name.</summary>
         public static readonly IEdmModel Model = BuildModel();
 
-        /// <summary>The $metadata document of the model, written once (the model never changes).</summary>
-        private static readonly string Metadata = WriteMetadata();
-
         /// <summary>The query services the options use: OData's defaults with the case-insensitive filter binder.</summary>
         private static readonly IServiceProvider QueryServices = new ODataOptions()
             .AddRouteComponents("odata", Model, services => services.AddSingleton<IFilterBinder, CaseInsensitiveFilterBinder>()).GetRouteServices("odata");
@@ -138,18 +132,8 @@ namespace ApiServer
             return builder.GetEdmModel();
         }
 
-        private static string WriteMetadata()
+        public static void Map(RouteGroupBuilder authenticated, ServerStore store)
         {
-            var text = new StringWriter();
-            using (var xml = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
-                CsdlWriter.TryWriteCsdl(Model, xml, CsdlTarget.OData, out _);
-            return text.ToString().Replace("utf-16", "utf-8");
-        }
-
-        public static void Map(WebApplication app, RouteGroupBuilder authenticated, ServerStore store)
-        {
-            app.MapGet("odata/$metadata", () => Results.Text(Metadata, "application/xml; charset=utf-8"));
-
             // The signed-in user's own row (the app looks itself up by name right after sign-in).
             authenticated.MapGet("odata/User", (HttpContext context) =>
                 Query(context, "User", new[] { Http.User(context).ToObject<User>() }));

@@ -55,7 +55,7 @@ namespace ApiServer
 
             AccountApi.Map(app, authenticated, store);
             SyncApi.Map(authenticated, store);
-            ODataApi.Map(app, authenticated, store);
+            ODataApi.Map(authenticated, store);
             ShopApi.Map(app, authenticated, store);
             ContentApi.Map(app, authenticated, store);
             return app;

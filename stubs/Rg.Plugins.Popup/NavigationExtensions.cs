@@ -1,17 +1,7 @@
-// Stands in for Rg.Plugins.Popup's navigation extensions: popups pushed and popped from a page's INavigation.
-using System.Threading.Tasks;
-using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
-using Xamarin.Forms;
-
+// Stands in for Rg.Plugins.Popup's navigation extensions: the app imports their namespace (ArticleSearchPage) but calls none of them.
 namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtensions
     {
-        public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true) =>
-            PopupNavigation.Instance.PushAsync(page, animate);
-
-        public static Task PopPopupAsync(this INavigation navigation, bool animate = true) =>
-            PopupNavigation.Instance.PopAsync(animate);
     }
 }

@@ -1,7 +1,5 @@
 // Stands in for Rg.Plugins.Popup's PopupPage: a content page shown over the current page, with its padding, background-click rule and animation.
-using System.Linq;
 using Rg.Plugins.Popup.Contracts;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -49,13 +47,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             get => (IPopupAnimation)GetValue(AnimationProperty);
             set => SetValue(AnimationProperty, value);
-        }
-
-        // What the platform calls when the user taps outside the content: closes the popup if the page allows it.
-        public void SendBackgroundClick()
-        {
-            if (CloseWhenBackgroundIsClicked && PopupNavigation.Instance.PopupStack.Contains(this))
-                PopupNavigation.Instance.RemovePageAsync(this);
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)

@@ -7,8 +7,6 @@ namespace Xamarin.Essentials
 {
     public static class FileSystem
     {
-        public static string AppDataDirectory => Directory.CreateDirectory(Path.Combine(DeviceFolder.Path, "files")).FullName;
-
         public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(DeviceFolder.Path, "cache")).FullName;
 
         public static Task<Stream> OpenAppPackageFileAsync(string filename)

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials Geolocation: the device's position is a settable value (Tehran by default), or a settable failure.
+// Stands in for Xamarin.Essentials Geolocation: the device's position is a settable value (Tehran by default).
 using System;
 using System.Threading.Tasks;
 
@@ -18,10 +18,7 @@ namespace Xamarin.Essentials
     {
         public GeolocationRequest(GeolocationAccuracy accuracy)
         {
-            DesiredAccuracy = accuracy;
         }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
     }
 
     public class Location
@@ -38,16 +35,10 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException(string message) : base(message)
-        {
-        }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message)
-        {
-        }
     }
 
     public static class Geolocation
@@ -55,15 +46,8 @@ namespace Xamarin.Essentials
         /// <summary>Where the device is; null means no fix (GetLocationAsync then answers null).</summary>
         public static Location CurrentLocation { get; set; } = new Location(35.6892, 51.3890);
 
-        /// <summary>When set, GetLocationAsync throws it (e.g. a PermissionException for a denied permission).</summary>
-        public static Exception Failure { get; set; }
-
         public static Task<Location> GetLocationAsync(GeolocationRequest request)
         {
-            if (Failure != null)
-            {
-                return Task.FromException<Location>(Failure);
-            }
             var current = CurrentLocation;
             return Task.FromResult(current == null ? null : new Location(current.Latitude, current.Longitude));
         }

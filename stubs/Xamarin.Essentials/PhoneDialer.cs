@@ -25,8 +25,6 @@ namespace Xamarin.Essentials
 
     public class EmailMessage
     {
-        public string Subject { get; set; }
-        public string Body { get; set; }
         public List<string> To { get; set; } = new List<string>();
     }
 
@@ -38,7 +36,7 @@ namespace Xamarin.Essentials
         {
             lock (Composed)
             {
-                Composed.Add(new EmailMessage { Subject = subject, Body = body, To = (to ?? new string[0]).ToList() });
+                Composed.Add(new EmailMessage { To = (to ?? new string[0]).ToList() });
             }
             return Task.CompletedTask;
         }

@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Android.Runtime.RegisterAttribute: the Java name, JNI signature and connector of a bound member.
+// Stands in for Mono.Android's Android.Runtime.RegisterAttribute, which marks a bound member with its Java name, JNI signature and connector (nothing here reads them).
 namespace Android.Runtime
 {
     using System;
@@ -9,21 +9,12 @@ namespace Android.Runtime
     {
         public RegisterAttribute(string name)
         {
-            Name = name;
         }
 
         public RegisterAttribute(string name, string signature, string connector)
             : this(name)
         {
-            Signature = signature;
-            Connector = connector;
         }
-
-        public string Name { get; }
-
-        public string Signature { get; set; }
-
-        public string Connector { get; set; }
 
         public bool DoNotGenerateAcw { get; set; }
     }

@@ -13,8 +13,8 @@ namespace Java.Interop
     /// <summary>
     /// A reference is a handle into one table: a local one belongs to the thread that made it and lives until it is
     /// deleted (LocalReferenceCount counts the thread's live ones); a global one lives until it is deleted too.
-    /// A Java object is an instance of its class's C# replacement ([JavaClass]); replacements are registered with
-    /// RegisterClass or found on the classpath, the *.Java.dll assemblies beside the app. A call is looked up by the
+    /// A Java object is an instance of its class's C# replacement ([JavaClass]); replacements are found on the classpath,
+    /// the *.Java.dll assemblies beside the app. A call is looked up by the
     /// Java class name and the encoded member "name.signature" ([JavaMethod]); its arguments are read from the
     /// jvalues as the signature says, and strings and objects cross over as references.
     /// </summary>
@@ -43,16 +43,6 @@ namespace Java.Interop
                 {
                     return references.Values.Count(r => r.Thread == thread);
                 }
-            }
-        }
-
-        /// <summary>Makes a [JavaClass] replacement known without the classpath.</summary>
-        public static void RegisterClass(Type type)
-        {
-            var java = type.GetCustomAttribute<JavaClassAttribute>() ?? throw new ArgumentException($"{type} has no [JavaClass]", nameof(type));
-            lock (gate)
-            {
-                Define(java.Name, type);
             }
         }
 

@@ -12,7 +12,6 @@ namespace Android.App
         readonly Dictionary<int, Android.Views.View> _views = new Dictionary<int, Android.Views.View>();
 
         public virtual Intent Intent { get; set; }
-        public Application Application => Application.Instance;
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; internal set; }
         public bool IsResumed { get; internal set; }
@@ -24,19 +23,14 @@ namespace Android.App
         public T FindViewById<T>(int id) where T : Android.Views.View =>
             _views.TryGetValue(id, out var v) ? v as T : null;
 
-        public void SetIntent(Intent newIntent) => Intent = newIntent;
-        public void RunOnUiThread(Action action) => AndroidHost.Post(action);
-
         public virtual void Finish()
         {
             if (IsFinishing) return;
             IsFinishing = true;
-            lock (AndroidHost.Finished) AndroidHost.Finished.Add(this);
             AndroidHost.Post(() => AndroidHost.Destroy(this));
         }
 
         public virtual void OnBackPressed() => Finish();
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -66,16 +60,9 @@ namespace Android.App
         public static Context Context => Instance;
     }
 
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1, RedeliverIntent = 3 }
-
-    [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-
     public class Service : ContextWrapper
     {
         public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
-        public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.NotSticky;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -84,12 +71,9 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public string Name { get; set; }
         public bool MainLauncher { get; set; }
-        public bool Exported { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -100,7 +84,6 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
-        public string DataHost { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -108,7 +91,5 @@ namespace Android.App
     {
         public string Name { get; set; }
         public string Permission { get; set; }
-        public bool Exported { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 }

@@ -14,7 +14,6 @@ namespace Android.App
     public static class AndroidHost
     {
         static readonly List<Activity> s_stack = new List<Activity>();
-        static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> s_receivers = new List<(BroadcastReceiver, IntentFilter)>();
         static readonly Queue<Action> s_queue = new Queue<Action>();
         static readonly ConcurrentDictionary<Assembly, bool> s_isPackage = new ConcurrentDictionary<Assembly, bool>();
         static readonly ConcurrentDictionary<Assembly, Type[]> s_packageTypes = new ConcurrentDictionary<Assembly, Type[]>();
@@ -36,14 +35,7 @@ namespace Android.App
 
         // What happened, in order.
         public static readonly List<Intent> StartedActivities = new List<Intent>();
-        public static readonly List<Activity> Finished = new List<Activity>();
-        public static readonly List<Intent> Broadcasts = new List<Intent>();
-        public static readonly List<Intent> StartedServices = new List<Intent>();
-        public static readonly List<(string Priority, string Tag, string Message)> LogEntries = new List<(string, string, string)>();
-        public static readonly List<string> Toasts = new List<string>();
         public static readonly List<int> KilledProcesses = new List<int>();
-        public static int SmsRetrieverStarts { get; private set; }
-        public static bool SmsRetrieverListening => s_smsListening;
 
         public static Activity CurrentActivity { get { lock (s_stack) return s_stack.LastOrDefault(); } }
         public static IReadOnlyList<Activity> Activities { get { lock (s_stack) return s_stack.ToList(); } }
@@ -120,7 +112,6 @@ namespace Android.App
                 foreach (var above in Activities.SkipWhile(a => a != existing).Skip(1).Reverse())
                 {
                     above.IsFinishing = true;
-                    lock (Finished) Finished.Add(above);
                     if (above.IsResumed) above.PerformPause();
                     if (above.IsStarted) above.PerformStop();
                     above.PerformDestroy();
@@ -192,7 +183,6 @@ namespace Android.App
 
         public static void SendBroadcast(Intent intent)
         {
-            lock (Broadcasts) Broadcasts.Add(intent);
             Post(() =>
             {
                 var receivers = new List<BroadcastReceiver>();
@@ -200,7 +190,6 @@ namespace Android.App
                     receivers.Add((BroadcastReceiver)Activator.CreateInstance(intent.Component.Type, true));
                 else
                 {
-                    lock (s_receivers) receivers.AddRange(s_receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver));
                     receivers.AddRange(PackageTypes()
                         .Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled != false
                             && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(intent.Action) == true))
@@ -208,18 +197,6 @@ namespace Android.App
                 }
                 foreach (var r in receivers) r.OnReceive(Application.Context, new Intent(intent));
             });
-        }
-
-        internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { lock (s_receivers) s_receivers.Add((receiver, filter)); }
-        internal static void UnregisterReceiver(BroadcastReceiver receiver) { lock (s_receivers) s_receivers.RemoveAll(r => r.Receiver == receiver); }
-
-        internal static ComponentName StartService(Intent intent)
-        {
-            lock (StartedServices) StartedServices.Add(intent);
-            if (intent.Component == null) return null;
-            var copy = new Intent(intent);
-            RunService<Service>(copy.Component.Type, service => service.OnStartCommand(copy, 0, StartedServices.Count));
-            return intent.Component;
         }
 
         // On the main looper: creates the service, runs its OnCreate, then starts it.
@@ -241,13 +218,10 @@ namespace Android.App
             _ => null,
         };
 
-        internal static void SmsRetrieverStarted() { SmsRetrieverStarts++; s_smsListening = true; }
+        internal static void SmsRetrieverStarted() { s_smsListening = true; }
 
         // An SMS reaches the phone: a started SMS retriever broadcasts it to the app (once), as Play services does.
         public static bool DeliverSms(string message) => SmsBroadcast(CommonStatusCodes.Success, message);
-
-        // The retriever's five minutes run out without a message.
-        public static bool SmsRetrieverTimeout() => SmsBroadcast(CommonStatusCodes.Timeout, null);
 
         static bool SmsBroadcast(int status, string message)
         {
@@ -265,16 +239,13 @@ namespace Android.App
             lock (s_stack) s_stack.Clear();
             Xamarin.Forms.Forms.TimerSpeed = 1;
             Xamarin.Forms.Platform.Android.AndroidPlatformServices.StopTimers();
-            lock (s_receivers) s_receivers.Clear();
             lock (s_queue) { s_queue.Clear(); s_draining = false; }
-            StartedActivities.Clear(); Finished.Clear(); Broadcasts.Clear(); StartedServices.Clear();
-            LogEntries.Clear(); Toasts.Clear(); KilledProcesses.Clear();
-            SmsRetrieverStarts = 0; s_smsListening = false;
+            StartedActivities.Clear(); KilledProcesses.Clear();
+            s_smsListening = false;
             Clock = DefaultClock;
             Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
-            AlarmManager.Clear(); JobScheduler.CancelAll(); JobScheduler.Finished.Clear(); NotificationManager.Clear();
+            AlarmManager.Clear(); NotificationManager.Clear();
             PendingIntent.Clear();
-            lock (Android.Support.V4.App.JobIntentService.Enqueued) Android.Support.V4.App.JobIntentService.Enqueued.Clear();
             Xamarin.Essentials.Platform.Initialized = false;
             Xamarin.Forms.Platform.Android.FormsPlatform.Reset();
             Xamarin.Forms.Platform.Android.Dialogs.Reset();

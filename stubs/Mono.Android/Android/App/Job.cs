@@ -1,6 +1,4 @@
-// Stands in for android.app.job (JobScheduler, JobInfo, JobService, JobParameters): jobs are kept and run when the host says so.
-using System.Collections.Generic;
-using System.Linq;
+// Stands in for android.app.job (JobScheduler, JobInfo, JobService, JobParameters): jobs are accepted; nothing here runs them.
 using Android.Content;
 using Android.OS;
 
@@ -10,10 +8,8 @@ namespace Android.App.Job
     {
         public int Id { get; private set; }
         public ComponentName Service { get; private set; }
-        public bool IsPersisted { get; private set; }
         public long MinLatencyMillis { get; private set; }
         public PersistableBundle Extras { get; private set; } = new PersistableBundle();
-        public long ScheduledAtMillis { get; internal set; }
 
         public override string ToString() => $"JobInfo {{ id={Id} service={Service?.ClassName} latency={MinLatencyMillis}ms extras={Extras} }}";
 
@@ -23,13 +19,13 @@ namespace Android.App.Job
 
             public Builder(int jobId, ComponentName jobService) { _info.Id = jobId; _info.Service = jobService; }
 
-            public Builder SetPersisted(bool isPersisted) { _info.IsPersisted = isPersisted; return this; }
+            public Builder SetPersisted(bool isPersisted) { return this; }
             public Builder SetMinimumLatency(long minLatencyMillis) { _info.MinLatencyMillis = minLatencyMillis; return this; }
             public Builder SetExtras(PersistableBundle extras) { _info.Extras = new PersistableBundle(extras); return this; }
 
             public JobInfo Build() => new JobInfo
             {
-                Id = _info.Id, Service = _info.Service, IsPersisted = _info.IsPersisted,
+                Id = _info.Id, Service = _info.Service,
                 MinLatencyMillis = _info.MinLatencyMillis, Extras = new PersistableBundle(_info.Extras),
             };
         }
@@ -47,40 +43,9 @@ namespace Android.App.Job
     {
         public const int ResultSuccess = 1;
 
-        readonly List<JobInfo> _jobs = new List<JobInfo>();
+        public int Schedule(JobInfo job) => ResultSuccess;
 
-        public IList<JobInfo> AllPendingJobs { get { lock (_jobs) return _jobs.ToList(); } }
-
-        // JobFinished calls: (job id, wants reschedule).
-        public List<(int JobId, bool WantsReschedule)> Finished { get; } = new List<(int, bool)>();
-
-        public int Schedule(JobInfo job)
-        {
-            job.ScheduledAtMillis = AndroidHost.Clock();
-            lock (_jobs) { _jobs.RemoveAll(j => j.Id == job.Id); _jobs.Add(job); }
-            return ResultSuccess;
-        }
-
-        public void Cancel(int jobId) { lock (_jobs) _jobs.RemoveAll(j => j.Id == jobId); }
-        public void CancelAll() { lock (_jobs) _jobs.Clear(); }
-
-        // The system runs the job: it leaves the pending list and its service's OnStartJob runs.
-        public bool Run(int jobId)
-        {
-            JobInfo job;
-            lock (_jobs) { job = _jobs.FirstOrDefault(j => j.Id == jobId); if (job != null) _jobs.Remove(job); }
-            if (job == null) return false;
-            AndroidHost.RunService<JobService>(job.Service.Type, service => service.OnStartJob(new JobParameters(job.Id, new PersistableBundle(job.Extras))));
-            return true;
-        }
-
-        // Runs every job whose minimum latency has passed by the host clock.
-        public int RunDue()
-        {
-            var due = AllPendingJobs.Where(j => j.ScheduledAtMillis + j.MinLatencyMillis <= AndroidHost.Clock()).ToList();
-            foreach (var j in due) Run(j.Id);
-            return due.Count;
-        }
+        public void CancelAll() { }
     }
 
     public abstract class JobService : Service
@@ -88,9 +53,6 @@ namespace Android.App.Job
         public abstract bool OnStartJob(JobParameters @params);
         public abstract bool OnStopJob(JobParameters @params);
 
-        public void JobFinished(JobParameters @params, bool wantsReschedule)
-        {
-            lock (AndroidHost.JobScheduler.Finished) AndroidHost.JobScheduler.Finished.Add((@params.JobId, wantsReschedule));
-        }
+        public void JobFinished(JobParameters @params, bool wantsReschedule) { }
     }
 }

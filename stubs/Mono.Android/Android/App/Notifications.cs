@@ -1,4 +1,4 @@
-// Stands in for android.app Notification/NotificationManager/NotificationChannel, PendingIntent and AlarmManager: they keep what the app posts and schedules.
+// Stands in for android.app Notification/NotificationManager, PendingIntent and AlarmManager: they keep what the app posts and schedules.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,67 +9,31 @@ namespace Android.App
     [Flags]
     public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2, Lights = 4 }
 
-    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
-
     public class Notification : Java.Lang.Object
     {
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
-        public int SmallIcon { get; internal set; }
-        public Android.Graphics.Bitmap LargeIcon { get; internal set; }
-        public int Defaults { get; internal set; }
-        public PendingIntent ContentIntent { get; internal set; }
-        public string ChannelId { get; internal set; }
-        public bool AutoCancel { get; internal set; }
 
         public override string ToString() => $"Notification {{ title={ContentTitle} text={ContentText} }}";
     }
 
-    public class NotificationChannel : Java.Lang.Object
-    {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
-
-        public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public string Description { get; set; }
-    }
-
     public class NotificationManager : Java.Lang.Object
     {
-        readonly Dictionary<int, Notification> _active = new Dictionary<int, Notification>();
-
-        // Every Notify in order, and what is still in the shade by id.
+        // Every Notify in order.
         public List<(int Id, Notification Notification)> Posted { get; } = new List<(int, Notification)>();
-        public IReadOnlyDictionary<int, Notification> Active { get { lock (_active) return new Dictionary<int, Notification>(_active); } }
-        public List<NotificationChannel> Channels { get; } = new List<NotificationChannel>();
 
         public void Notify(int id, Notification notification)
         {
-            lock (_active) { _active[id] = notification; Posted.Add((id, notification)); }
+            lock (Posted) Posted.Add((id, notification));
         }
 
-        public void Cancel(int id) { lock (_active) _active.Remove(id); }
-        public void CancelAll() { lock (_active) _active.Clear(); }
-        public void CreateNotificationChannel(NotificationChannel channel) { lock (_active) Channels.Add(channel); }
-
-        // The user taps the notification: its content intent is sent.
-        public void Tap(int id)
-        {
-            Notification n;
-            lock (_active) _active.TryGetValue(id, out n);
-            if (n == null) return;
-            if (n.AutoCancel) Cancel(id);
-            n.ContentIntent?.Send();
-        }
-
-        internal void Clear() { lock (_active) { _active.Clear(); Posted.Clear(); Channels.Clear(); } }
+        internal void Clear() { lock (Posted) Posted.Clear(); }
     }
 
     [Flags]
     public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000, Mutable = 0x02000000 }
 
-    public enum PendingIntentKind { Activity, Broadcast, Service }
+    public enum PendingIntentKind { Activity, Broadcast }
 
     public sealed class PendingIntent : Java.Lang.Object
     {
@@ -83,7 +47,6 @@ namespace Android.App
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(PendingIntentKind.Activity, requestCode, intent, flags);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(PendingIntentKind.Broadcast, requestCode, intent, flags);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(PendingIntentKind.Service, requestCode, intent, flags);
 
         // Same kind, request code and filterEquals intent give the same PendingIntent; extras don't count.
         static PendingIntent Get(PendingIntentKind kind, int requestCode, Intent intent, PendingIntentFlags flags)
@@ -104,9 +67,7 @@ namespace Android.App
             }
         }
 
-        public void Cancel() { lock (s_all) s_all.Remove(this); }
-
-        // What the system does when the alarm fires or the notification is tapped.
+        // What the system does when the alarm fires.
         public void Send()
         {
             var intent = new Intent(Intent);
@@ -114,7 +75,6 @@ namespace Android.App
             {
                 case PendingIntentKind.Activity: Application.Context.StartActivity(intent.AddFlags(ActivityFlags.NewTask)); break;
                 case PendingIntentKind.Broadcast: AndroidHost.SendBroadcast(intent); break;
-                case PendingIntentKind.Service: AndroidHost.StartService(intent); break;
             }
         }
 

@@ -1,6 +1,5 @@
-// Stands in for android.content.Context/ContextWrapper, ComponentName, BroadcastReceiver (+ attribute) and IntentFilter.
+// Stands in for android.content.Context/ContextWrapper, ComponentName and BroadcastReceiver (+ attribute).
 using System;
-using System.Collections.Generic;
 using Android.App;
 
 namespace Android.Content
@@ -13,15 +12,10 @@ namespace Android.Content
 
         public virtual string PackageName => AndroidHost.PackageName;
         public virtual PM.PackageManager PackageManager { get; } = new PM.PackageManager();
-        public virtual Context ApplicationContext => Android.App.Application.Context;
         public virtual Res.Resources Resources => Res.Resources.System;
 
         public virtual Java.Lang.Object GetSystemService(string name) => AndroidHost.GetSystemService(name);
         public virtual void StartActivity(Intent intent) => AndroidHost.StartActivity(this, intent);
-        public virtual ComponentName StartService(Intent service) => AndroidHost.StartService(service);
-        public virtual void SendBroadcast(Intent intent) => AndroidHost.SendBroadcast(intent);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { AndroidHost.RegisterReceiver(receiver, filter); return null; }
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => AndroidHost.UnregisterReceiver(receiver);
     }
 
     public class ContextWrapper : Context { }
@@ -50,20 +44,6 @@ namespace Android.Content
     {
         public bool Enabled { get; set; } = true;
         public bool Exported { get; set; }
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public string Permission { get; set; }
-    }
-
-    public class IntentFilter : Java.Lang.Object
-    {
-        readonly List<string> _actions = new List<string>();
-
-        public IntentFilter() { }
-        public IntentFilter(string action) { AddAction(action); }
-
-        public void AddAction(string action) => _actions.Add(action);
-        public bool HasAction(string action) => _actions.Contains(action);
     }
 }
 
@@ -77,11 +57,7 @@ namespace Android.Content.Res
 
 namespace Android.Content.PM
 {
-    public enum Permission { Denied = -1, Granted = 0 }
-
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4 }
 
     [Flags]
     public enum ConfigChanges

@@ -53,10 +53,7 @@ namespace Android.Content
         // As on Android: null while no extra was put, otherwise a copy.
         public Bundle Extras => _extras == null ? null : new Bundle(_extras);
 
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public Intent AddCategory(string category) { if (!_categories.Contains(category)) _categories.Add(category); return this; }
         public bool HasCategory(string category) => _categories.Contains(category);
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
@@ -65,18 +62,11 @@ namespace Android.Content
         Intent Put(string name, object value) { (_extras ??= new Bundle()).Map[name] = value; return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
-        public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
         public Intent PutExtras(Bundle extras) { (_extras ??= new Bundle()).PutAll(extras); return this; }
         public Intent ReplaceExtras(Bundle extras) { _extras = extras == null ? null : new Bundle(extras); return this; }
-        public void RemoveExtra(string name) => _extras?.Remove(name);
 
-        public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => _extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => _extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => _extras?.GetLong(name, defaultValue) ?? defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => _extras?.GetBoolean(name, defaultValue) ?? defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => _extras?.GetParcelable(name);
 
         public static Intent CreateChooser(Intent target, string title) =>

@@ -16,7 +16,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
         public Signature[] Signatures { get; internal set; }
     }
 
@@ -26,6 +25,6 @@ namespace Android.Content.PM
         public static string SigningCertificate { get; set; } = "308201dd30820146020101300d06092a864886f70d010105050030373116301406035504030c0d416e64726f69642044656275";
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
-            new PackageInfo { PackageName = packageName, Signatures = new[] { new Signature(SigningCertificate) } };
+            new PackageInfo { Signatures = new[] { new Signature(SigningCertificate) } };
     }
 }

@@ -1,11 +1,7 @@
 // Stands in for Google Play services' SMS Retriever (SmsRetriever, SmsRetrieverClient, Statuses, Tasks.Task); AndroidHost.DeliverSms plays the incoming SMS.
 namespace Android.Gms.Tasks
 {
-    public class Task : Java.Lang.Object
-    {
-        public bool IsComplete => true;
-        public bool IsSuccessful => true;
-    }
+    public class Task : Java.Lang.Object { }
 }
 
 namespace Android.Gms.Common.Apis
@@ -20,7 +16,6 @@ namespace Android.Gms.Common.Apis
     {
         public Statuses(int statusCode) { StatusCode = statusCode; }
         public int StatusCode { get; }
-        public bool IsSuccess => StatusCode == CommonStatusCodes.Success;
         public override string ToString() => "Status{statusCode=" + StatusCode + "}";
     }
 }
@@ -38,7 +33,7 @@ namespace Android.Gms.Auth.Api.Phone
 
     public class SmsRetrieverClient : Java.Lang.Object
     {
-        // Starts one retrieval: the next AndroidHost.DeliverSms (or SmsRetrieverTimeout) is broadcast to the app.
+        // Starts one retrieval: the next AndroidHost.DeliverSms is broadcast to the app.
         public Android.Gms.Tasks.Task StartSmsRetriever()
         {
             Android.App.AndroidHost.SmsRetrieverStarted();

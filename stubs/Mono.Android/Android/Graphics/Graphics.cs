@@ -1,4 +1,4 @@
-// Stands in for android.graphics Color, Bitmap and BitmapFactory (a bitmap remembers the resource it came from).
+// Stands in for android.graphics Color, Bitmap and BitmapFactory.
 namespace Android.Graphics
 {
     public struct Color
@@ -10,17 +10,13 @@ namespace Android.Graphics
         public byte G { get; }
         public byte B { get; }
 
-        public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
         public override string ToString() => $"Color [A={A}, R={R}, G={G}, B={B}]";
     }
 
-    public class Bitmap : Java.Lang.Object
-    {
-        public int ResourceId { get; internal set; }
-    }
+    public class Bitmap : Java.Lang.Object { }
 
     public static class BitmapFactory
     {
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => new Bitmap { ResourceId = id };
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => new Bitmap();
     }
 }

@@ -10,23 +10,11 @@ namespace Android.OS
     {
         internal readonly Dictionary<string, object> Map = new Dictionary<string, object>();
 
-        public int Size() => Map.Count;
-        public bool IsEmpty => Map.Count == 0;
-        public bool ContainsKey(string key) => Map.ContainsKey(key);
-        public ICollection<string> KeySet() => Map.Keys.ToList();
-        public void Remove(string key) => Map.Remove(key);
-        public void Clear() => Map.Clear();
-
-        public void PutString(string key, string value) => Map[key] = value;
-        public void PutInt(string key, int value) => Map[key] = value;
         public void PutLong(string key, long value) => Map[key] = value;
-        public void PutBoolean(string key, bool value) => Map[key] = value;
 
         public string GetString(string key) => Map.TryGetValue(key, out var v) ? v as string : null;
-        public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Map.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public long GetLong(string key, long defaultValue = 0) => Map.TryGetValue(key, out var v) && v is long l ? l : defaultValue;
-        public bool GetBoolean(string key, bool defaultValue = false) => Map.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
 
         internal object RawGet(string key) => Map.TryGetValue(key, out var v) ? v : null;
 
@@ -43,8 +31,6 @@ namespace Android.OS
         {
             foreach (var p in other.Map) Map[p.Key] = p.Value;
         }
-
-        public void PutParcelable(string key, IParcelable value) => Map[key] = value;
 
         public Java.Lang.Object Get(string key) => RawGet(key) as Java.Lang.Object;
         public Java.Lang.Object GetParcelable(string key) => RawGet(key) as Java.Lang.Object;

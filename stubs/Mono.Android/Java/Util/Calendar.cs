@@ -9,7 +9,6 @@ namespace Java.Util
     {
         public const int Year = 1;
         public const int Month = 2;
-        public const int Date = 5;
         public const int DayOfMonth = 5;
 
         protected Calendar(IntPtr javaReference, JniHandleOwnership transfer)

@@ -19,7 +19,5 @@ namespace Xamarin.Essentials
                 return System.Threading.Tasks.Task.CompletedTask;
             };
         }
-
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
     }
 }

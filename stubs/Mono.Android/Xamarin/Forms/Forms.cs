@@ -18,11 +18,9 @@ namespace Xamarin.Forms
         // How much faster than real time the device's timers run; a test may raise it so a
         // two-minute timer fires in a fraction of a second.
         public static double TimerSpeed { get; set; } = 1;
-        public static global::Android.Content.Context Context { get; private set; }
 
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
-            Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.Info = new Platform.Android.AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -50,8 +48,8 @@ namespace Xamarin.Forms.Platform.Android
         public string GetHash(string input) => GetMD5Hash(input);
         public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
         public Color GetNamedColor(string name) => Color.Default;
-        public void OpenUriAction(Uri uri) { lock (FormsPlatform.OpenedUris) FormsPlatform.OpenedUris.Add(uri); }
-        public void QuitApplication() => FormsPlatform.QuitRequested = true;
+        public void OpenUriAction(Uri uri) { }
+        public void QuitApplication() { }
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(Path.Combine(global::Android.App.AndroidHost.DataDirectory, "isolated"));
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch

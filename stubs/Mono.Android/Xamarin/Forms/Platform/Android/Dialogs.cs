@@ -11,18 +11,15 @@ namespace Xamarin.Forms.Platform.Android
         readonly AlertArguments _alert;
         readonly ActionSheetArguments _sheet;
 
-        internal Dialog(AlertArguments a) { _alert = a; Title = a.Title; Message = a.Message; Accept = a.Accept; Cancel = a.Cancel; Buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToList(); }
-        internal Dialog(ActionSheetArguments a) { _sheet = a; Title = a.Title; Cancel = a.Cancel; Destruction = a.Destruction; Buttons = new[] { a.Destruction }.Concat(a.Buttons ?? new string[0]).Concat(new[] { a.Cancel }).Where(b => b != null).ToList(); }
+        internal Dialog(AlertArguments a) { _alert = a; Title = a.Title; Message = a.Message; Accept = a.Accept; Buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToList(); }
+        internal Dialog(ActionSheetArguments a) { _sheet = a; Title = a.Title; Buttons = new[] { a.Destruction }.Concat(a.Buttons ?? new string[0]).Concat(new[] { a.Cancel }).Where(b => b != null).ToList(); }
 
         public bool IsAlert => _alert != null;
         public string Title { get; }
         public string Message { get; }
         public string Accept { get; }
-        public string Cancel { get; }
-        public string Destruction { get; }
         public IReadOnlyList<string> Buttons { get; }
         public bool IsOpen { get; private set; } = true;
-        public string Answer { get; private set; }
 
         // The user taps a button.
         public void Tap(string button)
@@ -30,7 +27,6 @@ namespace Xamarin.Forms.Platform.Android
             if (!IsOpen) throw new InvalidOperationException("The dialog is closed.");
             if (!Buttons.Contains(button)) throw new ArgumentException($"'{Title}' has no button '{button}' ({string.Join(", ", Buttons)}).");
             IsOpen = false;
-            Answer = button;
             if (_alert != null) _alert.SetResult(button == Accept && Accept != null);
             else _sheet.SetResult(button);
         }

@@ -10,7 +10,6 @@ namespace Xamarin.Forms.Platform.Android
         Application _application;
         bool _appStarted;
 
-        public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
 
         // The app bar; its menu holds the visible pages' toolbar items.
@@ -50,7 +49,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (FormsPlatform.Application != _application) return;
             Toolbar.Menu.Clear();
-            Toolbar.Title = page?.Title;
             foreach (var item in FormsPlatform.VisiblePages.SelectMany(p => p.ToolbarItems))
                 Toolbar.Menu.Add(item.Text);
         }

@@ -28,9 +28,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public static event Action<Page> PageShown;
 
-        public static List<Uri> OpenedUris { get; } = new List<Uri>();
-        public static bool QuitRequested { get; internal set; }
-
         internal static void Attach(Application app)
         {
             if (Application == app) { Refresh(); return; }
@@ -169,8 +166,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             Detach();
             lock (s_lock) History.Clear();
-            OpenedUris.Clear();
-            QuitRequested = false;
             Application.ClearCurrent();
         }
     }
