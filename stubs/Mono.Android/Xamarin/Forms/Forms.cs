@@ -53,8 +53,8 @@ namespace Xamarin.Forms.Platform.Android
         public string GetHash(string input) => GetMD5Hash(input);
         public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
         public Color GetNamedColor(string name) => Color.Default;
-        public void OpenUriAction(Uri uri) { lock (FormsPlatform.OpenedUris) FormsPlatform.OpenedUris.Add(uri); }
-        public void QuitApplication() => FormsPlatform.QuitRequested = true;
+        public void OpenUriAction(Uri uri) { }
+        public void QuitApplication() { }
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(Path.Combine(global::Android.App.AndroidHost.DataDirectory, "isolated"));
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
