@@ -39,6 +39,5 @@ namespace Android.OS
     public sealed class PersistableBundle : BaseBundle
     {
         public PersistableBundle() { }
-        public PersistableBundle(PersistableBundle other) { foreach (var p in other.Map) Map[p.Key] = p.Value; }
     }
 }
