@@ -40,8 +40,9 @@ namespace AspNetIdentityAuthenticationService
                 if(ex.Call.HttpStatus == System.Net.HttpStatusCode.BadRequest)
                 {
                     string errorResponse = await ex.Call.Response.Content.ReadAsStringAsync();
-                    // A 400 reply body of JSON null yields a null model, hence the null check.
-                    var model = JsonConvert.DeserializeObject<OAuthError>(errorResponse);
+                    // A 400 reply body of JSON null, or one that is not JSON (such as an HTML error
+                    // page), yields a null model, hence the null check.
+                    var model = JsonConvert.DeserializeObject<OAuthError>(errorResponse, new JsonSerializerSettings { Error = (sender, args) => args.ErrorContext.Handled = true });
                     if(model?.Error == "invalid_grant")
                     {
                         return new AuthenticationResult(AuthenticationStatus.UserOrPassIsIncorrect);

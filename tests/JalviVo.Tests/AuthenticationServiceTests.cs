@@ -5,6 +5,7 @@ namespace JalviVo.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Text;
     using System.Threading.Tasks;
     using Xunit;
 
@@ -46,6 +47,35 @@ namespace JalviVo.Tests
             var result = await new AuthenticationService().LoginAsync(new Uri($"http://127.0.0.1:{port}/oauth/token"), "demo", "demo123");
 
             Assert.Equal(AuthenticationStatus.CannotAccessServer, result.Status);
+        }
+
+        [Fact]
+        public async Task BadRequestWithAnHtmlPageGivesUnkownIssue()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            // A proxy's error page: 400 with HTML instead of the OAuth error JSON.
+            var answered = listener.GetContextAsync().ContinueWith(t =>
+            {
+                var response = t.Result.Response;
+                var page = Encoding.UTF8.GetBytes("<html><body><h1>400 Bad Request</h1></body></html>");
+                response.StatusCode = 400;
+                response.ContentType = "text/html";
+                response.OutputStream.Write(page, 0, page.Length);
+                response.Close();
+            });
+
+            var result = await new AuthenticationService().LoginAsync(new Uri($"http://127.0.0.1:{port}/oauth/token"), "demo", "demo123");
+            await answered;
+            listener.Stop();
+
+            Assert.Equal(AuthenticationStatus.UnkownIssue, result.Status);
+            Assert.Null(result.Token);
         }
 
         [Fact]
