@@ -182,6 +182,10 @@ namespace JalviVo.Tests
             var next = Assert.Single(Alarms);
             Assert.Equal(alarm.TriggerAtMillis + 86_400_000, next.TriggerAtMillis);
             Assert.Equal(reminder.RequestId, next.Operation.RequestCode);
+            // The repeat fires in turn and sets the day after under the same request id.
+            AndroidHost.Clock = () => next.TriggerAtMillis;
+            Assert.Equal(1, AndroidHost.AlarmManager.FireDue());
+            Assert.Equal(reminder.RequestId, Assert.Single(Alarms).Operation.RequestCode);
 
             Phone.Tap("BindingContext.DeleteCommand");
             Phone.Answer(Resources.Yes);
@@ -250,6 +254,10 @@ namespace JalviVo.Tests
             Assert.Equal(2, Alarms.Select(a => a.Operation.RequestCode).Distinct().Count());
             var moved = Alarms.Single(a => a.Operation.RequestCode == first.Operation.RequestCode);
             Assert.InRange(moved.TriggerAtMillis - first.TriggerAtMillis - 3_600_000, -2000, 2000);
+
+            // Cancelling all reminders leaves none of their alarms set.
+            Assert.True(((App)Xamarin.Forms.Application.Current).Container.Resolve<INotificationAlarmService>().CancelAllAlarms());
+            Assert.Empty(Alarms);
         }
     }
 }

@@ -61,6 +61,8 @@ namespace JalviVo.Droid.Services
 
             var bundle = new PersistableBundle();
             bundle.PutLong(AlarmBundleKey, nextTimeDate.Ticks);
+            bundle.PutString("title", title);
+            bundle.PutString("body", body);
 
             jobInfo.SetExtras(bundle);
 

@@ -3,8 +3,10 @@ using Android.App.Job;
 using Android.Content;
 using Android.OS;
 using JalviVo.Droid.BroadcastReceivers;
+using JalviVo.Models;
 using JalviVo.Services.Interfaces;
 using Java.Lang;
+using Realms;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -82,7 +84,8 @@ namespace JalviVo.Droid.Services
             return true;
         }
         /// <summary>
-        /// This only cancels JobScheduler jobs, not alarms set through AlarmManager.
+        /// Cancels the JobScheduler jobs and, by each reminder's request id, the alarms set
+        /// through AlarmManager.
         /// </summary>
         public bool CancelAllAlarms()
         {
@@ -92,6 +95,8 @@ namespace JalviVo.Droid.Services
             try
             {
                 jobScheduler.CancelAll();
+                foreach (var reminder in Realm.GetInstance(App.RealmConfiguration).All<Reminder>())
+                    CancelAlarm(reminder.RequestId);
 
                 return true;
             }

@@ -34,7 +34,7 @@ namespace JalviVo.Droid.Services
                     mimeType = "image/png";
                     break;
                 default:
-                    mimeType = "application/octetstream";
+                    mimeType = "application/octet-stream";
                     break;
             }
 

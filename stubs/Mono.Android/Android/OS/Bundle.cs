@@ -11,6 +11,7 @@ namespace Android.OS
         internal readonly Dictionary<string, object> Map = new Dictionary<string, object>();
 
         public void PutLong(string key, long value) => Map[key] = value;
+        public void PutString(string key, string value) => Map[key] = value;
 
         public string GetString(string key) => Map.TryGetValue(key, out var v) ? v as string : null;
         public int GetInt(string key, int defaultValue = 0) => Map.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
