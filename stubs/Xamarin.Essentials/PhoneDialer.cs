@@ -1,4 +1,5 @@
 // Stands in for Xamarin.Essentials PhoneDialer and Email: no dialer or mail app here; each request is kept for the caller to see.
+// A test may make it a phone without a mail app, where ComposeAsync throws FeatureNotSupportedException as Essentials does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,8 +33,14 @@ namespace Xamarin.Essentials
     {
         public static List<EmailMessage> Composed { get; } = new List<EmailMessage>();
 
+        public static bool IsComposeSupported { get; set; } = true;
+
         public static Task ComposeAsync(string subject, string body, params string[] to)
         {
+            if (!IsComposeSupported)
+            {
+                throw new FeatureNotSupportedException();
+            }
             lock (Composed)
             {
                 Composed.Add(new EmailMessage { To = (to ?? new string[0]).ToList() });

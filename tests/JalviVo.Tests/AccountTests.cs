@@ -71,6 +71,15 @@ namespace JalviVo.Tests
             Assert.Equal(Strings.Resources.UserOrPassIsIncorrect, Phone.Answer(Strings.Resources.Ok).Message);
 
             Phone.Type("Password", "demo123");
+            // Signed in, but the server fails to give the user's record: the user is told.
+            using (var failing = new FailingServer(500, "خطای سرور", signsIn: true))
+            {
+                Phone.PointAt(failing.BaseUri);
+                Phone.Tap("LoginCommand");
+                Assert.Equal(Strings.Resources.UnkownIssue, Phone.Answer(Strings.Resources.Ok).Message);
+                Phone.PointAt(server.BaseUri);
+            }
+
             Phone.Tap("LoginCommand");
             Phone.WaitForPage<HomePage>();
 
@@ -144,6 +153,11 @@ namespace JalviVo.Tests
             Phone.Type("CurrentPassword", "pass222");
             Phone.Type("NewPassword", "pass333");
             Phone.Type("ConfirmNewPassword", "pass333");
+            // A new password changed after its confirmation no longer matches it.
+            Phone.Type("NewPassword", "pass334");
+            Phone.Tap("ChangePasswordCommand");
+            Assert.Contains(Strings.Resources.ConfirmPasswordMustMatchPassword, Phone.Answer(Strings.Resources.Ok).Message);
+            Phone.Type("NewPassword", "pass333");
             Phone.Tap("ChangePasswordCommand");
             Phone.WaitForPage<HomePage>();
 

@@ -3,9 +3,6 @@ namespace JalviVo.Tests
     using AspNetIdentityAuthenticationService;
     using AspNetIdentityAuthenticationService.Enums;
     using System;
-    using System.Net;
-    using System.Net.Sockets;
-    using System.Text;
     using System.Threading.Tasks;
     using Xunit;
 
@@ -39,12 +36,7 @@ namespace JalviVo.Tests
         [Fact]
         public async Task AddressWhereNothingListensGivesCannotAccessServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var result = await new AuthenticationService().LoginAsync(new Uri($"http://127.0.0.1:{port}/oauth/token"), "demo", "demo123");
+            var result = await new AuthenticationService().LoginAsync(new Uri($"http://127.0.0.1:{FailingServer.FreePort()}/oauth/token"), "demo", "demo123");
 
             Assert.Equal(AuthenticationStatus.CannotAccessServer, result.Status);
         }
@@ -52,27 +44,10 @@ namespace JalviVo.Tests
         [Fact]
         public async Task BadRequestWithAnHtmlPageGivesUnkownIssue()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
             // A proxy's error page: 400 with HTML instead of the OAuth error JSON.
-            var answered = listener.GetContextAsync().ContinueWith(t =>
-            {
-                var response = t.Result.Response;
-                var page = Encoding.UTF8.GetBytes("<html><body><h1>400 Bad Request</h1></body></html>");
-                response.StatusCode = 400;
-                response.ContentType = "text/html";
-                response.OutputStream.Write(page, 0, page.Length);
-                response.Close();
-            });
+            using var proxy = new FailingServer(400, "<html><body><h1>400 Bad Request</h1></body></html>");
 
-            var result = await new AuthenticationService().LoginAsync(new Uri($"http://127.0.0.1:{port}/oauth/token"), "demo", "demo123");
-            await answered;
-            listener.Stop();
+            var result = await new AuthenticationService().LoginAsync(new Uri(proxy.BaseUri, "oauth/token"), "demo", "demo123");
 
             Assert.Equal(AuthenticationStatus.UnkownIssue, result.Status);
             Assert.Null(result.Token);

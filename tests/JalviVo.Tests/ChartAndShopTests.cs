@@ -68,6 +68,7 @@ namespace JalviVo.Tests
                 Reading(user, "301", 200, 1);
                 Reading(user, "701", 150, 2);
                 Reading(user, "201", 60, 10);
+                Reading(user, "701", 250, 40);
             });
             Phone.TapMenu("قند خون", "نمودار های قند خون");
             Phone.WaitForPage<BloodGlucoseChartsPage>();
@@ -99,6 +100,20 @@ namespace JalviVo.Tests
             Assert.Contains("<span class=\"activeTimeRange\">همه</span>", html);
             Assert.Contains("بالا: 33.3٪", html);
             Assert.Contains("پایین: 33.3٪", html);
+
+            // Ninety days before a meal; the highest reading is the same after a meal, yet the
+            // bands move to the before-meal limits.
+            Phone.Find<Syncfusion.XForms.TabView.SfTabView>().SelectedIndex = 0;
+            Phone.Find<Syncfusion.XForms.Buttons.SfSegmentedControl>().SelectedIndex = 0;
+            Phone.Find<Switch>().IsToggled = false;
+            Assert.Equal(130.0, ((NumericalAxis)Phone.Find<SfChart>().SecondaryAxis).StripLines.First().Start);
+            Assert.Equal("میانگین قند خون 175 میلیگرم / دسی لیتر (برمبنای 4 رکورد)", Average());
+            // A page opened over it and closed again leaves the chosen range.
+            Phone.TapMenu("ثبت شکایت");
+            Phone.WaitForPage<TicketPage>();
+            Phone.Tap("CancelCommand");
+            Phone.WaitForPage<BloodGlucoseChartPage>();
+            Assert.Equal("میانگین قند خون 175 میلیگرم / دسی لیتر (برمبنای 4 رکورد)", Average());
 
             string Average() => Phone.Texts(page).First(text => text?.StartsWith("میانگین قند خون") == true);
             string[] Percents() => Phone.Texts(page).Where(text => text?.EndsWith("%") == true).ToArray();
@@ -269,6 +284,19 @@ namespace JalviVo.Tests
             Phone.WaitForPage<MedicalDevicesPage>();
             Phone.WaitUntil(() => Shown<Models.DTO.UserMedicalDeviceShowDto>("BloodGlucoseDevices").Length == 1, 20, "the devices to load");
 
+            // No server: the catalogue can't load, the user is told and may still type a search.
+            Phone.PointAt(new Uri($"http://127.0.0.1:{FailingServer.FreePort()}/"));
+            Phone.Tap("AddMedicalDeviceCommand", "Glucometer");
+            Phone.WaitForPage<AddMedicalDevicePage>();
+            Assert.Equal("خطا در برقراری ارتباط با سرور", Phone.Answer(JalviVo.Strings.Resources.Ok).Title);
+            Phone.PointAt(server.BaseUri);
+            var search = Phone.Find<SearchBar>();
+            search.Text = "touch";
+            ((ISearchBarController)search).OnSearchButtonPressed();
+            Assert.Empty(Shown<Models.DTO.MedicalDeviceSelectDto>("FilteredMedicalDevices"));
+            AndroidHost.PressBack();
+            Phone.WaitForPage<MedicalDevicesPage>();
+
             Phone.Tap("AddMedicalDeviceCommand", "Glucometer");
             Phone.WaitForPage<AddMedicalDevicePage>();
             Phone.WaitUntil(() => Shown<Models.DTO.MedicalDeviceSelectDto>("FilteredMedicalDevices").Length > 0, 20, "the catalogue to load");
@@ -277,7 +305,7 @@ namespace JalviVo.Tests
             // Nothing chosen yet: the add button does nothing.
             Assert.False(Phone.Find<Button>(button => button.Text == "افزودن").IsEnabled);
 
-            var search = Phone.Find<SearchBar>();
+            search = Phone.Find<SearchBar>();
             search.Text = "touch sel";
             ((ISearchBarController)search).OnSearchButtonPressed();
             var oneTouch = Shown<Models.DTO.MedicalDeviceSelectDto>("FilteredMedicalDevices").Single();
@@ -346,12 +374,15 @@ namespace JalviVo.Tests
             {
                 server.Basket(id, (OneTouch, 1));
                 Address(id, Tehran, "خیابان آزادی، پلاک ۵", main: true);
+                // Its city is no longer served: the address is listed without one.
+                Address(id, Guid.NewGuid(), "کوچه باغ، پلاک ۲", main: false);
             });
             OpenBasket();
             Phone.Tap("NextStepCommand");
             Phone.WaitForPage<SelectUserAddressPage>();
             // The main address comes first and is chosen.
             Phone.WaitUntil(() => Chosen() == "خیابان آزادی، پلاک ۵", 20, "the main address to be chosen");
+            Phone.WaitUntil(() => Phone.Texts(Phone.CurrentPage).Contains("کوچه باغ، پلاک ۲"), 20, "the address without a city");
 
             Phone.Tap("AddNewAddressCommand");
             Phone.WaitForPage<EditUserAddressPage>();
@@ -457,6 +488,10 @@ namespace JalviVo.Tests
             Assert.NotSame(details, paid);
             Phone.WaitUntil(() => Phone.Texts(paid).Contains("پرداخت شده"), 20, "the order to show as paid");
             Assert.Contains("پرداخت اینترنتی", Phone.Texts(paid));
+
+            // A return link without its result is no success.
+            AndroidHost.OpenLink($"ralronex://payment?OrderId={order.Id}");
+            Assert.Equal("پرداخت شما ناموفق بوده است.", Phone.Answer("تایید").Title);
         }
 
         [Fact]
@@ -506,6 +541,19 @@ namespace JalviVo.Tests
             Phone.WaitUntil(() => Shown<OrderDetailInfoRowData>("OrderDetails").Length == 1, 20, "the order's rows in the basket");
             var row = server.Store.DetailsOf(server.Store.DraftOrderOf(Guid.Parse(user), false).Id).Single();
             Assert.Equal((Guid.Parse(OneTouch), 2), (row.MedicalDeviceId, row.Quantity));
+
+            // With a token the server no longer accepts, ordering again logs the user out, once,
+            // and opens no basket.
+            AndroidHost.PressBack();
+            Phone.WaitForPage<ShowOrderDetailPage>();
+            Phone.WaitUntil(() => Phone.CurrentPage.BindingContext is ViewModels.ShowOrderDetailPageViewModel { IsNotBusy: true }, 20, "the order to load again");
+            var shown = Xamarin.Forms.Platform.Android.FormsPlatform.History.Count;
+            Helpers.Settings.CurrentUserToken = "revoked";
+            Phone.Tap("ReOrderCommand");
+            Phone.WaitForPage<LoginByPhoneNumberPage>();
+            System.Threading.Thread.Sleep(2000);
+            Assert.Single(Xamarin.Forms.Platform.Android.FormsPlatform.History.Skip(shown), page => page is LoginByPhoneNumberPage);
+            Assert.IsType<LoginByPhoneNumberPage>(Phone.CurrentPage);
         }
 
         // ---- helpers ----

@@ -91,6 +91,11 @@ namespace JalviVo.Tests
             var page = Phone.WaitForPage<ShowArticlePage>();
             Phone.WaitUntil(() => page.Title == article.Title, 10, "the article's title");
             Assert.Contains("<h2>فشار خون طبیعی</h2>", ((Xamarin.Forms.HtmlWebViewSource)Phone.Find<Xamarin.Forms.WebView>().Source).Html);
+
+            // Back from the article, the list keeps its filter.
+            AndroidHost.PressBack();
+            Phone.WaitForPage<ArticlesPage>();
+            Assert.Equal(2, Articles().Length);
         }
 
         [Fact]
@@ -105,6 +110,17 @@ namespace JalviVo.Tests
 
             Phone.TapText("support@mail.example");
             Assert.Equal(new[] { "support@helpdesk.example" }, Email.Composed.Last().To);
+            // A phone without a mail app says so.
+            Email.IsComposeSupported = false;
+            try
+            {
+                Phone.TapText("support@mail.example");
+                Assert.Equal("برنامه ای برای ارسال ایمیل روی دستگاه شما نصب نیست", Phone.Answer("تایید").Message);
+            }
+            finally
+            {
+                Email.IsComposeSupported = true;
+            }
 
             Phone.Tap("NavigateToTicketPageCommand");
             Phone.WaitForPage<TicketPage>();

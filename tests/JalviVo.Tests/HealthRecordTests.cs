@@ -181,13 +181,15 @@ namespace JalviVo.Tests
             Phone.WaitForPage<EditBloodGlucosePage>();
             Eventually(() => Assert.Equal(145.0, Phone.Value("BloodAmount")));
             Phone.Set("BloodAmount", 150);
+            // It was taken after dinner after all.
+            Phone.Pick("SelectedTestState", "بعد از شام");
             Phone.Tap("SaveCurrentTestCommand");
             Phone.WaitForPage<DailyBloodGlucosePage>();
-            Eventually(() => Assert.Equal(150.0, Slot("401").Value));
+            Eventually(() => Assert.Equal(150.0, Slot("601").Value));
 
             var reading = Db.All<BloodGlucose>().Single();
             Assert.Equal(DateTime.Today.AddHours(13.5), reading.TestDate.LocalDateTime);
-            Assert.Equal(("401", 4.0, "نوورپید (NovoRapid)", 10.0, "ان پی اچ (Insulatard)", device), (reading.TestState.Code, reading.RegularInsulin.Value, reading.RegularInsulinType.Name, reading.NPHInsulin.Value, reading.NphInsulinType.Name, reading.UserMedicalDeviceId));
+            Assert.Equal(("601", 4.0, "نوورپید (NovoRapid)", 10.0, "ان پی اچ (Insulatard)", device), (reading.TestState.Code, reading.RegularInsulin.Value, reading.RegularInsulinType.Name, reading.NPHInsulin.Value, reading.NphInsulinType.Name, reading.UserMedicalDeviceId));
             Assert.Equal(("بعد از پیاده روی", 70, 180, false), (reading.Description, reading.MinimumAfterMeal, reading.MaximumAfterMeal, reading.ISV));
             SyncUntil(() => (double?)server.Store.Find("BloodGlucose", reading.Id)?.Data["Value"] == 150, "the reading to reach the server");
             var stored = server.Store.Find("BloodGlucose", reading.Id).Data;
@@ -410,6 +412,27 @@ namespace JalviVo.Tests
                 Phone.TapMenu("صفحه اصلی");
                 Eventually(() => Assert.Equal((bmi, category), (Phone.Text("BMI"), Phone.Text("BMIStatus"))));
             }
+        }
+
+        [Fact]
+        public void EditingAReadingShowsItsDeviceSinceTurnedOff()
+        {
+            server.LogInAsNewUser(user =>
+            {
+                var device = server.Seed("UserMedicalDevice", user, new { IsActive = false, MedicalDeviceId = OmronM3 });
+                server.Seed("BloodPressure", user, new { TestDate = new DateTimeOffset(DateTime.Today.AddHours(9)), SbValue = 120, DbValue = 80, TestSituationId = server.SharedId("TestSituation", "Name", "نشسته"), UserMedicalDeviceId = device });
+            });
+            Phone.TapText("فشار خون");
+            Phone.WaitForPage<BloodPressureOverviewPage>();
+            Eventually(() => Assert.Single(Shown<BloodPressure>()));
+            Phone.Tap("EditCommand", Shown<BloodPressure>().Single());
+            Phone.WaitForPage<EditBloodPressurePage>();
+            Eventually(() => Assert.Equal(120m, Phone.Value("SbValue")));
+
+            // No device is on, yet the picker shows the reading's own.
+            var devices = Phone.Find<Syncfusion.XForms.ComboBox.SfComboBox>(box => Phone.BoundPath(box, Syncfusion.XForms.ComboBox.SfComboBox.SelectedItemProperty) == "SelectedDevice");
+            Assert.True(devices.IsVisible);
+            Assert.Equal("Omron - M3", ((UserMedicalDeviceViewModel)devices.SelectedItem).DeviceTitle);
         }
 
         [Fact]

@@ -31,6 +31,13 @@ namespace JalviVo.Tests
             Assert.Equal("token-1", Settings.Tokens["first"]);
             Assert.False(Settings.Tokens.ContainsKey("second"));
 
+            // Without a current user the token is kept in memory only.
+            Settings.CurrentUserId = null;
+            Settings.CurrentUserToken = "token-3";
+            Assert.Equal("token-3", Settings.CurrentUserToken);
+            Assert.Equal(new[] { "first" }, Settings.Tokens.Keys);
+            Settings.CurrentUserToken = null;
+
             Settings.LoginCredentials = new LoginCredentials { Username = "demo", Password = "demo123", KeepMeLoggedIn = true, UserId = "first" };
             var syncTime = new DateTime(2026, 12, 14, 10, 30, 0);
             Settings.LastSuccessfulSyncTime = syncTime;

@@ -25,13 +25,21 @@ namespace JalviVo.Tests
             // A new process starts with the app's in-memory settings empty.
             JalviVo.Helpers.Settings.CurrentDraftOrderId = null;
             JalviVo.Helpers.Settings.BasketCount = 0;
-            Environment.SetEnvironmentVariable("JALVIVO_SERVER_URL", server.BaseUri.ToString());
+            PointAt(server.BaseUri);
             if (!keepData)
             {
                 UseNewDataFolder();
             }
 
             AndroidHost.LaunchMainLauncher(typeof(JalviVo.Droid.SplashActivity).Assembly);
+        }
+
+        /// <summary>
+        /// Points the app at the server with the given address.
+        /// </summary>
+        public static void PointAt(Uri server)
+        {
+            Environment.SetEnvironmentVariable("JALVIVO_SERVER_URL", server.ToString());
         }
 
         /// <summary>

@@ -110,4 +110,50 @@ namespace JalviVo.Tests
 
     [CollectionDefinition("server")]
     public class ServerCollection : ICollectionFixture<ServerFixture> { }
+
+    /// <summary>
+    /// A server on a free loopback port that answers every request with one status and body (a
+    /// proxy's error page, say); one that signs in gives a token first, as a back end that fails
+    /// after the sign-in.
+    /// </summary>
+    public sealed class FailingServer : IDisposable
+    {
+        private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+
+        public FailingServer(int status, string body, bool signsIn = false)
+        {
+            BaseUri = new Uri($"http://127.0.0.1:{FreePort()}/");
+            listener.Prefixes.Add(BaseUri.ToString());
+            listener.Start();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    var token = signsIn && context.Request.Url.AbsolutePath == "/oauth/token";
+                    var text = System.Text.Encoding.UTF8.GetBytes(token ? "{\"access_token\":\"signed-in\"}" : body);
+                    context.Response.StatusCode = token ? 200 : status;
+                    context.Response.ContentType = token ? "application/json" : "text/html";
+                    context.Response.OutputStream.Write(text, 0, text.Length);
+                    context.Response.Close();
+                }
+            });
+        }
+
+        public Uri BaseUri { get; }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        public void Dispose() => listener.Stop();
+    }
 }

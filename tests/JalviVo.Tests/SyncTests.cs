@@ -2,6 +2,7 @@ namespace JalviVo.Tests
 {
     using System;
     using System.Linq;
+    using Android.App;
     using JalviVo.Models;
     using JalviVo.Views;
     using Realms;
@@ -70,6 +71,15 @@ namespace JalviVo.Tests
         {
             Phone.LogIn(server);
             var weight = AddUnsyncedWeight();
+
+            // Shown again, the home page starts no second timer.
+            Phone.WaitUntil(() => Xamarin.Forms.Forms.RunningTimers > 0, 20, "the home page's timer");
+            var timers = Xamarin.Forms.Forms.RunningTimers;
+            Phone.TapText("فشار خون");
+            Phone.WaitForPage<BloodPressureOverviewPage>();
+            AndroidHost.PressBack();
+            Phone.WaitForPage<HomePage>();
+            Assert.Equal(timers, Xamarin.Forms.Forms.RunningTimers);
 
             // Two minutes of the device's clock pass in a fifth of a second.
             Xamarin.Forms.Forms.TimerSpeed = 600;

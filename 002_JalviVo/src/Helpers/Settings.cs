@@ -84,7 +84,8 @@ namespace JalviVo.Helpers
                         }
                     }
                 }
-                else
+                // Without a current user the token has no entry to go in; it is only cached.
+                else if (CurrentUserId != null)
                 {
                     if (userTokens == null)
                     {

@@ -30,7 +30,7 @@ namespace JalviVo.ViewModels
         private readonly ISyncService _syncService;
         private readonly IReadOnlyPolicyRegistry<string> _policyRegistry;
         private readonly ILogger _logger;
-        private List<MedicalDeviceSelectDto> _medicalDevices;
+        private List<MedicalDeviceSelectDto> _medicalDevices = new List<MedicalDeviceSelectDto>();
         private ObservableRangeCollection<MedicalDeviceSelectDto> _filteredMedicalDevices;
         private MedicalDeviceSelectDto _selectedMedicalDevice;
         private DelegateCommand<string> _filterListViewCommand;

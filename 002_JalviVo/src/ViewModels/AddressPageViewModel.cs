@@ -71,12 +71,12 @@ namespace JalviVo.ViewModels
                             await _pageDialogService.DisplayAlertAsync(null, await ex.Call.Response.Content.ReadAsStringAsync(), "تایید");
                             break;
                         case HttpStatusCode.Unauthorized:
-                            // After a successful re-login the load runs again from the start; the
-                            // outer call then goes on with its own empty list and replaces the
-                            // shown addresses with it.
+                            // After a successful re-login the load runs again from the start and
+                            // fills the list itself, so this call returns rather than replace it.
                             if (await ((App)Prism.PrismApplicationBase.Current).RetryLoginAsync())
                             {
                                 await LoadUserAddressAsync();
+                                return;
                             }
                             else
                             {
@@ -111,9 +111,9 @@ namespace JalviVo.ViewModels
                             .WithOAuthBearerToken(Settings.CurrentUserToken)
                             .GetJsonAsync<OdataResponse<List<City>>>());
 
-                        // First throws if the server returns no city for the Id; that exception is
-                        // not caught here.
-                        Cities.Add(result.Value.First());
+                        // A city Id the server no longer knows leaves the address without a city.
+                        var city = result.Value.FirstOrDefault();
+                        if (city != null) Cities.Add(city);
                     }
                     catch (FlurlHttpException e)
                     {
@@ -151,8 +151,7 @@ namespace JalviVo.ViewModels
                     }
                 }
 
-                // Only reached once the city is in the cache, so First always finds it.
-                userAddress.City = Cities.First(c => c.Id == userAddress.CityId);
+                userAddress.City = Cities.FirstOrDefault(c => c.Id == userAddress.CityId);
             }
 
             UserAddresses.ReplaceRange(userAddresses);
@@ -213,7 +212,7 @@ namespace JalviVo.ViewModels
             }
             catch (FlurlHttpException)
             {
-
+                await _pageDialogService.DisplayAlertAsync(null, Strings.Resources.RemoveFailed, Strings.Resources.Ok);
             }
             finally
             {

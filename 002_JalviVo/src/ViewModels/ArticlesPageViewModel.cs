@@ -163,17 +163,16 @@ namespace JalviVo.ViewModels
 		{
 			base.OnNavigatedTo(parameters);
 
-			// A back arrival carries either the search results or a cancel flag; any other arrival
-			// resets both filters.
+			// A back arrival with the search results applies them; a cancel flag, or a return
+			// from an article, keeps the filters. Any other arrival resets both filters.
 			if (parameters.GetNavigationMode() == NavigationMode.Back)
 			{
-				if (parameters.ContainsKey("Cancelled"))
+				if (parameters.ContainsKey("Cancelled") || !parameters.ContainsKey("ArticleTitle"))
 				{
 					return;
 				}
 
-				// A missing key here would throw, so the search screen must send both keys on
-				// every non-cancel return.
+				// The search screen sends both keys on every non-cancel return.
 				var articleTitle = (string)parameters["ArticleTitle"];
 				var articleType = (KnowledgeType)parameters["ArticleType"];
 

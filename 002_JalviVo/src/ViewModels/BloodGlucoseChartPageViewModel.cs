@@ -303,10 +303,8 @@ namespace JalviVo.ViewModels
         {
             base.OnNavigatedTo(parameters);
 
-            // Loads the 7-day range to match the default SelectedRangeIndex of 3; changing that
-            // default also needs this call changed.
-            LoadAverageInformation(7, SelectedFoodState);
-            LoadStateChartInformation(7);
+            // Loads the selected range: 7 days on the first arrival, the user's choice on a return.
+            UpdateChartsData();
         }
 
         /// <summary>
@@ -507,20 +505,20 @@ namespace JalviVo.ViewModels
 
                 HighLength = MaximumChartValue - HighStart;
                 // When the data peak stays at or under the high limit, the high band is zero or
-                // negative and the middle band is set to 0 too.
-                MiddleLength = HighLength > 0 ? HighStart - LowLength : 0;
+                // negative and the middle band runs up to the chart top.
+                MiddleLength = HighLength > 0 ? HighStart - LowLength : MaximumChartValue - LowLength;
             }
         }
 
         public void OnSelectedFoodStateChanged()
         {
             UpdateChartsData();
+            // The bands follow the meal's limits even when the maximum stays the same.
+            SetChartBackgroundValues();
         }
 
         public void OnMaximumChartValueChanged()
         {
-            // Only runs when the maximum actually changes, so a switch between before and after
-            // meal that leaves the same maximum keeps the old band limits.
             SetChartBackgroundValues();
         }
 

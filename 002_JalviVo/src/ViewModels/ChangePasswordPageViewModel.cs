@@ -81,8 +81,8 @@ namespace JalviVo.ViewModels
         }
 
         /// <summary>
-        /// Compare checks this value against NewPassword, but only when this property is validated,
-        /// so later edits to NewPassword do not re-check it.
+        /// Compare checks this value against NewPassword when this property is validated, so the
+        /// change command checks it again for edits to NewPassword made after it.
         /// </summary>
         [Required(ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "ConfirmPasswordCannotBeEmpty")]
         [Compare(nameof(NewPassword), ErrorMessageResourceType = typeof(Resources),
@@ -124,6 +124,7 @@ namespace JalviVo.ViewModels
             IsBusy = true;
 
             // Shows every validation error in one alert and sends nothing to the server.
+            ValidateProperty(ConfirmNewPassword, nameof(ConfirmNewPassword));
             if (HasErrors)
             {
                 var errors = GetAllErrors() as IEnumerable<string>;

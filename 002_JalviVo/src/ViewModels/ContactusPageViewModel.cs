@@ -35,8 +35,15 @@ namespace JalviVo.ViewModels
         async void ExecuteComposeEmailCommand()
         {
             // Opens the device mail composer with a fixed subject, empty body and the support
-            // address as the only recipient.
-            await Xamarin.Essentials.Email.ComposeAsync("پشتیبانی امروز حالت چطوره؟", string.Empty, "support@helpdesk.example");
+            // address as the only recipient; a device without a mail app says so.
+            try
+            {
+                await Xamarin.Essentials.Email.ComposeAsync("پشتیبانی امروز حالت چطوره؟", string.Empty, "support@helpdesk.example");
+            }
+            catch (FeatureNotSupportedException)
+            {
+                await _pageDialogService.DisplayAlertAsync(null, "برنامه ای برای ارسال ایمیل روی دستگاه شما نصب نیست", "تایید");
+            }
         }
 
         DelegateCommand _navigateToTicketPageCommand;

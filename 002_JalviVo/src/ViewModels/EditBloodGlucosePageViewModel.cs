@@ -155,6 +155,8 @@ namespace JalviVo.ViewModels
                         _selectedBloodGlucose.Value = BloodAmount.Value;
                         _selectedBloodGlucose.TestDate = TestDate.Date.Add(TestTime);
                         _selectedBloodGlucose.Description = Description;
+                        _selectedBloodGlucose.TestStateId = SelectedTestState.Id;
+                        _selectedBloodGlucose.TestState = SelectedTestState;
                         _selectedBloodGlucose.ISV = false;
                         // A null SelectedDevice clears the reading's device id. That is why
                         // ClearSelectedItemCommand removes the meter on save.
@@ -239,7 +241,8 @@ namespace JalviVo.ViewModels
                                 DeviceImage = _selectedBloodGlucose.UserMedicalDevice.MedicalDevice.Image,
                                 UserMedicalDeviceId = _selectedBloodGlucose.UserMedicalDevice.Id
                             };
-                            BloodGlucoseDevices.Add(selectedDevice);
+                            // A new list, so the bound picker sees the appended device.
+                            BloodGlucoseDevices = BloodGlucoseDevices.Append(selectedDevice).ToList();
                         }
                         SelectedDevice = BloodGlucoseDevices.FirstOrDefault(d => d.UserMedicalDeviceId == _selectedBloodGlucose.UserMedicalDeviceId);
                     }

@@ -425,7 +425,8 @@ namespace JalviVo.ViewModels
                                 UserMedicalDeviceId = _bloodPressure.UserMedicalDevice.Id
                             };
 
-                            BloodPressureDevices.Add(device);
+                            // A new list, so the bound picker sees the appended device.
+                            BloodPressureDevices = BloodPressureDevices.Append(device).ToList();
                         }
 
                         SelectedDevice = BloodPressureDevices

@@ -291,7 +291,7 @@ namespace JalviVo.ViewModels
                 {
                     orderId = Settings.CurrentDraftOrderId,
                     addressId = _selectedAddress.Id,
-                    paymentName = PaymentMethod.CashAtPlace,
+                    paymentName = PaymentOnline ? PaymentMethod.Online : PaymentMethod.CashAtPlace,
                     description = Description,
                     gatewayId = PaymentOnline ? SelectedGateway?.Id : default(Guid?)
                 })

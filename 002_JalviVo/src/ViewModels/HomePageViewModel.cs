@@ -440,8 +440,10 @@ namespace JalviVo.ViewModels
                 }
             }
 
-            //When Current Page is Displayed
-            _deviceService.StartTimer(TimeSpan.FromMinutes(2), RunIntervalSync);
+            // Started on the first arrival only: the timer of this view model keeps running when
+            // the page is shown again.
+            if (parameters.GetNavigationMode() == NavigationMode.New)
+                _deviceService.StartTimer(TimeSpan.FromMinutes(2), RunIntervalSync);
         }
 
         public override void Destroy()
@@ -450,6 +452,7 @@ namespace JalviVo.ViewModels
 
             // RunIntervalSync reads this flag on its next tick to stop the interval timer.
             _isViewModelDestroyed = true;
+            _syncService.CompletedPercentChanged -= SyncServiceOnCompletedPercentChanged;
         }
 
         /// <summary>

@@ -230,6 +230,8 @@ namespace JalviVo.ViewModels
                                     { "ServerResponseBody", sreverResponseBody ?? "Server Response Body is Null"},
                                     {"RequestBody", requestBody ?? "Request Body is Null"}
                                 });
+                            await _pageDialogService.DisplayAlertAsync(null,
+                                httpException.Call.Completed ? Resources.UnkownIssue : Resources.CannotAccessServer, Resources.Ok);
 
                             return;
                         }
@@ -238,6 +240,7 @@ namespace JalviVo.ViewModels
                             IsBusy = false;
                             Crashes.TrackError(e, new Dictionary<string, string> { { "UserName", UserName },
                                 { "KeepMe", KeepMeLoggedIn.ToString() } });
+                            await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                             return;
                         }
 

@@ -449,17 +449,19 @@ namespace JalviVo.ViewModels
             }
 
             // OrderData holds the payment return URI and is cleared before parsing, so a result is
-            // handled only once even if parsing throws.
+            // handled only once; data that is no absolute URI is dropped.
             if (MainPage.OrderData != null)
             {
-                Uri result = new Uri(MainPage.OrderData);
+                var orderData = MainPage.OrderData;
                 MainPage.OrderData = null;
+                if (!Uri.TryCreate(orderData, UriKind.Absolute, out Uri result))
+                    return;
                 // For example, "?OrderId=42&IsSuccessful=true" gives orderId "42" and opens the
                 // detail page.
                 string orderId = HttpUtility.ParseQueryString(result.Query).Get("OrderId");
-                // bool.Parse throws when IsSuccessful is missing or is not "true" or "false"
-                // (case-insensitive).
-                bool isSuccessful = bool.Parse(HttpUtility.ParseQueryString(result.Query).Get("IsSuccessful"));
+                // A missing IsSuccessful, or one that is not "true" or "false" (case-insensitive),
+                // reads as an unsuccessful payment.
+                bool.TryParse(HttpUtility.ParseQueryString(result.Query).Get("IsSuccessful"), out bool isSuccessful);
                 if (isSuccessful)
                 {
                     ShowOrderDetails(orderId);

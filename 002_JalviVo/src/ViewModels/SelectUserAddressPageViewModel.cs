@@ -125,9 +125,9 @@ namespace JalviVo.ViewModels
                     try
                     {
                         var response = await $"{AppConstants.OdataServiceUri}/AddressCity?$filter=(Id eq {userAddress.CityId})&$select=Id,Name&$orderby=Name desc".WithOAuthBearerToken(Settings.CurrentUserToken).GetJsonAsync<OdataResponse<List<City>>>();
-                        // First throws if the service returns no city for the id; that exception
-                        // is not a FlurlHttpException and is not caught here.
-                        Cities.Add(response.Value.First());
+                        // A city id the service no longer knows leaves the address without a city.
+                        var city = response.Value.FirstOrDefault();
+                        if (city != null) Cities.Add(city);
                     }
                     catch (FlurlHttpException ex)
                     {
@@ -164,9 +164,7 @@ namespace JalviVo.ViewModels
                         }
                     }
                 }
-                // Relies on the city having just been added or already cached; the early returns
-                // above make sure this is reached only when it is there.
-                userAddress.City = Cities.First(c => c.Id == userAddress.CityId);
+                userAddress.City = Cities.FirstOrDefault(c => c.Id == userAddress.CityId);
             }
 
             // Replaces the whole list in one step so the bound view gets a single reset instead of

@@ -218,8 +218,9 @@ namespace JalviVo.ViewModels
                     if (ex.Call.HttpStatus == HttpStatusCode.Unauthorized)
                     {
                         // A 401 means the stored token is no longer accepted, so the session is
-                        // ended rather than reported.
+                        // ended rather than reported, and nothing more is asked of the server.
                         await ((App)App.Current).LogoutUserAsync();
+                        return;
                     }
                     else
                     {
@@ -227,6 +228,7 @@ namespace JalviVo.ViewModels
                         {
                             { "UserId", Settings.CurrentUserId}
                         });
+                        await _pageDialogService.DisplayAlertAsync("وجود اشکال در سرور", "لطفا دوباره تلاش کنید", "تایید");
                     }
                 }
             }
@@ -251,6 +253,7 @@ namespace JalviVo.ViewModels
                     if (ex.Call.HttpStatus == HttpStatusCode.Unauthorized)
                     {
                         await ((App)App.Current).LogoutUserAsync();
+                        return;
                     }
                     else
                     {
@@ -264,7 +267,8 @@ namespace JalviVo.ViewModels
 
             IsBusy = false;
 
-            // Navigation to the basket happens after both calls, whether or not they succeeded.
+            // Navigation to the basket happens after both calls, whether or not they succeeded,
+            // unless the user was logged out.
             await _navigationService.NavigateAsync(nameof(CheckoutBasketPage));
         }
 
@@ -340,6 +344,7 @@ namespace JalviVo.ViewModels
                         {
                             { "UserId", Settings.CurrentUserId}
                         });
+                        await _pageDialogService.DisplayAlertAsync("وجود اشکال در سرور", "لطفا دوباره تلاش کنید", "تایید");
                     }
                 }
             }

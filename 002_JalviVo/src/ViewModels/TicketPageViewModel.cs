@@ -42,8 +42,8 @@ namespace JalviVo.ViewModels
         {
             IsBusy = true;
 
-            // Errors are set in the property setters, so a field never edited has no error yet and
-            // passes this check.
+            // Errors are set on arrival and in the property setters, so a field never edited is
+            // checked too.
             if (HasErrors)
             {
                 await _pageDialogService.DisplayAlertAsync(

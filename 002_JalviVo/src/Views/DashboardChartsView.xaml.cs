@@ -111,7 +111,7 @@ namespace JalviVo.Views
                     };
                     pieSeries.SetBinding(ChartSeries.ItemsSourceProperty, "BloodPressures");
                     BloodPressureChart.Series.Add(pieSeries);
-                    var pieSeries2 = new SplineAreaSeries()
+                    var pieSeries2 = new PieSeries()
                     {
                         XBindingPath = "TestDate.LocalDateTime",
                         YBindingPath = "SbValue",

@@ -37,13 +37,14 @@ namespace JalviVo.Views
             ShowOrderResult += async (data) =>
             {
                 // The data is a URI whose query carries OrderId and IsSuccessful, for example
-                // "...?OrderId=12&IsSuccessful=true". IsSuccessful must read "true" or "false" in
-                // any case.
-                Uri myUri = new Uri(data);
+                // "...?OrderId=12&IsSuccessful=true". Data that is no absolute URI is dropped, and
+                // an IsSuccessful that does not read "true" or "false" in any case is a failure.
+                if (!Uri.TryCreate(data, UriKind.Absolute, out Uri myUri))
+                    return;
                 var orderId = HttpUtility.ParseQueryString(myUri.Query).Get("OrderId");
                 string myIsSuccessful = HttpUtility.ParseQueryString(myUri.Query).Get("IsSuccessful");
 
-                var isSuccessful = bool.Parse(myIsSuccessful);
+                bool.TryParse(myIsSuccessful, out var isSuccessful);
 
                 if (isSuccessful)
                 {

@@ -18,6 +18,9 @@ namespace Xamarin.Forms
         // How much faster than real time the device's timers run; a test may raise it so a
         // two-minute timer fires in a fraction of a second.
         public static double TimerSpeed { get; set; } = 1;
+
+        // The device's timers that still run.
+        public static int RunningTimers => Platform.Android.AndroidPlatformServices.RunningTimers;
         public static global::Android.Content.Context Context { get; private set; }
 
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
@@ -71,6 +74,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         static readonly System.Collections.Generic.List<Timer> s_timers = new System.Collections.Generic.List<Timer>();
+
+        internal static int RunningTimers { get { lock (s_timers) return s_timers.Count; } }
 
         // Calls the callback every interval on a timer thread until it returns false.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
