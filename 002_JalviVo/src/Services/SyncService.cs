@@ -73,6 +73,7 @@ namespace JalviVo.Services
         
         public void Dispose()
         {
+            _realm.Dispose();
         }
 
         public async Task<bool> SyncWithServerAsync(SyncConfig config)

@@ -50,7 +50,7 @@ namespace JalviVo.ViewModels
 
 				if (articleType != null)
 				{
-					SearchArticleType = ArticleTypes.FirstOrDefault(t => t.Id == articleType.Id);
+					SearchArticleType = ArticleTypes.FirstOrDefault(t => t.Id == articleType.Id) ?? SearchArticleType;
 				}
 			}
 		}
@@ -126,8 +126,8 @@ namespace JalviVo.ViewModels
 			(_applySearchFiltersCommand = new DelegateCommand(ExecuteApplySearchFiltersCommand));
 
 		/// <summary>
-		/// Both keys are always sent, even when null or empty, because the list screen reads them
-		/// by index on a back navigation without checking they exist.
+		/// Both keys are always sent, even when null or empty, because the list screen takes a
+		/// back navigation without them for one that keeps its filters.
 		/// </summary>
 		async void ExecuteApplySearchFiltersCommand()
 		{

@@ -101,6 +101,7 @@ namespace JalviVo.ViewModels
 
         private async void EditBloodGlucoseAsync(BloodGlucose selectedBloodGlucose)
         {
+            IsBusy = true;
             var p = new NavigationParameters
             {
                 { "TestId", selectedBloodGlucose.Id },
@@ -118,6 +119,7 @@ namespace JalviVo.ViewModels
             {
                 await _navigationService.NavigateAsync("EditBloodGlucosePage", p, useModalNavigation: true);
             }
+            IsBusy = false;
         }
 
         private void SelectedDateChanged()

@@ -248,6 +248,7 @@ namespace JalviVo.ViewModels
                                     { "ServerResponseBody", sreverResponseBody ?? "Server Response Body is Null"},
                                     {"RequestBody", requestBody ?? "Request Body is Null"}
                                 });
+                            await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                         }
                         else
                         {
@@ -262,6 +263,7 @@ namespace JalviVo.ViewModels
                         IsBusy = false;
                         Crashes.TrackError(e, new Dictionary<string, string> { { "Username", userName },
                             { "KeepMe", keepMeLoggedIn.ToString() } });
+                        await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                         return;
                     }
 

@@ -129,7 +129,8 @@ namespace JalviVo.ViewModels
 
         /// <summary>
         /// Each of the two calls handles its own failure, so the basket count is still refreshed
-        /// and the basket page is always opened, even when duplicating the order failed.
+        /// and the basket page is opened even when duplicating the order failed, unless the user
+        /// was logged out.
         /// </summary>
         private async void ExecuteReOrderCommand(MyOrderDto myOrderDtos)
         {
@@ -150,6 +151,7 @@ namespace JalviVo.ViewModels
                     if (httpStatus == HttpStatusCode.Unauthorized)
                     {
                         await (Prism.PrismApplicationBase.Current as App).LogoutUserAsync();
+                        return;
                     }
                     else
                     {
@@ -158,6 +160,7 @@ namespace JalviVo.ViewModels
                             {
                                 {"UserId", Settings.CurrentUserId},
                             });
+                        await _pageDialogService.DisplayAlertAsync("وجود اشکال در سرور", "لطفا دوباره تلاش کنید", "تایید");
                     }
                 }
             }
@@ -180,6 +183,7 @@ namespace JalviVo.ViewModels
                     if (httpStatus == HttpStatusCode.Unauthorized)
                     {
                         await (Prism.PrismApplicationBase.Current as App).LogoutUserAsync();
+                        return;
                     }
                     else
                     {

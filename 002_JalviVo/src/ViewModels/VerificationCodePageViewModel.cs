@@ -58,7 +58,7 @@ namespace JalviVo.ViewModels
             {
                 if (string.Equals(_verificationCode, value)) return;
                 ConvertToEnglishNumbers(ref value);
-                if (SetProperty(ref _verificationCode, value) && _verificationCode.Length == 4)
+                if (SetProperty(ref _verificationCode, value) && _verificationCode.Length == 4 && SendVerificationCodeCommand.CanExecute())
                 {
                     SendVerificationCodeCommand.Execute();
                 }
@@ -203,6 +203,7 @@ namespace JalviVo.ViewModels
                                     {"ServerResponseBody", serverResponse ?? "Server Response Body is Null"},
                                     {"RequestBody", bodyStr ?? "Request Body is Null"},
                                 });
+                                await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                                 return;
                             }
 
@@ -215,6 +216,7 @@ namespace JalviVo.ViewModels
                             IsBusy = false;
                             Crashes.TrackError(e, new Dictionary<string, string>()
                                 {{"PhoneNumber", _phoneNumber}});
+                            await _pageDialogService.DisplayAlertAsync(null, Resources.UnkownIssue, Resources.Ok);
                             return;
                         }
 
@@ -333,6 +335,7 @@ namespace JalviVo.ViewModels
             this.Unsubscribe(Events.SmsRecieved);
             this.Unsubscribe(Events.SmsRetrieverTimedOut);
 
+            _timer.Elapsed -= OnTimeElapsed;
             _timer.Stop();
             _timer.Enabled = false;
         }

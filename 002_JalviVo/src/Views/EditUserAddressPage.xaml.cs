@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using JalviVo.ViewModels;
 using Prism.Navigation;
@@ -34,12 +35,12 @@ namespace JalviVo.Views
                 var address = (Models.UserAddress) parameters["UserAddress"];
                 if (address.GEOLocation != null)
                 {
-                    // The stored text must be "lat,lng", the same form Map_OnMapClicked writes.
-                    // Fewer than two parts, or text that does not parse as a number in the current
-                    // culture, throws.
+                    // The stored text must be "lat,lng", the same form Map_OnMapClicked writes, with
+                    // invariant-culture numbers. Fewer than two parts, or a part that is no such
+                    // number, throws.
                     var geoStrings = address.GEOLocation.Split(',');
-                    var latitude = Convert.ToDouble(geoStrings[0].Trim());
-                    var longtitude = Convert.ToDouble(geoStrings[1].Trim());
+                    var latitude = Convert.ToDouble(geoStrings[0].Trim(), CultureInfo.InvariantCulture);
+                    var longtitude = Convert.ToDouble(geoStrings[1].Trim(), CultureInfo.InvariantCulture);
                     var pos = new Position(latitude, longtitude);
                     mapControl.Pins.Add(new Pin {Position = pos, Label = ""});
                     // The saved spot is shown closer (500 m) than the device location (2000 m).
@@ -95,7 +96,7 @@ namespace JalviVo.Views
             // Clear first so the map always shows one pin, matching the single stored coordinate.
             mapControl.Pins.Clear();
             mapControl.Pins.Add(new Pin {Position = new Position(e.Point.Latitude, e.Point.Longitude), Label = ""});
-            ((EditUserAddressPageViewModel)BindingContext).GeoLocation = $"{e.Point.Latitude},{e.Point.Longitude}";
+            ((EditUserAddressPageViewModel)BindingContext).GeoLocation = FormattableString.Invariant($"{e.Point.Latitude},{e.Point.Longitude}");
            
         }
     }
