@@ -2,26 +2,16 @@ namespace AspNetIdentityAuthenticationService
 {
     using Enums;
     using Flurl.Http;
-    using Flurl.Http.Configuration;
     using Interfaces;
     using Models;
     using Newtonsoft.Json;
     using System;
-    using System.Collections.Generic;
-    using System.Net.Http;
     using System.Threading.Tasks;
 
     public class AuthenticationService : IAuthenticationService
     {
         public async Task<AuthenticationResult> LoginAsync(Uri authenticationUri, string username, string password)
         {
-            // This form content is never sent; the request below builds its own body.
-            var postParameters = new FormUrlEncodedContent(new KeyValuePair<string, string>[] {
-                new KeyValuePair<string, string>("grant_type", "password"),
-                new KeyValuePair<string, string>("username", username),
-                new KeyValuePair<string, string>("password", password)
-            });
-
             Token tokenModel;
             try
             {
