@@ -58,23 +58,23 @@ namespace JalviVo.Droid.Services
             // instead of adding a second one.
             PendingIntent pendingIntent = PendingIntent.GetBroadcast(this, requestId, alarmIntent, PendingIntentFlags.UpdateCurrent);
 
-            var AlarmManager = (AlarmManager)GetSystemService(Context.AlarmService);
+            var alarmManager = (AlarmManager)GetSystemService(Context.AlarmService);
             // One day is 86,400,000 ms, which still fits in an int.
             const int IntervalOneDay = 1000 * 60 * 60 * 24;
             var setTime = Java.Lang.JavaSystem.CurrentTimeMillis() + IntervalOneDay;
 
             // for precise Time:
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
-                AlarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, setTime, pendingIntent);
+                alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, setTime, pendingIntent);
             }
-            else if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+            else if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
-                AlarmManager.SetExact(AlarmType.RtcWakeup, setTime, pendingIntent);
+                alarmManager.SetExact(AlarmType.RtcWakeup, setTime, pendingIntent);
             }
             else
             {
-                AlarmManager.Set(AlarmType.RtcWakeup, setTime, pendingIntent);
+                alarmManager.Set(AlarmType.RtcWakeup, setTime, pendingIntent);
             }
         }
         #endregion

@@ -52,11 +52,11 @@ namespace JalviVo.Droid.Services
 
             var setTime = JavaSystem.CurrentTimeMillis() + triggerTime;
 
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, setTime, pendingIntent);
             }
-            else if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+            else if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 alarmManager.SetExact(AlarmType.RtcWakeup, setTime, pendingIntent);
             }
