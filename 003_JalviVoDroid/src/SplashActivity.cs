@@ -40,7 +40,7 @@ namespace JalviVo.Droid
             if (this.Intent?.Extras != null)
             {
                 intent.PutExtras(this.Intent.Extras);
-                Log.Info(JalviVo.Droid.SplashActivity.tag, this.Intent.Extras.ToString());
+                Log.Info(tag, this.Intent.Extras.ToString());
             }
 
             // A launch link is passed on under the key "Referer Link", and the receiver must read
@@ -48,7 +48,7 @@ namespace JalviVo.Droid
             if (url != null)
             {
                 intent.PutExtra("Referer Link", url);
-                Log.Info(JalviVo.Droid.SplashActivity.tag, url);
+                Log.Info(tag, url);
             }
 
             StartActivity(intent);

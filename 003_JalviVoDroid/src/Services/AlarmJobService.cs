@@ -49,7 +49,7 @@ namespace JalviVo.Droid.Services
             jobInfo.SetPersisted(true);
 
             // This reads the stored value as .NET ticks, even though the key name says
-            // milliseconds, and line 139 writes ticks as well.
+            // milliseconds, and the bundle below writes ticks as well.
             var nextTime = jobParams.Extras.GetLong(AlarmBundleKey);
             var nextTimeDate = new DateTime(nextTime, DateTimeKind.Utc);
             nextTimeDate = nextTimeDate.AddDays(1);
@@ -67,7 +67,7 @@ namespace JalviVo.Droid.Services
             jobInfo.SetExtras(bundle);
 
             var job = jobInfo.Build();
-            var result = jobScheduler.Schedule(job);
+            jobScheduler.Schedule(job);
 
             // Returning true while JobFinished has already been called tells the scheduler that
             // the work is complete, and false means it is not retried.
