@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace JalviVo.Views
-{
-	public partial class BloodGlucosePage : ContentPage
-	{
-	}
-}
