@@ -6,7 +6,7 @@ namespace JalviVo.Views
 {
     public partial class BloodGlucoseOverviewPage : ContentPage
     {
-        private sealed partial class ap
+        private sealed partial class HighBloodGlucoseItemTemplate
         {
             internal object LoadDataTemplate ()
             {

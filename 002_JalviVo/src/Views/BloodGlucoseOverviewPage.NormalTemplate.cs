@@ -5,7 +5,7 @@ namespace JalviVo.Views
 {
     public partial class BloodGlucoseOverviewPage : ContentPage
     {
-        private sealed partial class ao
+        private sealed partial class NormalBloodGlucoseItemTemplate
         {
             /// <summary>
             /// Builds one row of the readings list; every binding without a Source resolves against

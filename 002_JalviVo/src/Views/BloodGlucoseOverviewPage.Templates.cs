@@ -10,12 +10,12 @@ namespace JalviVo.Views
     {
         private SfListView SfListView;
 
-        private sealed partial class ao
+        private sealed partial class NormalBloodGlucoseItemTemplate
         {
             internal object[] parentValues;
         }
 
-        private sealed partial class ap
+        private sealed partial class HighBloodGlucoseItemTemplate
         {
             internal object[] parentValues;
         }
@@ -41,7 +41,7 @@ namespace JalviVo.Views
             internal BloodGlucoseOverviewPage root;
             internal object[] parentValues;
 
-            internal object LoadDataTemplate() => new ao { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new NormalBloodGlucoseItemTemplate { parentValues = parentValues }.LoadDataTemplate();
         }
 
         private sealed class HighTemplateLoader
@@ -49,7 +49,7 @@ namespace JalviVo.Views
             internal BloodGlucoseOverviewPage root;
             internal object[] parentValues;
 
-            internal object LoadDataTemplate() => new ap { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new HighBloodGlucoseItemTemplate { parentValues = parentValues }.LoadDataTemplate();
         }
 
         private sealed class LowTemplateLoader

@@ -5,7 +5,7 @@ namespace JalviVo.Views
 {
 	public partial class DailyBloodGlucosePage : ContentPage
 	{
-		private sealed partial class ba
+		private sealed partial class HbA1cItemTemplate
 		{
 			/// <summary>
 			/// Builds one list row: a 4-column grid (state, HbA1c, time, delete) whose tap edits

@@ -6,7 +6,7 @@ namespace JalviVo.Views
 {
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        private sealed partial class BloodGlucoseItemTemplate
+        private sealed partial class HighBloodGlucoseItemTemplate
         {
             /// <summary>
             /// Builds one row of the readings list; each call makes a fresh tree, so no view is

@@ -5,7 +5,7 @@ namespace JalviVo.Views
 {
     public partial class DailyBloodGlucosePage : ContentPage
     {
-        private sealed partial class bd
+        private sealed partial class NormalBloodGlucoseItemTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -9,17 +9,17 @@ namespace JalviVo.Views
     /// </summary>
     public partial class DailyBloodGlucosePage
     {
-        private sealed partial class ba
+        private sealed partial class HbA1cItemTemplate
         {
             internal object[] parentValues;
         }
 
-        private sealed partial class bd
+        private sealed partial class NormalBloodGlucoseItemTemplate
         {
             internal object[] parentValues;
         }
 
-        private sealed partial class BloodGlucoseItemTemplate
+        private sealed partial class HighBloodGlucoseItemTemplate
         {
             internal object[] parentValues;
         }
@@ -29,13 +29,13 @@ namespace JalviVo.Views
             internal object[] parentValues;
         }
 
-        private object CreateHbA1cTemplateContent() => new ba { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreateHbA1cTemplateContent() => new HbA1cItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private object CreateNoneTemplateContent() => CreateBloodGlucoseItemTemplate().CreateContent();
 
-        private object CreateNormalTemplateContent() => new bd { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreateNormalTemplateContent() => new NormalBloodGlucoseItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
-        private object CreateHighTemplateContent() => new BloodGlucoseItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object CreateHighTemplateContent() => new HighBloodGlucoseItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private object CreateLowTemplateContent() => new LowBloodGlucoseItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
