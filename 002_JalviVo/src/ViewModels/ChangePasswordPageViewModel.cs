@@ -127,7 +127,7 @@ namespace JalviVo.ViewModels
             ValidateProperty(ConfirmNewPassword, nameof(ConfirmNewPassword));
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Resources.Ok);
                 IsBusy = false;
                 return;

@@ -72,7 +72,7 @@ namespace JalviVo.ViewModels
             // are joined into one alert and nothing is saved.
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Strings.Resources.Ok);
                 return;
             }
