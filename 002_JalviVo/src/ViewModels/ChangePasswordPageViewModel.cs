@@ -142,12 +142,12 @@ namespace JalviVo.ViewModels
 
             // The policy is looked up by key, so the retry behaviour is set where it is
             // registered, not here.
-            var callNewPolicy = _policyRegistry.Get<IAsyncPolicy>(AppConstants.ApiCallPolicyKey);
+            var retryPolicy = _policyRegistry.Get<IAsyncPolicy>(AppConstants.ApiCallPolicyKey);
             try
             {
                 // The policy wraps the whole POST; once retries run out, the last
                 // FlurlHttpException reaches the catch below.
-                await callNewPolicy.ExecuteAsync(() => ChangePasswordAsync(changePasswordDto));
+                await retryPolicy.ExecuteAsync(() => ChangePasswordAsync(changePasswordDto));
             }
             catch (FlurlHttpException flurlHttpException)
             {
