@@ -121,11 +121,11 @@ namespace JalviVo.ViewModels
         {
             // Filters by the current user and excludes soft-deleted rows; ordering by TestDate
             // descending puts the latest reading first.
-            var weights = _realm.All<BloodPressure>().Where(b => b.UserId == Settings.CurrentUserId && !b.IsDeleted)
+            var bloodPressures = _realm.All<BloodPressure>().Where(b => b.UserId == Settings.CurrentUserId && !b.IsDeleted)
                 .OrderByDescending(b => b.TestDate).ToList();
             // ReplaceRange swaps the whole contents of the existing collection instead of
             // assigning a new one.
-            BloodPressures.ReplaceRange(weights);
+            BloodPressures.ReplaceRange(bloodPressures);
         }
 
         public ObservableRangeCollection<BloodPressure> BloodPressures
