@@ -489,18 +489,18 @@ namespace JalviVo.ViewModels
         /// </summary>
         private void SetChartBackgroundValues()
         {
-            var settings = _realm.All<UserProfile>().FirstOrDefault();
-            if (settings != null)
+            var userProfile = _realm.All<UserProfile>().FirstOrDefault();
+            if (userProfile != null)
             {
                 if (SelectedFoodState)
                 {
-                    LowLength = settings.MinimumAfterMeal;
-                    HighStart = settings.MaximumAfterMeal;
+                    LowLength = userProfile.MinimumAfterMeal;
+                    HighStart = userProfile.MaximumAfterMeal;
                 }
                 else
                 {
-                    LowLength = settings.MinimumBeforeMeal;
-                    HighStart = settings.MaximumBeforeMeal;
+                    LowLength = userProfile.MinimumBeforeMeal;
+                    HighStart = userProfile.MaximumBeforeMeal;
                 }
 
                 HighLength = MaximumChartValue - HighStart;
