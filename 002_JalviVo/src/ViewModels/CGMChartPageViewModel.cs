@@ -40,15 +40,15 @@ namespace JalviVo.ViewModels
             }
         }
 
-        private DelegateCommand _shareChart;
+        private DelegateCommand _shareChartCommand;
         public DelegateCommand ShareChartCommand
         {
-            get => _shareChart;
+            get => _shareChartCommand;
             set
             {
-                if (Equals(_shareChart, value))
+                if (Equals(_shareChartCommand, value))
                     return;
-                _shareChart = value;
+                _shareChartCommand = value;
                 OnPropertyChanged();
             }
         }
