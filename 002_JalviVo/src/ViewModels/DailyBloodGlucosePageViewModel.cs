@@ -57,7 +57,7 @@ namespace JalviVo.ViewModels
         {
             // The day window is [date at midnight, next midnight), so readings exactly at midnight
             // belong to the new day.
-            var currentUtcDate = TestDate.Date;
+            var currentDay = TestDate.Date;
             var nextDay = TestDate.Date + TimeSpan.FromDays(1);
 
             var testStates = _realm.All<TestState>()
@@ -66,7 +66,7 @@ namespace JalviVo.ViewModels
                 .ToList();
 
             var tests = _realm.All<BloodGlucose>()
-                .Where(b => b.TestDate >= currentUtcDate
+                .Where(b => b.TestDate >= currentDay
                            && b.TestDate < nextDay
                            && b.UserId == Settings.CurrentUserId
                            && !b.IsDeleted)
@@ -102,7 +102,7 @@ namespace JalviVo.ViewModels
         private async void EditBloodGlucoseAsync(BloodGlucose selectedBloodGlucose)
         {
             IsBusy = true;
-            var p = new NavigationParameters
+            var parameters = new NavigationParameters
             {
                 { "TestId", selectedBloodGlucose.Id },
                 { "TestDate", TestDate },
@@ -113,11 +113,11 @@ namespace JalviVo.ViewModels
             // editor.
             if (selectedBloodGlucose.TestState.Code == "801")
             {
-                await _navigationService.NavigateAsync("EditHbA1cPage", p, useModalNavigation: true);
+                await _navigationService.NavigateAsync("EditHbA1cPage", parameters, useModalNavigation: true);
             }
             else
             {
-                await _navigationService.NavigateAsync("EditBloodGlucosePage", p, useModalNavigation: true);
+                await _navigationService.NavigateAsync("EditBloodGlucosePage", parameters, useModalNavigation: true);
             }
             IsBusy = false;
         }
