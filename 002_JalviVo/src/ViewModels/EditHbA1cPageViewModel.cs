@@ -198,8 +198,8 @@ namespace JalviVo.ViewModels
         {
             var eAG = (hbA1C - 2.15M) / 0.0915M;
             var BG = 2.63M * eAG + 15.01M;
-            var s = Math.Pow(10, 2);
-            return (double) (Math.Round(BG * (decimal) s) / (decimal) s);
+            var scale = Math.Pow(10, 2);
+            return (double) (Math.Round(BG * (decimal) scale) / (decimal) scale);
         }
 
         private DelegateCommand _cancelCommand;
