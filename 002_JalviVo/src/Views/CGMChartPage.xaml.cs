@@ -37,13 +37,13 @@ namespace JalviVo.Views
 
         private void Series_DataMarkerLabelCreated(object sender, ChartDataMarkerLabelCreatedEventArgs e)
         {
-            var bindabledatamarkelabel = e.DataMarkerLabel;
+            var dataMarkerLabel = e.DataMarkerLabel;
             DataMarkerLabelStyle labelStyle = new DataMarkerLabelStyle();
             // On the 0–1 luminosity scale, 0.2 darkens the label's own background hue.
             labelStyle.BackgroundColor =
                 e.DataMarkerLabel.BackgroundColor.WithLuminosity(0.2); // Specifies the background color of the data marker label
 
-            bindabledatamarkelabel.LabelStyle = labelStyle;
+            dataMarkerLabel.LabelStyle = labelStyle;
         }
 
         private void BloodGlucoseChartTypeChanged(object sender, EventArgs e)
@@ -74,18 +74,18 @@ namespace JalviVo.Views
             switch (selectedItem as string)
             {
                 case @"میله ای":
-                    var columnSeries = new ColumnSeries();
-                    columnSeries.SetBinding(ChartSeries.ItemsSourceProperty, "BloodGlucoses");
+                    var barSeries = new ColumnSeries();
+                    barSeries.SetBinding(ChartSeries.ItemsSourceProperty, "BloodGlucoses");
                     // LocalDateTime gives the DateTimeAxis a DateTime in device local time.
-                    columnSeries.XBindingPath = "TestDate.LocalDateTime";
-                    columnSeries.YBindingPath = "Value";
-                    columnSeries.EnableAnimation = true;
-                    columnSeries.EnableTooltip = true;
-                    columnSeries.DataMarkerPosition = DataMarkerPosition.Outer;
+                    barSeries.XBindingPath = "TestDate.LocalDateTime";
+                    barSeries.YBindingPath = "Value";
+                    barSeries.EnableAnimation = true;
+                    barSeries.EnableTooltip = true;
+                    barSeries.DataMarkerPosition = DataMarkerPosition.Outer;
                     // Transposing is the only difference from the later ColumnSeries case; it
                     // draws the columns horizontally.
-                    columnSeries.IsTransposed = true;
-                    BloodGlucoseChart.Series.Add(columnSeries);
+                    barSeries.IsTransposed = true;
+                    BloodGlucoseChart.Series.Add(barSeries);
                     break;
                 case @"سطحی":
                     var splineSeries = new SplineAreaSeries();
@@ -106,14 +106,14 @@ namespace JalviVo.Views
                     BloodGlucoseChart.Series.Add(lineSeries);
                     break;
                 case @"ستونی":
-                    var barSeries = new ColumnSeries();
-                    barSeries.SetBinding(ChartSeries.ItemsSourceProperty, "BloodGlucoses");
-                    barSeries.XBindingPath = "TestDate.LocalDateTime";
-                    barSeries.YBindingPath = "Value";
-                    barSeries.EnableAnimation = true;
-                    barSeries.EnableTooltip = true;
-                    barSeries.DataMarkerPosition = DataMarkerPosition.Outer;
-                    BloodGlucoseChart.Series.Add(barSeries);
+                    var columnSeries = new ColumnSeries();
+                    columnSeries.SetBinding(ChartSeries.ItemsSourceProperty, "BloodGlucoses");
+                    columnSeries.XBindingPath = "TestDate.LocalDateTime";
+                    columnSeries.YBindingPath = "Value";
+                    columnSeries.EnableAnimation = true;
+                    columnSeries.EnableTooltip = true;
+                    columnSeries.DataMarkerPosition = DataMarkerPosition.Outer;
+                    BloodGlucoseChart.Series.Add(columnSeries);
                     break;
             }
 
