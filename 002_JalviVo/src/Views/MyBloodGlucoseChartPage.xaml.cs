@@ -92,7 +92,7 @@ namespace JalviVo.Views
                     // breakfast, before/after lunch, before/after dinner, other, HbA1c. The custom
                     // palette assigns colours by series position, so each group keeps its colour
                     // and legend place across chart types. Reordering one case would recolour it.
-                    var wbefore = new ColumnSeries
+                    var barBeforeBf = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -105,11 +105,11 @@ namespace JalviVo.Views
                     // ItemsSource is bound by name against the series' inherited BindingContext,
                     // which is the page's view model. nameof turns a rename of the view model
                     // property into a compile error instead of a silently empty series.
-                    wbefore.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
+                    barBeforeBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(wbefore);
+                    BloodGlucoseChart.Series.Add(barBeforeBf);
 
-                    var cbeforeAfter = new ColumnSeries
+                    var barAfterBf = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -119,12 +119,12 @@ namespace JalviVo.Views
                         Label = Strings.Resources.AfterBf,
                        IsTransposed = true,
                     };
-                    cbeforeAfter.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
+                    barAfterBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cbeforeAfter);
+                    BloodGlucoseChart.Series.Add(barAfterBf);
 
 
-                    var cbeforelunch = new ColumnSeries
+                    var barBeforeLunch = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -134,11 +134,11 @@ namespace JalviVo.Views
                         Label = Strings.Resources.BeforeLunch,
                        IsTransposed = true,
                     };
-                    cbeforelunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
+                    barBeforeLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cbeforelunch);
+                    BloodGlucoseChart.Series.Add(barBeforeLunch);
 
-                    var cafterlunch = new ColumnSeries
+                    var barAfterLunch = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -148,11 +148,11 @@ namespace JalviVo.Views
                         Label = Strings.Resources.AfterLunch,
                        IsTransposed = true,
                     };
-                    cafterlunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
+                    barAfterLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cafterlunch);
+                    BloodGlucoseChart.Series.Add(barAfterLunch);
 
-                    var cbeforedinner = new ColumnSeries
+                    var barBeforeDinner = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -162,11 +162,11 @@ namespace JalviVo.Views
                         Label = Strings.Resources.BeforeDinner,
                        IsTransposed = true,
                     };
-                    cbeforedinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
+                    barBeforeDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cbeforedinner);
+                    BloodGlucoseChart.Series.Add(barBeforeDinner);
 
-                    var cafterdinner = new ColumnSeries
+                    var barAfterDinner = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -176,11 +176,11 @@ namespace JalviVo.Views
                         Label = Strings.Resources.AfterDinner,
                        IsTransposed = true,
                     };
-                    cafterdinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
+                    barAfterDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cafterdinner);
+                    BloodGlucoseChart.Series.Add(barAfterDinner);
 
-                    var cother = new ColumnSeries
+                    var barOther = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -190,14 +190,14 @@ namespace JalviVo.Views
                         Label = Strings.Resources.Other,
                        IsTransposed = true,
                     };
-                    cother.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
+                    barOther.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(cother);
+                    BloodGlucoseChart.Series.Add(barOther);
 
 
                     // This series uses a fixed "HbA1c" label instead of a resource string, so it
                     // reads the same in every language.
-                    var chba1c = new ColumnSeries
+                    var barHbA1c = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -207,9 +207,9 @@ namespace JalviVo.Views
                         Label = "HbA1c",
                        IsTransposed = true,
                     };
-                    chba1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
+                    barHbA1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(chba1c);
+                    BloodGlucoseChart.Series.Add(barHbA1c);
 
                     break;
 
@@ -217,7 +217,7 @@ namespace JalviVo.Views
                 // The spline area and line cases set no DataMarkerPosition, so those marker labels
                 // use the chart's default placement.
                 case "سطحی":
-                    var aSbefore = new SplineAreaSeries()
+                    var areaBeforeBf = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -225,11 +225,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeBf,
                     };
-                    aSbefore.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
+                    areaBeforeBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSbefore);
+                    BloodGlucoseChart.Series.Add(areaBeforeBf);
 
-                    var aSbeforeAfter = new SplineAreaSeries()
+                    var areaAfterBf = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -237,12 +237,12 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterBf,
                     };
-                    aSbeforeAfter.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
+                    areaAfterBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSbeforeAfter);
+                    BloodGlucoseChart.Series.Add(areaAfterBf);
 
 
-                    var aSbeforelunch = new SplineAreaSeries()
+                    var areaBeforeLunch = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -250,11 +250,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeLunch,
                     };
-                    aSbeforelunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
+                    areaBeforeLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSbeforelunch);
+                    BloodGlucoseChart.Series.Add(areaBeforeLunch);
 
-                    var aSafterlunch = new SplineAreaSeries()
+                    var areaAfterLunch = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -262,11 +262,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterLunch,
                     };
-                    aSafterlunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
+                    areaAfterLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSafterlunch);
+                    BloodGlucoseChart.Series.Add(areaAfterLunch);
 
-                    var aSbeforedinner = new SplineAreaSeries()
+                    var areaBeforeDinner = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -274,12 +274,12 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeDinner,
                     };
-                    aSbeforedinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
+                    areaBeforeDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSbeforedinner);
+                    BloodGlucoseChart.Series.Add(areaBeforeDinner);
 
 
-                    var aSafterdinner = new SplineAreaSeries()
+                    var areaAfterDinner = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -287,11 +287,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterDinner,
                     };
-                    aSafterdinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
+                    areaAfterDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSafterdinner);
+                    BloodGlucoseChart.Series.Add(areaAfterDinner);
 
-                    var aSother = new SplineAreaSeries()
+                    var areaOther = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -299,11 +299,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.Other,
                     };
-                    aSother.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
+                    areaOther.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aSother);
+                    BloodGlucoseChart.Series.Add(areaOther);
 
-                    var aS1c = new SplineAreaSeries()
+                    var areaHbA1c = new SplineAreaSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -311,15 +311,15 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = "HbA1c",
                     };
-                    aS1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
+                    areaHbA1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(aS1c);
+                    BloodGlucoseChart.Series.Add(areaHbA1c);
 
                     break;
 
 
                 case "خطی":
-                    var lTbefore = new LineSeries()
+                    var lineBeforeBf = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -327,11 +327,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeBf,
                     };
-                    lTbefore.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
+                    lineBeforeBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTbefore);
+                    BloodGlucoseChart.Series.Add(lineBeforeBf);
 
-                    var lTbeforeAfter = new LineSeries()
+                    var lineAfterBf = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -339,12 +339,12 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterBf,
                     };
-                    lTbeforeAfter.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
+                    lineAfterBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTbeforeAfter);
+                    BloodGlucoseChart.Series.Add(lineAfterBf);
 
 
-                    var lTsbeforelunch = new LineSeries()
+                    var lineBeforeLunch = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -352,11 +352,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeLunch,
                     };
-                    lTsbeforelunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
+                    lineBeforeLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTsbeforelunch);
+                    BloodGlucoseChart.Series.Add(lineBeforeLunch);
 
-                    var lTsafterlunch = new LineSeries()
+                    var lineAfterLunch = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -364,11 +364,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterLunch,
                     };
-                    lTsafterlunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
+                    lineAfterLunch.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterLunchBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTsafterlunch);
+                    BloodGlucoseChart.Series.Add(lineAfterLunch);
 
-                    var lTsbeforedinner = new LineSeries()
+                    var lineBeforeDinner = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -376,11 +376,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.BeforeDinner,
                     };
-                    lTsbeforedinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
+                    lineBeforeDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTsbeforedinner);
+                    BloodGlucoseChart.Series.Add(lineBeforeDinner);
 
-                    var lTsafterdinner = new LineSeries()
+                    var lineAfterDinner = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -388,11 +388,11 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.AfterDinner,
                     };
-                    lTsafterdinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
+                    lineAfterDinner.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.AfterDinnerBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lTsafterdinner);
+                    BloodGlucoseChart.Series.Add(lineAfterDinner);
 
-                    var lother = new LineSeries()
+                    var lineOther = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -400,12 +400,12 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = Strings.Resources.Other,
                     };
-                    lother.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
+                    lineOther.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.OtherBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lother);
+                    BloodGlucoseChart.Series.Add(lineOther);
 
 
-                    var lS1c = new LineSeries()
+                    var lineHbA1c = new LineSeries()
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -413,14 +413,14 @@ namespace JalviVo.Views
                         EnableTooltip = true,
                         Label = "HbA1c",
                     };
-                    lS1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
+                    lineHbA1c.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.HbA1cBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(lS1c);
+                    BloodGlucoseChart.Series.Add(lineHbA1c);
                     break;
 
 
                 case "ستونی":
-                    var colBefore = new ColumnSeries
+                    var colBeforeBf = new ColumnSeries
                     {
                         XBindingPath = nameof(MyBloodGlucose.TestDate) + Constants.BindingPathDelimiter + nameof(DateTimeOffset.LocalDateTime),
                         YBindingPath = nameof(MyBloodGlucose.Value),
@@ -429,9 +429,9 @@ namespace JalviVo.Views
                         DataMarkerPosition = DataMarkerPosition.Outer,
                         Label = Strings.Resources.BeforeBf,
                     };
-                    colBefore.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
+                    colBeforeBf.SetBinding(ChartSeries.ItemsSourceProperty, nameof(MyBloodGlucoseChartPageViewModel.BeforeBfBloodGlucoses));
 
-                    BloodGlucoseChart.Series.Add(colBefore);
+                    BloodGlucoseChart.Series.Add(colBeforeBf);
 
                     var colAfterBf = new ColumnSeries
                     {
