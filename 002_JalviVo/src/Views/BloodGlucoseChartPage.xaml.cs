@@ -22,7 +22,7 @@ namespace JalviVo.Views {
         /// binding path below must match a property on it by name.
         /// </summary>
         private void InitializeComponent() {
-            Title = (string)((IMarkupExtension)new TranslateExtension { Text = "AverageBloodGlucoseChart" }).ProvideValue(null);
+            Title = (string)new TranslateExtension { Text = "AverageBloodGlucoseChart" }.ProvideValue(null);
             SetValue(iOSSpecific.NavigationPage.PrefersLargeTitlesProperty, true);
             SetValue(iOSSpecific.Page.LargeTitleDisplayProperty, iOSSpecific.LargeTitleDisplayMode.Always);
             SetValue(iOSSpecific.Page.UseSafeAreaProperty, false);
