@@ -17,7 +17,7 @@ namespace JalviVo.Views
         {
             // Runs the translation markup extension from code so strings built here use the same
             // lookup as XAML.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = text }.ProvideValue(null);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace JalviVo.Views
 		private static string Translate(string key) {
 			// TranslateExtension is used outside XAML here, so ProvideValue gets a null service
 			// provider; the key is passed through Text.
-			return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+			return (string)new TranslateExtension { Text = key }.ProvideValue(null);
 		}
 
 		private static SfChart CreateChart(string titleKey) {
