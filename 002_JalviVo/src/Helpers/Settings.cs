@@ -58,10 +58,10 @@ namespace JalviVo.Helpers
                     return null;
                 }
 
-                if (userTokens.TryGetValue(CurrentUserId, out var u))
+                if (userTokens.TryGetValue(CurrentUserId, out var token))
                 {
-                    _currentUserToken = u;
-                    return u;
+                    _currentUserToken = token;
+                    return token;
                 }
 
                 return null;
@@ -168,10 +168,10 @@ namespace JalviVo.Helpers
         {
             get
             {
-                string one = AppSettings.GetValueOrDefault(SyncTimeKey, string.Empty);
-                return one == string.Empty
+                string json = AppSettings.GetValueOrDefault(SyncTimeKey, string.Empty);
+                return json == string.Empty
                     ? (DateTime?)null
-                    : JsonConvert.DeserializeObject<DateTime>(one);
+                    : JsonConvert.DeserializeObject<DateTime>(json);
             }
 
             set
