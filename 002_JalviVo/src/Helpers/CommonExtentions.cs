@@ -9,13 +9,12 @@ namespace JalviVo.Helpers
         /// <summary>
         /// Returns the Name of the DisplayAttribute on this enum member.
         /// </summary>
-        public static string GetDisplayName(this Enum enumType)
+        public static string GetDisplayName(this Enum enumValue)
         {
-            var type = enumType.GetType();
-            var memInfo = type.GetMember(enumType.ToString());
+            var type = enumValue.GetType();
+            var memInfo = type.GetMember(enumValue.ToString());
             var enumDisplayAttribute = memInfo.First().GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>();
-            var enumName = enumDisplayAttribute.Name;
-            return enumName;
+            return enumDisplayAttribute.Name;
         }
 
         /// <summary>
