@@ -12,12 +12,12 @@ namespace JalviVo.Helpers
         /// </summary>
         public static Binding GetBinding(this BindableObject self, BindableProperty property)
         {
-            object bindingExpressionBase = typeof(BindableObject)
+            object context = typeof(BindableObject)
                 .GetTypeInfo()
                 .GetDeclaredMethod("GetContext")
                 ?.Invoke(self, new[] { property });
 
-            return bindingExpressionBase?.GetType().GetTypeInfo().GetDeclaredField("Binding")?.GetValue(bindingExpressionBase) as Binding;
+            return context?.GetType().GetTypeInfo().GetDeclaredField("Binding")?.GetValue(context) as Binding;
         }
 
         public static object GetBindingExpression(this Binding self)
