@@ -453,8 +453,8 @@ namespace JalviVo.Services
                 var recievedJson = await CallSyncFromApiAsync(item.EntityType.Name, maxVersion, quantity);
                 if (recievedJson != null)
                 {
-                    var list = typeof(List<>);
-                    var constructedListType = list.MakeGenericType(item.EntityType);
+                    var genericListType = typeof(List<>);
+                    var constructedListType = genericListType.MakeGenericType(item.EntityType);
                     var instance = (IList) JsonConvert.DeserializeObject(recievedJson, constructedListType,
                         new JsonSerializerSettings
                         {
