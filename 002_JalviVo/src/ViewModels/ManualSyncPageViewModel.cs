@@ -77,15 +77,15 @@ namespace JalviVo.ViewModels
             }
         }
 
-        private int _syncButtonRotation;
+        private int _syncLabelRotation;
         public int SyncLabelRotation
         {
-            get => _syncButtonRotation ;
+            get => _syncLabelRotation ;
             set
             {
-                if (_syncButtonRotation == value)
+                if (_syncLabelRotation == value)
                     return;
-                SetProperty(ref _syncButtonRotation, value);
+                SetProperty(ref _syncLabelRotation, value);
                 OnPropertyChanged();
             }
         }
