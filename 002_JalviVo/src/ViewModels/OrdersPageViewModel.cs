@@ -118,10 +118,10 @@ namespace JalviVo.ViewModels
         public DelegateCommand<MyOrderDto> ShowOrderDetailCommand =>
             _showOrderDetailCommand ?? (_showOrderDetailCommand = new DelegateCommand<MyOrderDto>(ExecuteShowOrderDetailCommand));
 
-        private async void ExecuteShowOrderDetailCommand(MyOrderDto myOrderDtos)
+        private async void ExecuteShowOrderDetailCommand(MyOrderDto order)
         {
             // The order id travels as a query string parameter of the navigation URI.
-            await _navigationService.NavigateAsync($"ShowOrderDetailPage?OrderId={myOrderDtos.Id}");
+            await _navigationService.NavigateAsync($"ShowOrderDetailPage?OrderId={order.Id}");
         }
 
         public DelegateCommand<MyOrderDto> ReOrderCommand =>
@@ -132,11 +132,11 @@ namespace JalviVo.ViewModels
         /// and the basket page is opened even when duplicating the order failed, unless the user
         /// was logged out.
         /// </summary>
-        private async void ExecuteReOrderCommand(MyOrderDto myOrderDtos)
+        private async void ExecuteReOrderCommand(MyOrderDto order)
         {
             try
             {
-                await _asyncPolicy.ExecuteAsync(() => CallDuplicateOrderApiAsync(myOrderDtos.Id));
+                await _asyncPolicy.ExecuteAsync(() => CallDuplicateOrderApiAsync(order.Id));
             }
             catch (FlurlHttpException fe)
             {
