@@ -529,13 +529,13 @@ namespace JalviVo.ViewModels
 
         private void UpdateBloodGlucoses()
         {
-            List<BloodGlucose> realmOResults = _realm.All<BloodGlucose>()
+            List<BloodGlucose> bloodGlucoses = _realm.All<BloodGlucose>()
                                                      .Where(b => b.UserId == Settings.CurrentUserId && b.IsDeleted == false)
                                                      .OrderBy(b => b.TestDate)
                                                      .ToList();
             // The query is materialized before wrapping, so the grouping below filters an
             // in-memory list rather than live Realm results.
-            BloodGlucoses = new ObservableRangeCollection<BloodGlucose>(realmOResults);
+            BloodGlucoses = new ObservableRangeCollection<BloodGlucose>(bloodGlucoses);
 
             // Each group keeps only readings with exactly this TestState code, in TestDate order
             // from the sorted source. A reading with any other code appears only in BloodGlucoses.

@@ -74,10 +74,10 @@ namespace JalviVo.ViewModels
 
         void UpdateMigraneAttacks()
         {
-            var migraineProgressResult = _realm.All<MigraineAttack>().Where(w => w.UserId == Settings.CurrentUserId && !w.IsDeleted).OrderByDescending(m => m.AttackDate).ToList();
+            var migraineAttacks = _realm.All<MigraineAttack>().Where(w => w.UserId == Settings.CurrentUserId && !w.IsDeleted).OrderByDescending(m => m.AttackDate).ToList();
 
             // One replace of the whole list instead of clearing and adding item by item.
-            MigraineAttacks.ReplaceRange(migraineProgressResult);
+            MigraineAttacks.ReplaceRange(migraineAttacks);
         }
 
         #endregion
