@@ -83,7 +83,7 @@ namespace JalviVo.ViewModels
         {
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), Resources.Ok);
                 return;
             }

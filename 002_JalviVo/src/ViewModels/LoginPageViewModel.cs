@@ -116,7 +116,7 @@ namespace JalviVo.ViewModels
 
             if (HasErrors)
             {
-                var errors = GetAllErrors() as IEnumerable<string>;
+                var errors = GetAllErrors();
                 IsBusy = false;
                 await _pageDialogService.DisplayAlertAsync(null, errors.ConcatAllInOne(), JalviVo.Strings.Resources.Ok);
             }
