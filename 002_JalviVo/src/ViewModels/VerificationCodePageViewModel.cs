@@ -41,11 +41,11 @@ namespace JalviVo.ViewModels
             IPageDialogService pageDialogService,
             IDeviceService deviceService,
             IAuthenticationService authenticationService,
-            ISmsRetriever listenToSmsRetriever) : base(navigationService, pageDialogService, deviceService)
+            ISmsRetriever smsRetriever) : base(navigationService, pageDialogService, deviceService)
         {
             _timer = new System.Timers.Timer();
             _authenticationService = authenticationService;
-            _smsRetriever = listenToSmsRetriever;
+            _smsRetriever = smsRetriever;
             _realm = Realm.GetInstance(App.RealmConfiguration);
         }
 
