@@ -51,7 +51,7 @@ namespace JalviVo.ViewModels
 
             // Any sender publishing "UpdateBasketCount" on Application re-pushes the stored count
             // to the view; this subscription is removed in Destroy.
-            MessagingCenter.Subscribe<Application>(this, "UpdateBasketCount",vm =>
+            MessagingCenter.Subscribe<Application>(this, "UpdateBasketCount",sender =>
             {
                 // Null until the view assigns a handler, so counts published earlier are not
                 // delivered.
