@@ -160,9 +160,9 @@ namespace JalviVo.ViewModels
                                               .Where(a => a.attrs.Count != 0)
                                               .Select(a => a.prop);
 
-            var enumerator = properties.ToList();
+            var propertiesToValidate = properties.ToList();
 
-            foreach (var property in enumerator)
+            foreach (var property in propertiesToValidate)
             {
                 ValidateProperty(property.GetValue(this), property.Name);
             }
